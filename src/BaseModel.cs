@@ -1,0 +1,517 @@
+using System;
+using System.ComponentModel;
+using System.Collections.Generic;
+using System.Threading;
+using System.Runtime.Serialization;
+using System.Reflection;
+
+using Parse;
+
+using UnityEngine;
+
+/// <summary>
+/// Data model base.
+/// 
+/// The DataModel system abstracts away the details of data persistence, whether locally or remotely, and provides
+/// a simple way to auto-save its subclasses to the local filesystem or Parse, including support for one-to-many 
+/// and one-to-one relationships. DataModels may also provide UI hooks for various pieces of their data, if they
+/// implement the INotifyPropertyChanged event, which fires when one of the model's properties changes. For instance,
+/// a UI element may be bound to a property of the CurrentUser object, and receive updates when that object changes,
+/// without ever needing to know that CurrentUser is the source of those events.
+/// 
+/// </summary>
+
+
+[Serializable]
+public abstract class BaseModel : SavableModel, INotifyPropertyChanged
+{
+	protected string parseObjectId;
+	protected DateTime _createdAt;
+	protected DateTime _updatedAt;
+
+	[NonSerialized]
+	private bool NeedsToSaveToParse = false;
+
+	[NonSerialized]
+	private bool ParseSavingWasSetup = false;
+
+	[NonSerialized]
+	private bool LocalSavingWasSetup = false;
+
+	/// <summary>
+	/// Guards the custom add/remove accessors so subscriptions from several threads do not lose
+	/// handlers.
+	/// </summary>
+	private object _eventLock = new System.Object();
+
+	public event PropertyChangedEventHandler PropertyChanged
+	{
+		add
+		{
+			lock (_eventLock) {
+				_propertyChanged += value;
+			}
+		}
+
+		remove
+		{
+			lock (_eventLock) {
+				_propertyChanged -= value;
+			}
+		}
+	}
+
+	#pragma warning disable 0067
+	[field: NonSerialized]
+	private event PropertyChangedEventHandler _propertyChanged;
+	#pragma warning restore 0067
+
+	/// <summary>
+	/// Use this to declare the classname on Parse for this type.
+	/// </summary>
+	/// <value>The name of the parse class.</value>
+	protected abstract string ParseClassName { get; }
+
+	/// <summary>
+	/// Should be used as an assertion of sanity. If this returns false, something has gone horribly wrong,
+	/// and you should go look for that one coder on your team who everyone hates.
+	/// </summary>
+	public abstract bool Validate();
+
+	/// <summary>
+	/// Delete all saved data which pertains to this model.
+	/// </summary>
+	public abstract void DeleteSaveFile();
+
+	/// <summary>
+	/// Save to Parse immediately. Probably just use SaveToParseConditionally if you want your changes to the Data Model to be automatically reflected on Parse.
+	/// 
+	/// This is useful, however, for the first time this object is saved on Parse. This ensures that the user is added to the data store manually, without having
+	/// to wait for a change or some other type of trigger.
+	/// </summary>
+	public abstract void SaveToParse();
+
+	/// <summary>
+	/// Copy data from the provided ParseObject into this Object. This should be overridden to provide complete functionality.
+	/// </summary>
+	/// <param name="parseObject">Parse object.</param>
+	public abstract void CopyFromParseObject(ParseObject parseObject);
+
+	/// <summary>
+	/// Copy data from this object into the provided Parse Object. This should be overridden to provide complete functionality.
+	/// </summary>
+	/// <param name="parseObject">Parse object.</param>
+	public abstract void CopyIntoParseObject(ParseObject parseObject);
+
+	/// <summary>
+	/// Initializes the <see cref="BaseModel"/> class. The default constructor sets the CreatedAt and UpdatedAt properties for this object.
+	/// 
+	/// It also hooks up methods which automatically set the UpdatedAt value, and sets up the HasData getter.
+	/// 
+	/// This should be overridden by all subclasses, and the subclasses should take a lot of the responsibility for determining the HasData getter.
+	/// Typically they should implement their own HasData members, possibly even a HasBeenSaved member and a HasBeenGrown member, or whatever properties 
+	/// that they deem sufficient for determining how empty a DataModel should be considered.
+	/// 
+	/// SetupAutoSaving and SetupAutoSavingToParse are meant to be separated out, and called manually by the implementing class. The 
+	/// reasoning for this is that changing the UpdatedAt property may trigger an unnecessary save if auto-save is enabled.
+	/// You would want to hook up SetupAutoSaving before any generic getters and setters are changed, and then after all generic irrelevant setters have
+	/// been changed, call SetupAutoSavingToParse.
+	/// </summary>
+	protected BaseModel ()
+	{
+		CreatedAt = DateTime.UtcNow;
+		// Every property change, including one from Save or Parse hooks, refreshes UpdatedAt. The
+		// UpdatedAt setter does not raise PropertyChanged, so this cannot loop.
+		PropertyChanged += FreshenUpdatedAt;
+		HasData = false;
+	}
+
+	/// <summary>
+	/// Gets or sets the parseObjectId. This is the unique identifier generated by Parse upon the object being uploaded.
+	/// </summary>
+	/// <value>The id of the parse object.</value>
+	public string ParseObjectId
+	{
+		get { return parseObjectId; }
+		set
+		{
+			if (parseObjectId != value)
+			{
+				parseObjectId = value;
+				OnPropertyChanged("ParseObjectId");
+			}
+		}
+	}
+
+	/// <summary>
+	/// Gets or sets the from the device created at time
+	/// </summary>
+	/// <value>The time the object was created, from the running device at the time of object creation.</value>
+	[Savable("DeviceCreatedAt")]
+	public DateTime CreatedAt
+	{
+		get
+		{
+			return _createdAt;
+		}
+		set
+		{
+			if (_createdAt != value)
+			{
+				_createdAt = value;
+				OnPropertyChanged("CreatedAt");
+			}
+		}
+	}
+
+	/// <summary>
+	/// Gets or sets the time from the device that this object was updated at.
+	/// 
+	/// The Getter converts the stored UTC date to local time, while the setter stores the UTC equivalent of the provided local time.
+	/// </summary>
+	/// <value>The local time at which this object was updated.</value>
+	[Savable("DeviceUpdatedAt")]
+	public DateTime UpdatedAt
+	{
+		get
+		{
+			// Stored as UTC and returned as local time, so Parse receives the UTC value in
+			// _updatedAt.
+			return DateTime.SpecifyKind(_updatedAt, DateTimeKind.Utc).ToLocalTime();
+		}
+		set
+		{
+			DateTime specified = DateTime.SpecifyKind(value.ToUniversalTime(), DateTimeKind.Utc);
+			_updatedAt = specified;
+		}
+	}
+
+	/// <summary>
+	/// Whether this Data Model has any data attached to it.
+	/// </summary>
+	/// <value><c>true</c> if this instance has data; otherwise, <c>false</c>.</value>
+	public bool HasData { get; protected set; }
+
+	/// <summary>
+	/// Returns the age in number of days since the object was created.
+	/// </summary>
+	/// <value>The age in days.</value>
+	public float Age
+	{
+		get { return (float)(DateTime.UtcNow - CreatedAt).TotalDays; }
+	}
+
+	/// <summary>
+	/// Freshens the updated at property. Used by the default constructor to automatically keep the UpdatedAt property up to date.
+	/// </summary>
+	/// <param name="o">O.</param>
+	/// <param name="e">E.</param>
+	private void FreshenUpdatedAt(object o, PropertyChangedEventArgs e)
+	{
+		UpdatedAt = DateTime.Now;
+	}
+
+	/// <summary>
+	/// Save this instance to the document directory, conditionally.
+	/// 
+	/// Saving always occurs because this is always called by the save mechanisms, which already are filtered on conditions.
+	/// </summary>
+	public void Save (object sender, PropertyChangedEventArgs e)
+	{
+		Save ();
+	}
+
+	/// <summary>
+	/// Save this instance to the document directory.
+	/// </summary>
+	/// <param name="throwAway" >Throw away.</param>
+	public void Save(bool throwAway)
+	{
+		Save();
+	}
+
+	#region Handle making objects savable by connecting with OnPropertyChanged events and other events.
+	/// <summary>
+	/// Sets up the file to save automatically when properties change in one of the data models. Should be called when this data model receives most of its data.
+	/// 
+	/// This will not turn off until this class's reference is deallocated, so be advised.
+	/// </summary>
+	public virtual void SetupAutoSaving ()
+	{
+		// Guard against double subscription, which would save once per extra handler on each
+		// change.
+		if (LocalSavingWasSetup)
+		{
+			return;
+		}
+
+		// Now hook up the events
+		PropertyChanged += Save;
+		GlobalDispatcher.SharedMonoBehavior.OnApplicationFocus += Save;
+		GlobalDispatcher.SharedMonoBehavior.OnApplicationQuit += Save;
+
+		LocalSavingWasSetup = true;
+	}
+
+	/// <summary>
+	/// Disconnects the object from events automatically causing saves when its properties change. This should rarely be used.
+	/// </summary>
+	public virtual void DisconnectFromEvents()
+	{
+		GlobalDispatcher.SharedMonoBehavior.OnApplicationQuit -= Save;
+		GlobalDispatcher.SharedMonoBehavior.OnApplicationFocus -= Save;
+		GlobalDispatcher.SharedMonoBehavior.OnApplicationQuit -= SaveToParse;
+		GlobalDispatcher.SharedMonoBehavior.OnApplicationFocus -= SaveToParse;
+		GlobalDispatcher.SharedMonoBehavior.RepeatEveryTenSeconds -= SaveToParseConditionally;
+		GlobalDispatcher.SharedMonoBehavior.OnApplicationFocus -= SaveToParseConditionally;
+		GlobalDispatcher.SharedMonoBehavior.OnApplicationQuit -= SaveToParseConditionally;
+	}
+
+	/// <summary>
+	/// Overridden function to provide subclasses with the capability of having functions called when the object is deserialized.
+	/// </summary>
+	/// <param name="context">Context.</param>
+	[OnDeserialized]
+	private void PostDeserialize(StreamingContext context)
+	{
+		// The event field is NonSerialized, so the handler must be hooked again after
+		// deserialization. Removing first keeps it from being added twice.
+		PropertyChanged -= FreshenUpdatedAt;
+		PropertyChanged += FreshenUpdatedAt;
+		OnPropertyChanged("UpdatedAt");
+		Validate();
+		ExtraPostDeserialize();
+		// A freshly loaded object is always pushed to Parse once, and both setup flags are cleared
+		// so the auto-save hooks can be attached again.
+		NeedsToSaveToParse = true;
+
+		LocalSavingWasSetup = false;
+		ParseSavingWasSetup = false;
+	}
+
+	/// <summary>
+	/// Extra post deserialization instructions may be added through this method.
+	/// </summary>
+	protected virtual void ExtraPostDeserialize() {}
+
+	/// <summary>
+	/// Fire the property changed event, and process it on the main thread if the Parse processing system is available.
+	/// 
+	/// Use this version in conjunction with the static declaration of your properties:
+	/// 		private static readonly PropertyChangedEventArgs HasGrownPropertyArgs = new PropertyChangedEventArgs ("HasBeenGrown");
+	/// </summary>
+	/// <param name="e">The PropertyChangedEventArgs to supply.</param>
+	protected void OnPropertyChanged(PropertyChangedEventArgs e)
+	{
+		var propertyChanged = _propertyChanged;
+		if (propertyChanged != null)
+		{
+			propertyChanged (this, e);
+		}
+	}
+
+	/// <summary>
+	/// Fire the property changed event, and process it on the main thread if the Parse processing system is available.
+	///
+	/// Use this variation by passing in a string constant to the name of a property.
+	/// 		OnPropertyChanged ("HasBeenGrown");
+	/// </summary>
+	/// <param name="propertyName">The name of the property which changed.</param>
+	protected void OnPropertyChanged(string propertyName)
+	{
+		// Thread 1 is treated as Unity's main thread; property notifications from other threads
+		// are marshalled there when the queue exists.
+		if (ParseProcessQueue.Current != null && Thread.CurrentThread.ManagedThreadId != 1)
+		{
+			ParseProcessQueue.QueueOnMainThread (() => {
+				OnPropertyChanged (new PropertyChangedEventArgs (propertyName));
+			});
+		}
+		else
+		{
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+		}
+	}
+
+	/// <summary>
+	/// Sets up the object to automatically push itself to Parse when its properties change.
+	/// 
+	/// SaveToParseConditionally, which is the function this method hooks in, actually only pushes to Parse if something has changed.
+	/// 
+	/// This will not turn off until this class's reference is deallocated, so be advised.
+	/// </summary>
+	public virtual void SetupAutoSavingToParse ()
+	{
+		// Now hook up the events
+		if (ParseSavingWasSetup)
+		{
+			return;
+		}
+		PropertyChanged += (object sender, PropertyChangedEventArgs e) => {
+			// A change to ParseObjectId alone does not mark the object dirty, so recording the id
+			// returned by Parse does not cause another upload.
+			if (e.PropertyName != "ParseObjectId")
+			{
+				NeedsToSaveToParse = true;
+			}
+		};
+		GlobalDispatcher.SharedMonoBehavior.RepeatEveryTenSeconds += SaveToParseConditionally;
+		GlobalDispatcher.SharedMonoBehavior.OnApplicationFocus += SaveToParseConditionally;
+		GlobalDispatcher.SharedMonoBehavior.OnApplicationQuit += SaveToParseConditionally;
+
+		ParseSavingWasSetup = true;
+	}
+
+	/// <summary>
+	/// Push this object to Parse. This will only occur if Parse is connected.
+	/// 
+	/// If it's not connected, a callback is set up to push data when the connection is established.
+	/// </summary>
+	/// <param name="throwAway" >Throw away.</param>
+	public void SaveToParse (bool throwAway)
+	{
+		SaveToParse ();
+	}
+
+	/// <summary>
+	/// Push this object to Parse. This will only occur if Parse is connected.
+	/// 
+	/// If it's not connected, a callback is set up to push data when the connection is established.
+	/// </summary>
+	/// <param name="o">O Thrown away Object.</param>
+	/// <param name="e">Thrown away Event args.</param>
+	public void SaveToParse (object o, PropertyChangedEventArgs e)
+	{
+		SaveToParse ();
+	}
+	#endregion
+
+
+	/// <summary>
+	/// A generic interface to save this object to Parse. Values are copied from the calling object to the ParseObject, and are then pushed to Parse.
+	/// </summary>
+	/// <param name="parseObject">The parse object to copy our data into.</param>
+	protected void SaveObjectToParse (ParseObject parseObject)
+	{
+		// Removes any earlier queued retry first so repeated offline attempts leave at most one
+		// pending callback on each event.
+		NetworkMonitor.OnConnectionEstablished -= SaveToParse;
+		LoginController.OnParseLoginComplete -= SaveToParse;
+
+		if (!NetworkMonitor.ConnectionAvailable)
+		{
+			Debug.LogWarning ("Cannot save " + GetType () + " to Parse, system not ready. Queueing.");
+			NetworkMonitor.OnConnectionEstablished += SaveToParse;
+			return;
+		}
+
+		if (!LoginController.LoggedInToParse)
+		{
+			Debug.LogWarning ("Cannot save " + GetType () + " to Parse, Not logged in yet. Queueing.");
+			LoginController.OnParseLoginComplete += SaveToParse;
+			return;
+		}
+
+		CopyIntoParseObject (parseObject);
+		// The device timestamps are written after CopyIntoParseObject, so they override any values
+		// the subclass copied.
+		parseObject["deviceCreatedAt"] = _createdAt;
+		parseObject["deviceUpdatedAt"] = _updatedAt;
+
+		parseObject.SaveAsync().ContinueWith(result => {
+			ParseProcessQueue.QueueOnMainThread(() => {
+				if (result.IsFaulted || result.IsCanceled)
+				{
+					Debug.LogWarning("Error saving " + GetType() + " to Parse: " + result.Exception);
+					// A failed save marks the network as offline. The object is not marked dirty
+					// again here.
+					NetworkMonitor.SuggestNetworkIsOffline();
+					return;
+				}
+
+				// We may need to save twice, because we want the LastActiveTime to be updated. Don't save twice if we don't need to.
+				if (parseObject.ObjectId != ParseObjectId)
+				{
+					ParseObjectId = parseObject.ObjectId;
+					Save();
+				}
+			});
+		});
+
+	}
+
+
+	/// <summary>
+	/// Save this object to Parse, but only if save is needed, i.e. if something has changed. Setting surveys
+	/// already handles this, but OnPropertyChanged does not, since other objects may observe changes, which is what it's for.
+	/// </summary>
+	private void SaveToParseConditionally()
+	{
+		if (NeedsToSaveToParse)
+		{
+			SaveToParse ();
+			// Reset needsSave here, not in SaveToParse. Causes problems with saveAsync...
+			// It's possible that needsSave gets set right as we call SaveAsync and not as a callback.
+			NeedsToSaveToParse = false;
+		}
+	}
+
+	/// <summary>
+	/// Saves this object to Parse, but only if save is needed, i.e. if something has changed. Setting surveys
+	/// already handles this, but OnPropertyChanged does not, since other objects may observe changes, which is what it's for.
+	/// 
+	/// The parameters are meant to be thrown away. These signature is meant to be used with OnApplicationFocus and OnApplicationQuit.
+	/// </summary>
+	private void SaveToParseConditionally (bool throwAway)
+	{
+		SaveToParseConditionally ();
+	}
+
+	/// <summary>
+	/// Saves to parse conditionally, but with dummy arguments for the PropertyChangedEventHandlerDelegate signature.
+	/// </summary>
+	/// <param name="o">Dummy object</param>
+	/// <param name="e">Dummy event args</param>
+	private void SaveToParseConditionally(object o, PropertyChangedEventArgs e)
+	{
+		SaveToParseConditionally();
+	}
+
+	private class PropertyAttributePair
+	{
+		public PropertyInfo Property;
+		public Savable SavableAttribute;
+
+		public PropertyAttributePair(PropertyInfo property, Savable attribute)
+		{
+			Property = property;
+			SavableAttribute = attribute;
+		}
+	}
+
+	/// <summary>
+	/// Determine which properties of the class can be saved via reflection.
+	/// </summary>
+	/// <returns>The savable properties.</returns>
+	private List<PropertyAttributePair> GetSavableProperties()
+	{
+		// One entry is added for each Savable attribute found on a public property, inherited
+		// properties included.
+		List<PropertyAttributePair> SavableProperties = new List<PropertyAttributePair>();
+		var typeInfo = GetType().GetProperties();
+		foreach (var p in typeInfo)
+		{
+			object[] attributes = p.GetCustomAttributes(true);
+			foreach (var attribute in attributes)
+			{
+				var a = attribute as Savable;
+				if (a != null)
+				{
+					SavableProperties.Add(new PropertyAttributePair(p,a));
+				}
+			}
+		}
+
+		return SavableProperties;
+	}
+}

@@ -1,0 +1,520 @@
+using Facebook.MiniJSON;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Singleton that turns JSON-defined dialog IDs into shown dialogs, queues those that cannot show
+/// yet, and counts how often each ID has been shown in PlayerPrefs.
+/// </summary>
+public class DialogController : SA_Singleton<DialogController>
+{
+    public enum CoachmarkPosition
+    {
+        Apple,
+        Map,
+        Customizer,
+        Tracker,
+        MapMonster,
+        Balloon,
+        MonsterButton,
+        None
+    }
+
+    public enum DialogPosition
+    {
+        NarratorUpperLeft,
+        NarratorUpperRight,
+        MonsterLowerLeft,
+        MonsterLowerRight,
+        NarratorHighLeft,
+        NarratorRight
+    }
+
+    [SerializeField]
+    private TextAsset DialogResourceFile;
+
+    [HideInInspector]
+    public bool ClickToDismissDialogEnabled = true;
+
+    public GameObject NarratorPrefab;
+
+    public GameObject SpeechBubbleRightPrefab;
+
+    public GameObject SpeechBubbleLeftPrefab;
+
+    public GameObject ModalPrefab;
+
+    public GameObject GenericInputPrefab;
+
+    public GameObject GenericYesNoPrefab;
+
+    public GameObject GenericEditorPrefab;
+
+    [SerializeField]
+    private CoachmarkView[] Coachmarks;
+
+    [SerializeField]
+    private Dialog[] Dialogs;
+
+    /// <summary>
+    /// Top-level object of the dialog resource file, keyed by dialog ID; stays null until Start has
+    /// run.
+    /// </summary>
+    private Dictionary<string, object> JSONText;
+
+    /// <summary>
+    /// Pending dialogs. ShowDialogForID inserts at the front and AddExternalDialog appends at the
+    /// back, and Update shows the first ready entry from the front.
+    /// </summary>
+    private List<DialogBase> DialogList = new List<DialogBase>();
+
+    /// <summary>
+    /// Dialogs currently on screen. While it is non-empty, the queue is not drained and
+    /// CanShowDialog reports false.
+    /// </summary>
+    private List<DialogBase> DisplayingDialogs = new List<DialogBase>();
+
+    public bool AllowDialogs = true;
+
+    public event Action DialogCanShow;
+
+    public static event Action<string> GenericDialogHidden;
+
+    public void OnDialogCanShow()
+    {
+        this.DialogCanShow?.Invoke();
+    }
+
+    public static void OnGenericDialogHidden(string dialogID)
+    {
+        DialogController.GenericDialogHidden?.Invoke(dialogID);
+    }
+
+    private void Start()
+    {
+        // Calls to ShowDialogForID made before Start log an error and return null, because
+        // JSONText is not yet set.
+        this.JSONText = (Json.Deserialize(this.DialogResourceFile.text) as Dictionary<string, object>);
+    }
+
+    /// <summary>
+    /// Builds the dialog for ID. It shows it now if it is ready, otherwise queues it. Returns null
+    /// on a missing ID, empty entry, "enabled" false or a reached show limit. "message" is a format
+    /// string where {0} is the monster's name and {1} is optionalReplace.
+    /// </summary>
+    public DialogBase ShowDialogForID(string ID, string optionalReplace = "")
+    {
+        DialogBase dialogBase = null;
+
+        if (this.JSONText == null)
+        {
+            Debug.LogError("JSONText is null.");
+            return null;
+        }
+
+        if (this.JSONText.ContainsKey(ID))
+        {
+            object obj = this.JSONText[ID];
+
+            if (obj == null)
+            {
+                Debug.LogError("No contents!");
+                return null;
+            }
+
+            Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
+            string s = string.Empty;
+            string s2 = string.Empty;
+            string text = string.Empty;
+            string text2 = string.Empty;
+            string text3 = string.Empty;
+            CoachmarkPosition coachmark = CoachmarkPosition.None;
+            float timeout = 0f;
+            float minShowTime = 0f;
+            float delay = 0f;
+            int num = 0;
+            int num2 = 0;
+            bool clickToDismiss = false;
+            bool waitForOpening = false;
+            bool flag = true;
+            bool force = false;
+
+            // PlayerPrefs under the dialog ID holds how many times it has been shown; ShowDialog
+            // increments it.
+            if (PlayerPrefs.HasKey(ID))
+            {
+                num2 = PlayerPrefs.GetInt(ID);
+            }
+
+            if (dictionary.ContainsKey("message"))
+            {
+                s = string.Format(dictionary["message"].ToString(), UserModel.CurrentUser.Monster.Name, optionalReplace);
+            }
+
+            if (dictionary.ContainsKey("coachmark"))
+            {
+                // Enum.Parse throws when the value is not one of the CoachmarkPosition names.
+                coachmark = (CoachmarkPosition)Enum.Parse(typeof(CoachmarkPosition), dictionary["coachmark"] as string);
+            }
+
+            // MiniJSON gives whole numbers as long, so the unboxing cast throws if the value is
+            // written with a fraction (a double).
+            if (dictionary.ContainsKey("timeout"))
+            {
+                object obj3 = dictionary["timeout"];
+                long num3 = (long)obj3;
+                timeout = (float)num3;
+            }
+
+            if (dictionary.ContainsKey("delay"))
+            {
+                object obj4 = dictionary["delay"];
+                long num4 = (long)obj4;
+                delay = (float)num4;
+            }
+
+            if (dictionary.ContainsKey("min-show-time"))
+            {
+                object obj5 = dictionary["min-show-time"];
+                long num5 = (long)obj5;
+                minShowTime = (float)num5;
+            }
+
+            if (dictionary.ContainsKey("header"))
+            {
+                text = (dictionary["header"] as string);
+            }
+
+            if (dictionary.ContainsKey("prerequisite"))
+            {
+                text2 = (dictionary["prerequisite"] as string);
+            }
+
+            if (dictionary.ContainsKey("next"))
+            {
+                text3 = (dictionary["next"] as string);
+            }
+
+            if (dictionary.ContainsKey("click-to-dismiss"))
+            {
+                // These flags are JSON strings such as "true", not JSON booleans. A non-string
+                // value becomes null and Convert.ToBoolean(null) gives false.
+                clickToDismiss = Convert.ToBoolean(dictionary["click-to-dismiss"] as string);
+            }
+
+            if (dictionary.ContainsKey("enabled"))
+            {
+                flag = Convert.ToBoolean(dictionary["enabled"] as string);
+
+                if (!flag)
+                {
+                    return null;
+                }
+            }
+
+            if (dictionary.ContainsKey("force"))
+            {
+                force = Convert.ToBoolean(dictionary["force"] as string);
+            }
+
+            if (dictionary.ContainsKey("wait-for-opening"))
+            {
+                waitForOpening = Convert.ToBoolean(dictionary["wait-for-opening"] as string);
+            }
+
+            // With "limit": 3 and a stored count of 3, the dialog is skipped; with a count of 2 it
+            // still shows.
+            if (dictionary.ContainsKey("limit"))
+            {
+                object obj6 = dictionary["limit"];
+                long num6 = (long)obj6;
+                num = (int)num6;
+
+                if (num2 >= num)
+                {
+                    return null;
+                }
+            }
+
+            if (dictionary.ContainsKey("type"))
+            {
+                s2 = dictionary["type"].ToString();
+
+                if (s2 == "SpeechBubble")
+                {
+                    dialogBase = GenericSpeechBubbleScript.CreateDialogInstance(this.SpeechBubbleLeftPrefab, s, timeout, true, clickToDismiss, true, true);
+                }
+                else if (s2 == "SpeechBubbleRight")
+                {
+                    dialogBase = GenericSpeechBubbleScript.CreateDialogInstance(this.SpeechBubbleRightPrefab, s, timeout, true, clickToDismiss, true, true);
+                }
+                else if (s2 == "Modal")
+                {
+                    dialogBase = GenericExpandingDialogScript.CreateDialogInstance(s, text, timeout, true, clickToDismiss, true);
+                }
+                else if (s2 == "Narrator")
+                {
+                    dialogBase = GenericNarratorScript.CreateDialogInstance(this.NarratorPrefab, s, timeout, true, clickToDismiss, true);
+                }
+                else if (s2 == "YesNo")
+                {
+                    dialogBase = GenericExpandingYesNoModal.CreateDialogInstance(text, s, "Yes", "No", null);
+                }
+                else
+                {
+                    // Any other type is matched against the Position name of a scene Dialog. If
+                    // several match, the last one wins.
+                    Dialog[] dialogs = this.Dialogs;
+
+                    foreach (Dialog dialog in dialogs)
+                    {
+                        if (dialog.Position.ToString() == s2)
+                        {
+                            dialog.SetMessage(s);
+                            dialogBase = dialog;
+                        }
+                    }
+                }
+            }
+
+            // An unknown or missing type falls back to a plain modal.
+            if (dialogBase == null)
+            {
+                dialogBase = GenericExpandingDialogScript.CreateDialogInstance(s, text, timeout, true, clickToDismiss, true);
+                dialogBase.DialogID = ID;
+            }
+
+            dialogBase.DialogID = ID;
+            dialogBase.Prerequisite = text2;
+            dialogBase.NextID = text3;
+            dialogBase.MinShowTime = minShowTime;
+            dialogBase.FireTime = Time.time + delay;
+            dialogBase.coachmark = coachmark;
+
+            // It shows at once only when every gate passes: not waiting on an open dialog,
+            // prerequisite met, no delay, and dialogs allowed or forced. Otherwise it is queued
+            // and Update shows it later.
+            if (!waitForOpening || this.DisplayingDialogs.Count == 0)
+            {
+                // The prerequisite is met once that dialog ID has a show count, meaning it has
+                // been shown at least once.
+                if (dialogBase.Prerequisite == string.Empty || PlayerPrefs.HasKey(dialogBase.Prerequisite))
+                {
+                    if (delay == 0f)
+                    {
+                        if (this.AllowDialogs || force)
+                        {
+                            this.ShowDialog(dialogBase);
+                            return dialogBase;
+                        }
+                    }
+                }
+            }
+
+            // "force" only matters on this immediate path; queued dialogs still wait for
+            // AllowDialogs.
+            this.DialogList.Insert(0, dialogBase);
+        }
+        else
+        {
+            Debug.LogError("Key not found: " + ID);
+            return null;
+        }
+
+        return dialogBase;
+    }
+
+    /// <summary>
+    /// Appended at the back, so it runs after dialogs queued through ShowDialogForID.
+    /// </summary>
+    public void AddExternalDialog(DialogBase dialog)
+    {
+        this.DialogList.Add(dialog);
+    }
+
+    public void ShowLegacyMessage(string messageToDisplay)
+    {
+        Dialog[] dialogs = this.Dialogs;
+
+        foreach (Dialog dialog in dialogs)
+        {
+            if (dialog.Position == DialogPosition.NarratorUpperRight)
+            {
+                dialog.SetMessage(messageToDisplay);
+                dialog.ShowDialog();
+            }
+        }
+    }
+
+    public void ShowCoachMark(CoachmarkPosition position)
+    {
+        if (position == CoachmarkPosition.None)
+        {
+            return;
+        }
+
+        CoachmarkView[] coachmarks = this.Coachmarks;
+
+        foreach (CoachmarkView coachmarkView in coachmarks)
+        {
+            if (coachmarkView.Position == position)
+            {
+                coachmarkView.Show();
+            }
+        }
+    }
+
+    public void HideCoachMark(CoachmarkPosition position)
+    {
+        if (position == CoachmarkPosition.None)
+        {
+            return;
+        }
+
+        CoachmarkView[] coachmarks = this.Coachmarks;
+
+        foreach (CoachmarkView coachmarkView in coachmarks)
+        {
+            if (coachmarkView.Position == position)
+            {
+                coachmarkView.Hide();
+            }
+        }
+    }
+
+    public void HideAllDialog(bool hideCoachmarksToo = false)
+    {
+        Dialog[] dialogs = this.Dialogs;
+
+        foreach (Dialog dialog in dialogs)
+        {
+            if (dialog.Visible)
+            {
+                dialog.HideDialog();
+            }
+        }
+
+        if (hideCoachmarksToo)
+        {
+            CoachmarkView[] coachmarks = this.Coachmarks;
+
+            foreach (CoachmarkView coachmarkView in coachmarks)
+            {
+                coachmarkView.Hide();
+            }
+        }
+    }
+
+    public void HideDialog(DialogPosition position)
+    {
+        Dialog[] dialogs = this.Dialogs;
+
+        foreach (Dialog dialog in dialogs)
+        {
+            if (dialog.Position == position)
+            {
+                dialog.HideDialog();
+            }
+        }
+    }
+
+    /// <summary>
+    /// False while any scene Dialog is visible or any tracked dialog is still on screen.
+    /// </summary>
+    public bool CanShowDialog()
+    {
+        bool result = true;
+        Dialog[] dialogs = this.Dialogs;
+
+        foreach (Dialog dialog in dialogs)
+        {
+            if (dialog.Visible)
+            {
+                result = false;
+            }
+        }
+
+        if (DisplayingDialogs.Count > 0)
+        {
+            result = false;
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Subscribing before showing keeps the dismissal handler from missing the event. Each show
+    /// raises the stored count used by "limit" and "prerequisite".
+    /// </summary>
+    private void ShowDialog(DialogBase dialog)
+    {
+        dialog.DialogDismissed += OnDialogHidden;
+        dialog.ShowDialog();
+
+        if (dialog.coachmark != CoachmarkPosition.None)
+        {
+            ShowCoachMark(dialog.coachmark);
+        }
+
+        int num = PlayerPrefs.HasKey(dialog.DialogID) ? PlayerPrefs.GetInt(dialog.DialogID) : 0;
+        PlayerPrefs.SetInt(dialog.DialogID, num + 1);
+        this.DisplayingDialogs.Add(dialog);
+    }
+
+    /// <summary>
+    /// Shows at most one queued dialog per frame, and only when nothing is on screen. The copy lets
+    /// the loop remove from DialogList.
+    /// </summary>
+    private void Update()
+    {
+        if (!this.AllowDialogs)
+        {
+            return;
+        }
+
+        if (this.DialogList.Count > 0 && this.DisplayingDialogs.Count == 0)
+        {
+            foreach (DialogBase item in new List<DialogBase>(this.DialogList))
+            {
+                if (item.Prerequisite == string.Empty || PlayerPrefs.HasKey(item.Prerequisite))
+                {
+                    if (item.FireTime <= Time.time)
+                    {
+                        this.DialogList.Remove(item);
+                        this.ShowDialog(item);
+                        break;
+                    }
+                }
+            }
+        }
+
+        // Any tap hides only the scene Dialogs, not the prefab-based generic dialogs.
+        if (this.ClickToDismissDialogEnabled && Input.GetMouseButtonDown(0))
+        {
+            this.HideAllDialog();
+        }
+    }
+
+    /// <summary>
+    /// The follow-up dialog is requested before this one leaves DisplayingDialogs. A
+    /// "wait-for-opening" follow-up therefore sees a dialog still open and is queued.
+    /// </summary>
+    private void OnDialogHidden(DialogBase sender)
+    {
+        string nextID = sender.NextID;
+
+        if (nextID != string.Empty)
+        {
+            this.ShowDialogForID(nextID);
+        }
+
+        if (sender.coachmark != CoachmarkPosition.None)
+        {
+            this.HideCoachMark(sender.coachmark);
+        }
+
+        this.DisplayingDialogs.Remove(sender);
+        DialogController.OnGenericDialogHidden(sender.DialogID);
+    }
+}

@@ -1,0 +1,30 @@
+using UnityEngine;
+using System.Collections.Generic;
+using Parse;
+
+public class ParseCrashReporter : MonoBehaviour {
+	
+	public static void ProcessCrashReport () {
+		if (CrashReport.lastReport != null) {
+			var report = CrashReport.lastReport;
+
+			ParseObject crashReporter = new ParseObject("CrashReports");
+			crashReporter["text"] = report.text;
+			crashReporter["time"] = report.time;
+			crashReporter["user"] = ParseUser.CurrentUser;
+			// The save is not awaited, and the report is removed right after the save starts.
+			crashReporter.SaveAsync ();
+			
+			report.Remove ();
+
+			// Track the event in mixpanel
+			string eventString = "user_sent_crash_report";
+			Dictionary<string, object> properties = new Dictionary<string, object>() {
+				{ "time", report.time }
+			};
+			// The event carries only the crash time, not the report text.
+			Mixpanel.SendEvent(eventString, properties);
+
+		}
+	}
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// Wraps raw history records as untyped objects; the list is held by reference, not copied.
+/// </summary>
+public class TrackerHistoryEventArgs : EventArgs {
+    List<object> trackedData;
+    TrackingTypeEnum type;
+    public TrackerHistoryEventArgs(List<object> i, TrackingTypeEnum t) {
+        trackedData = i;
+        type = t;
+    }
+    public List<object> TrackedData {
+        get {
+            return trackedData;
+        }
+    }
+    public TrackingTypeEnum Type {
+        get {
+            return type;
+        }
+    }
+}
