@@ -5,7 +5,6 @@ using Facebook.MiniJSON;
 using System.Text;
 
 using UnityEngine;
-using Happy.Core;
 using Facebook;
 
 using BestHTTP;
@@ -127,7 +126,7 @@ public class FitBitApiController: BaseDataController {
 
             KeepPolling = true;
             TrackingType = type;
-            SharedMonoBehavior.StartCoroutine (PollForActivityData (updateTime));
+            GlobalDispatcher.SharedMonoBehavior.StartCoroutine (PollForActivityData (updateTime));
 
         });
 

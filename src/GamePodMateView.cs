@@ -315,8 +315,8 @@ public class GamePodMateView : MonoBehaviour
             float magicNumberScale = SA_Singleton<StepCalculator>.instance.GetFloobitScale();
 
             int currentWorld = PlayerPublicUserModel.CurrentWorld;
-            int floobitsRemainingInCurrentWorld = JourneyController.GetFloobitsRemainingToNextWorld(floobitsEarnedToday, currentWorld);
-            int floobitsInAll = JourneyController.GetFloobitsBetweenLastWorldAndNext(currentWorld);
+            int floobitsRemainingInCurrentWorld = (int)JourneyController.GetFloobitsRemainingToNextWorld(floobitsEarnedToday, currentWorld);
+            int floobitsInAll = (int)JourneyController.GetFloobitsBetweenLastWorldAndNext(currentWorld);
             float floobitsForDisplay = floobitsInAll * magicNumberScale;
             float earnedTodayForDisplay = (floobitsInAll - floobitsRemainingInCurrentWorld) * magicNumberScale;
             maxGraphValue = floobitsForDisplay;

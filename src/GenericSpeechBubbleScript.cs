@@ -54,7 +54,7 @@ public class GenericSpeechBubbleScript : DialogBase
 
         // Each show moves the bubble down 100 units for this monster model. Showing the same
         // instance twice moves it 200 units.
-        if (UserModel.CurrentUser.Monster.Model == MonsterType.Peanut)
+        if (UserModel.CurrentUser.Monster.Model == EvolutionController.MonsterModel.MINI)
         {
             RectTransform component = this.MainDialog.GetComponent<RectTransform>();
             component.anchoredPosition = new Vector2(component.anchoredPosition.x, component.anchoredPosition.y - 100f);

@@ -47,7 +47,7 @@ public static class HMNotificationServices
         UserModel.CurrentUser.NotificationsEnabled = true;
         // Enabling triggers push registration, but disabling only clears the flag and does not
         // unregister.
-        SA.Common.BasePlugin.SA_Singleton<ParsePushController>.instance.RegisterForPush();
+        SA_Singleton<ParsePushController>.instance.RegisterForPush();
     }
 
     public static void ForbidRemoteNotifications()

@@ -445,7 +445,7 @@ public class InteractionController : SA_Singleton<InteractionController>
 
     void SwipeDownAction()
     {
-        if (UserModel.CurrentUser.Monster.Model == Monster.MonsterModel.Amoeba)
+        if (UserModel.CurrentUser.Monster.Model == EvolutionController.MonsterModel.AMOEBA)
         {
             Dictionary<string, object> param = new Dictionary<string, object>();
             param.Add("type", "swipe_down");
@@ -519,7 +519,7 @@ public class InteractionController : SA_Singleton<InteractionController>
 
             // Any hitbox hit counts as a poke for analytics, including apples and parts with other
             // tags.
-            if (UserModel.CurrentUser.Monster.Model == Monster.MonsterModel.Amoeba)
+            if (UserModel.CurrentUser.Monster.Model == EvolutionController.MonsterModel.AMOEBA)
             {
                 Dictionary<string, object> param = new Dictionary<string, object>();
                 param.Add("type", "poke");

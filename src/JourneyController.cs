@@ -174,10 +174,7 @@ public static class JourneyController
                         GenericExpandingDialogScript.CreateDialogInstance(
                             "Looks like you need two keys for this gate!", 
                             "Quest", 
-                            0, 
-                            confirmButton: true, 
-                            cancelButton: true, 
-                            isQuestDialog: true
+                            0
                         ).ShowDialog();
                     }
                     else
@@ -321,7 +318,7 @@ public static class JourneyController
                 UserModel.CurrentUser.TotalSteps += stepCount;
                 break;
             case StepTarget.CurrentQuestSteps:
-                UserPublicModel userPublicModel = UserModel.CurrentUser.PublicModel;
+                PublicUserModel userPublicModel = UserModel.CurrentUser.PublicModel;
                 if (userPublicModel != null)
                 {
                     // Steps are turned into floobits by dividing by the floobit scale, which is

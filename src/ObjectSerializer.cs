@@ -18,6 +18,20 @@ public static class ObjectSerializer
 	public static readonly string SerializationFileNamePrefix = Application.persistentDataPath + Path.DirectorySeparatorChar + "hm-save-file.";
 
     /// <summary>
+    /// Serializes and saves the specified object using the BinaryFormatter
+    /// </summary>
+    /// <typeparam name="T">The generic Type</typeparam>
+    /// <param name="obj">The object to save</param>
+    /// <param name="fileName">The file name</param>
+	public static void Save<T>(T obj, string fileName) where T : SavableModel
+    {
+        using (Stream saveFileStream = File.Create(SerializationFileNamePrefix + fileName))
+        {
+            new BinaryFormatter().Serialize(saveFileStream, obj);
+        }
+    }
+
+    /// <summary>
     /// Loads and deserializes the specified objects using the BinaryFormatter
     /// </summary>
     /// <typeparam name="T">The generic Type</typeparam>

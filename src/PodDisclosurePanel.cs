@@ -49,7 +49,7 @@ public class PodDisclosurePanel : MenuVisibility
 			Message.gameObject.SetActive(true);
 			// Shown steps are Floobits × floobit scale × 0.1. For example, 500 floobits at scale 2
 			// shows 100 steps.
-			Message.text = string.Format("Contributed {0} steps", HumanReadableNumbers.ConvertFloatToHumanText(userData.Floobits * SA_Singleton<StepCalculator>.instance.GetFloobitScale() * 0.1f));
+			Message.text = string.Format("Contributed {0} steps", HumanReadableNumbers.ConvertFloatToHumanText(userData.Floobits * SA_Singleton<StepCalculator>.instance.GetFloobitScale() * 0.1f, 1));
 			Thumbnail.color = baseColor;
 			Thumbnail.gameObject.SetActive(true);
 			EditButton.gameObject.SetActive(false);
@@ -104,7 +104,7 @@ public class PodDisclosurePanel : MenuVisibility
 		    }
 		    else
 		    {
-		        GenericExpandingDialogScript.CreateDialogInstance("Monster name cannot be empty.", "Error", modal: true).ShowDialog();
+		        GenericExpandingDialogScript.CreateDialogInstance("Monster name cannot be empty.", "Error").ShowDialog();
 		    }
         });
 	}

@@ -1,5 +1,4 @@
 using System;
-using ParseCloudTasks;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Has.AlphaSims.Models;
-using Assets.MessagePopUp;
 using DG.Tweening;
 
 /// <summary>

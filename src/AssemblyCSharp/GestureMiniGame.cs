@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using Assets.MessagePopUp;
 using DG.Tweening;
 
 namespace AssemblyCSharp
@@ -203,7 +202,7 @@ namespace AssemblyCSharp
 		{
 
 			// Non-amoeba pets skip the amoeba-only levels.
-			if (UserModel.CurrentUser.Monster.Model != GestationModelType.Model.Amoeba)
+			if (UserModel.CurrentUser.Monster.Model != EvolutionController.MonsterModel.AMOEBA)
 			{
 				CurrentLevel = System.Math.Max(CurrentLevel, AmoebaLevelCutoff + 1);
 			}
@@ -299,7 +298,7 @@ namespace AssemblyCSharp
 					TargetInteraction = available[0];
 					return true;
 				}
-				else if (UserModel.CurrentUser.Monster.Model == GestationModelType.Model.Amoeba && level >= AmoebaLevelCutoff)
+				else if (UserModel.CurrentUser.Monster.Model == EvolutionController.MonsterModel.AMOEBA && level >= AmoebaLevelCutoff)
 				{
 					return false;
 				}

@@ -1,0 +1,42 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// The main scene's objects, made in code since no scene file is here: what Unity would load first.
+/// </summary>
+public static class MainScene
+{
+	/// <summary>
+	/// Starts the local stand-ins of the servers the game names and points their hosts at them.
+	/// </summary>
+	public static IDisposable StartServers()
+	{
+		Stubs.StatusServer status = new Stubs.StatusServer();
+		Stubs.HostMap.Set("status.dev.app.example", status.HostAndPort);
+		Stubs.HostMap.Set("status.app.example", status.HostAndPort);
+		return status;
+	}
+
+	public static void Build()
+	{
+		Engine.SceneLoader = LoadScene;
+
+		GameObject root = new GameObject("Main");
+		root.AddComponent<SharedMonoBehavior>();
+		root.AddComponent<ParseExtraInitialization>();
+		root.AddComponent<ParseCloudController>();
+		root.AddComponent<HMMixpanel>();
+		root.AddComponent<LocalData>();
+		root.AddComponent<HMStateMachine>();
+		root.AddComponent<IntroController>();
+		root.AddComponent<MonsterIslandController>();
+
+		// The login screen covers the game until the app is initialized.
+		new GameObject("LoginScreen").AddComponent<LoginScreenVisibility>().ShowMenu();
+	}
+
+	private static void LoadScene(string sceneName)
+	{
+		Debug.Log("Loading scene " + sceneName);
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a notification the notification services can schedule.
+/// </summary>
+public interface IHMNotification
+{
+}

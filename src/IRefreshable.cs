@@ -1,0 +1,7 @@
+/// <summary>
+/// A view that redraws itself from the current models when asked.
+/// </summary>
+public interface IRefreshable
+{
+	void Refresh();
+}
