@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The main scene's objects, made in code since no scene file is here: what Unity would load first.
 /// </summary>
-public static class MainScene
+public static partial class MainScene
 {
 	/// <summary>
 	/// Starts the local stand-ins of the servers the game names and points their hosts at them.

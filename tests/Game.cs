@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Parse;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the game in this process as the host does, on a device data folder of its own, and
+/// restarts it as a new process would: every static of the game and of the SDK stand-ins starts
+/// over, while the data folder (save files, PlayerPrefs, the Parse stand-in's store) stays.
+/// </summary>
+public static unsafe class Game
+{
+	public static readonly string DataPath = Path.Combine(Path.GetTempPath(), "hm-tests-" + Guid.NewGuid().ToString("N"));
+	public static readonly List<string> Logs = new List<string>();
+	private static Stubs.StatusServer status;
+
+	[ModuleInitializer]
+	internal static void SetDataFolder()
+	{
+		Directory.CreateDirectory(DataPath);
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+		Application.logMessageReceived += (message, stack, type) => { lock (Logs) Logs.Add(message); };
+	}
+
+	/// <summary>
+	/// A new device: no data, no Parse rows, no objects; the status server answering.
+	/// </summary>
+	public static void Fresh()
+	{
+		Engine.Reset();
+		ResetStatics();
+		ParseServer.Reset();
+		foreach (string file in Directory.GetFiles(DataPath)) File.Delete(file);
+		foreach (string dir in Directory.GetDirectories(DataPath)) Directory.Delete(dir, true);
+		Engine.Reset();
+		lock (Logs) Logs.Clear();
+		StatusOnline(true);
+	}
+
+	/// <summary>
+	/// The status server the network probe asks; down, the device looks offline.
+	/// </summary>
+	public static void StatusOnline(bool online)
+	{
+		if (status != null) status.Dispose();
+		status = online ? new Stubs.StatusServer() : null;
+		Stubs.HostMap.Set("status.dev.app.example", online ? status.HostAndPort : "127.0.0.1:1");
+	}
+
+	/// <summary>
+	/// Builds the main scene as the host does.
+	/// </summary>
+	public static void Start()
+	{
+		MainScene.Build();
+	}
+
+	/// <summary>
+	/// Quits and starts again on the same data folder.
+	/// </summary>
+	public static void Restart()
+	{
+		Engine.Quit();
+		ResetStatics();
+		Engine.Reset();
+		lock (Logs) Logs.Clear();
+		Start();
+	}
+
+	public static bool RunUntil(Func<bool> done, float gameSeconds = 60f)
+	{
+		return Engine.RunUntil(done, gameSeconds);
+	}
+
+	public static bool Logged(string text)
+	{
+		lock (Logs) return Logs.Any(l => l.Contains(text));
+	}
+
+	/// <summary>
+	/// Every static field of the game's types and of the SDK stand-ins back to its initial value,
+	/// as in a new process. The engine and the Parse stand-in reset themselves.
+	/// </summary>
+	private static void ResetStatics()
+	{
+		IEnumerable<Type> types = typeof(UserModel).Assembly.GetTypes().Concat(typeof(Mixpanel).Assembly.GetTypes()
+			.Where(t => t.Namespace == null || !(t.Namespace.StartsWith("UnityEngine") || t.Namespace == "Parse" || t.Namespace == "Stubs")));
+		foreach (Type type in types.Where(t => !t.ContainsGenericParameters))
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (!field.IsLiteral && !field.IsInitOnly)
+				{
+					field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+				}
+			}
+			// The runtime runs a type initializer once; calling its code again starts the statics over.
+			if (type.TypeInitializer != null)
+			{
+				((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())();
+			}
+		}
+	}
+}
