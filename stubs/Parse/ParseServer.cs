@@ -1,4 +1,4 @@
-// Stand-in for the Parse SDK's server (the game's Parse backend): rows per class in memory, written to "parse-server.json" under Application.persistentDataPath after each change.
+// Stand-in for the Parse SDK's server (the game's Parse backend): rows per class in memory, written to "stand-ins/parse-server.json" under Application.persistentDataPath after each change.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -232,7 +232,7 @@ namespace Parse
 		#region Store file
 		static string StoreFile
 		{
-			get { return Path.Combine(UnityEngine.Application.persistentDataPath, "parse-server.json"); }
+			get { return Path.Combine(UnityEngine.Application.persistentDataPath, "stand-ins", "parse-server.json"); }
 		}
 
 		/// <summary>Loads the store when first used or when the data folder has changed.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for PlayerPrefs: a dictionary kept in persistentDataPath/PlayerPrefs.txt, loaded once and written on every change.
+// Stand-in for PlayerPrefs: a dictionary kept in persistentDataPath/stand-ins/PlayerPrefs.txt (a device keeps it outside the data folder), loaded once and written on every change.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,7 +19,7 @@ namespace UnityEngine
 			get
 			{
 				if (data != null) return data;
-				file = Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
+				file = Path.Combine(Application.persistentDataPath, "stand-ins", "PlayerPrefs.txt");
 				data = new Dictionary<string, object>();
 				if (File.Exists(file))
 					foreach (var line in File.ReadAllLines(file))
@@ -59,6 +59,7 @@ namespace UnityEngine
 			{
 				var lines = Data.Select(kv => (kv.Value is int ? "i" : kv.Value is float ? "f" : "s") + "\t" + Uri.EscapeDataString(kv.Key)
 					+ "\t" + Uri.EscapeDataString(Convert.ToString(kv.Value, CultureInfo.InvariantCulture)));
+				Directory.CreateDirectory(Path.GetDirectoryName(file));
 				File.WriteAllLines(file + ".tmp", lines);
 				File.Move(file + ".tmp", file, true);
 			}

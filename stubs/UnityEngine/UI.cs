@@ -40,7 +40,9 @@ namespace UnityEngine.UI
 	{
 		public virtual Color color { get; set; } = Color.white;
 		public bool raycastTarget { get; set; } = true;
-		public virtual Material material { get; set; }
+		Material mat;
+		/// <summary>Its own default material until one is set.</summary>
+		public virtual Material material { get => mat ?? (mat = new Material((Shader)null)); set => mat = value; }
 		/// <summary>The last CrossFadeAlpha target (nothing fades).</summary>
 		public float CrossFadeAlphaTarget { get; private set; } = 1f;
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => CrossFadeAlphaTarget = alpha;
