@@ -18,6 +18,7 @@ public class CloudView : MonoBehaviour
     private void Start()
     {
         JourneyController.JourneyUpdated += JourneyUpdated;
+        ResetClouds();
     }
 
     private void JourneyUpdated(object sender, JourneyUpdatedEventArgs e)

@@ -24,11 +24,8 @@ public class HMAndroidNotificationService : IHMNotificationService
 		// 90.7 seconds becomes 90.
 		newNotification.delay = (int)dateDifference.TotalSeconds;
 
-		newNotification.send();
-
-		// The notification object itself is stored as the identifier, yet CancelLocalNotification
-		// casts it to int.
-		notification.NotificationIdentifier = newNotification; // use as notificationID object
+		// The plug-in's int id is kept as the identifier; CancelLocalNotification casts it back.
+		notification.NotificationIdentifier = newNotification.send();
 	}
 
 	public void CancelAllLocalNotifications()

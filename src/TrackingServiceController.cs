@@ -174,7 +174,7 @@ public class TrackingServiceController : SA_Singleton<TrackingServiceController>
 	/// <summary>
 	/// Records are { "dateTime", "value" }. A dateTime without a time of day is a daily total; the
 	/// others are counted in their hour. Fills HourlyActivity and HourlyAverages and the user's
-	/// historical (all past days) and current (past week) daily averages.
+	/// historical (all past days) and current (past week) daily averages and daily goal.
 	/// </summary>
 	void ProcessHistory(object sender, TrackerHistoryEventArgs e)
 	{
@@ -210,6 +210,8 @@ public class TrackingServiceController : SA_Singleton<TrackingServiceController>
 		{
 			UserModel.CurrentUser.HistoricalStepAverage = (float)pastDays.Average();
 			UserModel.CurrentUser.CurrentStepAverage = (float)pastDays.Take(WeekGraphDisplayCutoff).Average();
+			// The daily goal is the player's own daily average, at least StepCalculator.BaseLineSteps.
+			UserModel.CurrentUser.DailyStepGoal = Mathf.RoundToInt(Mathf.Max(UserModel.CurrentUser.HistoricalStepAverage, StepCalculator.BaseLineSteps));
 		}
 
 		todaysDate = DateTime.Today;
