@@ -63,18 +63,21 @@ static class Tracker
 	/// </summary>
 	public static IDisposable LocalHour(int hour)
 	{
+		Clock clock = new Clock { zone = Environment.GetEnvironmentVariable("TZ") };
 		int offset = ((hour - DateTime.UtcNow.Hour) % 24 + 24) % 24;
 		offset = offset > 14 ? offset - 24 : offset;
 		Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset));
 		TimeZoneInfo.ClearCachedData();
-		return new Clock();
+		return clock;
 	}
 
 	class Clock : IDisposable
 	{
+		public string zone;
+
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("TZ", null);
+			Environment.SetEnvironmentVariable("TZ", zone);
 			TimeZoneInfo.ClearCachedData();
 		}
 	}
