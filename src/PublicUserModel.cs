@@ -230,11 +230,11 @@ public sealed class PublicUserModel : BaseModel
 
 	/// <summary>
 	/// The first validation of the current user's copy without a Parse id creates its cloud record;
-	/// validation itself never fails.
+	/// validation itself never fails. While the user's own file loads there is no current user yet.
 	/// </summary>
 	public override bool Validate()
 	{
-		if (this.parseObjectId == null && this == UserModel.CurrentUser.PublicModel)
+		if (this.parseObjectId == null && UserModel.CurrentUser != null && this == UserModel.CurrentUser.PublicModel)
 			SaveToParse();
 		return true;
 	}
