@@ -135,7 +135,7 @@ public class ModelTests
 		Game.Fresh();
 		JourneyModel journey = new JourneyModel();
 		journey.KeysEarned = new List<QuestKey> { QuestKey.IceWorld, QuestKey.AlienCity1 };
-		Assert.Equal(new[] { QuestKey.AlienCity1, QuestKey.IceWorld }, journey.KeysEarned.OrderByDescending(k => k));
+		Assert.Equal(new[] { QuestKey.IceWorld, QuestKey.AlienCity1 }, journey.KeysEarned.OrderBy(k => k));
 		Assert.True(journey.HasKeysFor(World.IceWorld));
 		Assert.False(journey.HasKeysFor(World.AlienCity));
 		Assert.False(journey.HasUnlocked(World.IceWorld));
@@ -149,7 +149,7 @@ public class ModelTests
 		parse["keysEarned"] = "FruitForest,Moon,IceWorld";
 		parse["keysUsed"] = "iceworld";
 		journey.CopyFromParseObject(parse);
-		Assert.Equal(new[] { QuestKey.FruitForest, QuestKey.IceWorld }, journey.KeysEarned);
+		Assert.Equal(new[] { QuestKey.IceWorld, QuestKey.FruitForest }, journey.KeysEarned.OrderBy(k => k));
 		Assert.True(journey.HasUnlocked(World.IceWorld));
 		Assert.Contains(Mixpanel.SentEvents, e => "JourneyModel: Invalid KeysEarned".Equals(e.Value["error-type"]));
 	}
