@@ -17,7 +17,7 @@ using Xunit;
 /// </summary>
 public static unsafe class Game
 {
-	public static readonly string DataPath = Path.Combine(Path.GetTempPath(), "hm-tests-" + Guid.NewGuid().ToString("N"));
+	public static readonly string DataPath = Path.Combine(AppContext.BaseDirectory, "device-data");
 	public static readonly List<string> Logs = new List<string>();
 	private static Stubs.StatusServer status;
 

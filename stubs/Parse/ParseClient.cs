@@ -21,6 +21,14 @@ namespace Parse
 			Debug.Log("Parse stand-in initialized for " + applicationId + ": store in " + Application.persistentDataPath);
 		}
 
+		/// <summary>Blocks until every call made so far has finished.</summary>
+		internal static void WaitForCalls()
+		{
+			Task last;
+			lock (queueLock) last = queue;
+			last.ContinueWith(_ => { }).Wait();
+		}
+
 		/// <summary>
 		/// Runs work off the calling thread after the calls before it, holding the server's lock.
 		/// Faults are ParseExceptions (others are wrapped as OtherCause); onFail runs first.

@@ -46,9 +46,10 @@ namespace Parse
 			}
 		}
 
-		/// <summary>Deletes every row and the installation id, forgets the signed-in user, and puts the switches back (online, no failing logins).</summary>
+		/// <summary>Waits for the calls in flight, then deletes every row and the installation id, forgets the signed-in user, and puts the switches back (online, no failing logins).</summary>
 		public static void Reset()
 		{
+			ParseClient.WaitForCalls();
 			lock (Gate)
 			{
 				EnsureLoaded();
