@@ -33,6 +33,7 @@ public static partial class MainScene
 
 		// The login screen covers the game until the app is initialized.
 		new GameObject("LoginScreen").AddComponent<LoginScreenVisibility>().ShowMenu();
+		BuildTrackers();
 	}
 
 	private static void LoadScene(string sceneName)

@@ -58,8 +58,9 @@ public class TrackingServiceController : SA_Singleton<TrackingServiceController>
 	DateTime todaysDate;
 
 	/// <summary>
-	/// Called by the start. Listens for the player's pick; the saved service comes back a frame
-	/// later, once the start has loaded the user and the monster.
+	/// Called by the start. Listens for the player's pick; the saved service comes back once the
+	/// start has loaded the user and the device is online, since the web trackers' logins fail
+	/// (and drop their tokens) offline.
 	/// </summary>
 	public void Initialize()
 	{
@@ -69,7 +70,7 @@ public class TrackingServiceController : SA_Singleton<TrackingServiceController>
 
 	IEnumerator RestoreSavedService()
 	{
-		yield return null;
+		yield return new WaitUntil(() => NetworkMonitor.ConnectionAvailable);
 		if (PlayerPrefs.HasKey(SERVICE_KEY))
 		{
 			RegisterService(PlayerPrefs.GetString(SERVICE_KEY));
@@ -83,13 +84,15 @@ public class TrackingServiceController : SA_Singleton<TrackingServiceController>
 
 	#region Service life
 	/// <summary>
-	/// Names the registry has no connector for (e.g. "Health App") leave the current service alone.
+	/// Names the registry has no connector for (e.g. "Health App") are logged and leave the current
+	/// service alone.
 	/// </summary>
 	void RegisterService(string name)
 	{
 		BaseDataController service = DataControllerRegistry.GetTrackingService(name);
 		if (service == null)
 		{
+			Debug.LogWarning("No tracking service for " + name + " on " + Application.platform);
 			return;
 		}
 		if (TrackingService != null)

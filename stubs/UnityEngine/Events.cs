@@ -15,11 +15,11 @@ namespace UnityEngine.Events
 		public void RemoveAllListeners() => listeners.Clear();
 		protected void Add(Delegate d) => listeners.Add(d);
 		protected void Remove(Delegate d) => listeners.Remove(d);
-		/// <summary>A copy with its own listener list (for Instantiate).</summary>
-		internal UnityEventBase Copy()
+		/// <summary>A copy with its own listener list (for Instantiate): listeners on copied objects call the copies.</summary>
+		internal UnityEventBase Copy(IDictionary<Object, Object> map)
 		{
 			var c = (UnityEventBase)MemberwiseClone();
-			c.listeners = new List<Delegate>(listeners);
+			c.listeners = listeners.ConvertAll(d => d.Target is Object o && map.TryGetValue(o, out var m) ? Delegate.CreateDelegate(d.GetType(), m, d.Method) : d);
 			return c;
 		}
 	}

@@ -152,7 +152,7 @@ namespace UnityEngine
 			switch (v)
 			{
 				case Object o: return map.TryGetValue(o, out var m) ? m : o;
-				case UnityEventBase e: return e.Copy();
+				case UnityEventBase e: return e.Copy(map);
 				case Array a:
 					var arr = (Array)a.Clone();
 					if (!a.GetType().GetElementType().IsValueType)
