@@ -36,6 +36,7 @@ public static partial class MainScene
 
 		// The login screen covers the game until the app is initialized.
 		new GameObject("LoginScreen").AddComponent<LoginScreenVisibility>().ShowMenu();
+		BuildTrackers();
 	}
 
 	/// <summary>
