@@ -30,6 +30,7 @@ public static partial class MainScene
 		root.AddComponent<HMStateMachine>();
 		root.AddComponent<IntroController>();
 		root.AddComponent<MonsterIslandController>();
+		BuildMonster();
 
 		// The login screen covers the game until the app is initialized.
 		new GameObject("LoginScreen").AddComponent<LoginScreenVisibility>().ShowMenu();

@@ -117,6 +117,10 @@ public class MonsterAvatarController : MonoBehaviour {
 			}
 		}
 
+		// The behaviour states run on the new avatar's animator.
+		GetComponent<MonsterStateController>().animator = MonsterAnimator;
+		GetComponent<MonsterStateController>().StartMonsterStateMachine();
+
 		// Listeners are told only after the animator, handheld item and part map are ready.
 		if (NewMonsterSpawned != null) NewMonsterSpawned();
 	}
