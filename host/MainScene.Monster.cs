@@ -16,6 +16,7 @@ public static partial class MainScene
 		avatar.MonsterCloset = closet;
 		avatar.moodController = monster.AddComponent<MonsterMoodController>();
 		monster.AddComponent<MonsterStateController>();
+		monster.AddComponent<InteractionController>();
 		avatar.Screen = new GameObject("EvolutionScreen");
 		avatar.Screen.SetActive(false);
 	}

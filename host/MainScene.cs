@@ -31,6 +31,7 @@ public static partial class MainScene
 		root.AddComponent<IntroController>();
 		root.AddComponent<MonsterIslandController>();
 		BuildMonster();
+		BuildMiniGames();
 
 		// The login screen covers the game until the app is initialized.
 		new GameObject("LoginScreen").AddComponent<LoginScreenVisibility>().ShowMenu();

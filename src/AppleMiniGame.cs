@@ -264,6 +264,9 @@ public class AppleMiniGame : MiniGame
 
         canThrow = true;
         SA_Singleton<TouchyManager>.instance.AllowThrows = true;
+        swipeRecognizer.gestureRecognizedEvent += ThrowSwipe;
+        swipeRecognizer.touchUpdatedEvent += UpdateAppleScreenPos;
+        swipeRecognizer.enabled = true;
 
 	    var scale = (int)UserModel.CurrentUser.Monster.Model == 0 ? 1f : 1f;
 

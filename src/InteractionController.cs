@@ -45,9 +45,10 @@ public class InteractionController : SA_Singleton<InteractionController>
     const string INTERACTIONS_MAP = "InteractionsMap";
     /// <summary>
     /// While this is true, IsInteractionAllowed returns true for every interaction and the
-    /// AllowedInteractions mask has no effect. Nothing shown sets it to false.
+    /// AllowedInteractions mask has no effect. False, so the gesture game finds locked
+    /// interactions to unlock.
     /// </summary>
-    private bool AllowAllInteractions = true;
+    private bool AllowAllInteractions = false;
     private TKSwipeRecognizer GestureHandler;
     private TKTapRecognizer TapHandler;
     private MonsterAvatarController monsterAvatarController;

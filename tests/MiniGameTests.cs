@@ -1,0 +1,163 @@
+using System.Linq;
+using AssemblyCSharp;
+using UnityEngine;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+/// <summary>
+/// J21, J22: the apple throw and the gesture game, started through MiniGamesController.
+/// </summary>
+public class MiniGameTests
+{
+	static AppleMiniGame Apple => Object.FindObjectOfType<AppleMiniGame>();
+	static MiniGamesController Games => Object.FindObjectOfType<MiniGamesController>();
+	static Animator Monster => MonsterAvatarController.InstantiatedAvatar.GetComponent<Animator>();
+	static bool Shown(string text) => Object.FindObjectsOfType<FadingScoreScript>().Any(f => f.ScoreDisplay.text == text);
+
+	static void StartGame()
+	{
+		Game.Fresh();
+		Game.Start();
+		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.") && MonsterStateController.monsterStateMachine != null));
+	}
+
+	/// <summary>A swipe up on the screen; the apple it threw.</summary>
+	static GameObject Throw()
+	{
+		TouchKit.SimulateSwipe(TKSwipeDirection.Up, new Vector2(540, 300), new Vector2(560, 1100), 0.3f);
+		return Object.FindObjectsOfType<ApplePhysicsScript>().LastOrDefault(a => a.thrown)?.gameObject;
+	}
+
+	/// <summary>The physics engine's part: the apple enters the target this far from its centre.</summary>
+	static void Hit(GameObject apple, float x, float y)
+	{
+		AppleTargetCollisionScript target = Object.FindObjectOfType<AppleTargetCollisionScript>();
+		apple.transform.position = target.TargetImage.transform.position + new Vector3(x, y, 0f);
+		target.SendMessage("OnTriggerEnter", apple.GetComponent<Collider>());
+	}
+
+	[Fact]
+	public void AnAppleGameRoundThrowsScoresMissesAndEnds()
+	{
+		StartGame();
+		bool? evolution = null, lifeEventRan = false;
+		GlobalDispatcher.monster.to.AllowEvolution += allowed => evolution = allowed;
+		UIEvents.instance.OnLaunchAppleMiniGame();
+		Assert.True(Apple.GameStartDialog.IsVisible());
+		Games.StartMiniGame(Apple);
+		Assert.Equal(MiniGame.GameState.Playing, Apple.CurrentState);
+		Assert.False(evolution);
+		Game.RunUntil(() => false, 2f);
+		LifeEventManager.QueueLifeEvent(() => lifeEventRan = true, 1f, "test");
+
+		GameObject missed = Throw();
+		Assert.NotEqual(Vector3.zero, missed.GetComponent<Rigidbody>().velocity);
+		Object.FindObjectOfType<AppleMissDetectorScript>().SendMessage("OnTriggerEnter", missed.GetComponent<Collider>());
+		Assert.True(Shown("MISS!"));
+
+		Hit(Throw(), 0f, 0.1f);
+		Assert.True(Shown("50 POINTS"));
+		Assert.True(Monster.GetBool("EatApple"));
+		Assert.Equal("YOU WON!", Apple.GameWinMessage.text);
+		Game.RunUntil(() => false, 2f);
+		Assert.False(lifeEventRan);
+
+		// The quit dialog's button.
+		Apple.EndGame(false);
+		Assert.True(evolution);
+		Assert.True(Game.RunUntil(() => lifeEventRan == true, 1f));
+	}
+
+	[Theory]
+	[InlineData(0f, 0.2f, 50, "EatApple")]
+	[InlineData(0f, 0.6f, 20, "AppleUp")]
+	[InlineData(0f, 1.5f, 60, "AppleUp")]
+	[InlineData(0.5f, 0.5f, 5, "AppleLeft")]
+	[InlineData(0.6f, 0f, 10, "AppleLeft")]
+	[InlineData(-1.5f, 0f, 15, "AppleRight")]
+	[InlineData(0.8f, -1.5f, 30, "AppleDown")]
+	[InlineData(0f, -1.5f, 5, "AppleDown")]
+	public void AHitScoresByItsRingAndAngle(float x, float y, int points, string trigger)
+	{
+		StartGame();
+		Games.StartMiniGame(Apple);
+		Game.RunUntil(() => false, 2f);
+		Hit(Throw(), x, y);
+		Assert.True(Shown(points + " POINTS"));
+		Assert.StartsWith(points + " with 1", Apple.ScoreDisplay.text);
+		Assert.True(Monster.GetBool(trigger));
+	}
+
+	[Theory]
+	[InlineData(0, "Get at least 50 points in as few throws as possible", false)]
+	[InlineData(2, "Get exactly 60 points in as few throws as possible", true)]
+	[InlineData(7, "Get exactly 60 points in as few throws as possible", true)]
+	public void TheAppleGameReadsItsLevelFromTheLevelData(int level, string goal, bool precision)
+	{
+		Game.Fresh();
+		PlayerPrefs.SetInt("AppleGameSavedLevel", level);
+		Game.Start();
+		Assert.True(Game.RunUntil(() => Apple != null && Apple.LaunchDialog.text != ""));
+		Assert.Equal(goal, Apple.LaunchDialog.text);
+		Assert.Equal(precision, Apple.PrecisionMode.activeSelf);
+	}
+
+	[Fact]
+	public void EveryThirdWinLevelsUpAndTheLevelAndPlaysAreKept()
+	{
+		StartGame();
+		Games.StartMiniGame(Apple);
+		for (int win = 0; win < 3; win++)
+		{
+			Assert.True(Game.RunUntil(() => Apple.CurrentState == MiniGame.GameState.Playing, 6f));
+			Game.RunUntil(() => false, 0.5f);
+			Hit(Throw(), 0f, 0.1f);
+			Assert.Equal(MiniGame.GameState.Resetting, Apple.CurrentState);
+		}
+		Assert.True(Game.RunUntil(() => PlayerPrefs.GetInt("AppleGameSavedLevel") == 1, 3f));
+		Apple.EndGame(true);
+		Assert.Equal(1, PlayerPrefs.GetInt("AppleGameSavedPlays"));
+
+		Game.Restart();
+		Assert.True(Game.RunUntil(() => Apple != null && Apple.LaunchDialog.text != ""));
+		Assert.Equal((1, 1), (Apple.CurrentLevel, Apple.TimesPlayed));
+		Assert.Equal("Get at least 100 points in as few throws as possible", Apple.LaunchDialog.text);
+	}
+
+	[Fact]
+	public void ADisabledGameDoesNotStart()
+	{
+		StartGame();
+		Apple.GameEnabled = false;
+		UIEvents.instance.OnLaunchAppleMiniGame();
+		Games.StartMiniGame(Apple);
+		Assert.False(Apple.GameStartDialog.IsVisible());
+		Assert.Equal(MiniGame.GameState.NotPlaying, Apple.CurrentState);
+	}
+
+	[Fact]
+	public void TheGestureGameLetsAFailedPlayerRetryAndUnlocksTheTrickForGood()
+	{
+		StartGame();
+		UserModel.CurrentUser.TutorialCheckpoint = 4;
+		Game.Restart();
+		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.")));
+		GestureMiniGame gesture = Object.FindObjectOfType<GestureMiniGame>();
+		// The tutorial's end offers the new trick; the player takes it.
+		UIEvents.instance.OnTutorialFinished();
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.PreGame, 15f));
+		gesture.StartButton.onClick.Invoke();
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 5f));
+		Assert.True(Game.RunUntil(() => gesture.Header.text == "TRY AGAIN!", 12f));
+
+		gesture.OkButton.onClick.Invoke();
+		Games.StartMiniGame(gesture);
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 5f));
+		TouchKit.SimulateTap(new Vector2(540, 960));
+		Assert.True(Game.RunUntil(() => gesture.Header.text == "YOU DID IT!", 4f));
+		Assert.NotEqual(0, PlayerPrefs.GetInt("InteractionsMap") & (int)InteractionController.Interaction.Tap);
+	}
+}
