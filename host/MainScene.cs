@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -30,9 +31,18 @@ public static partial class MainScene
 		root.AddComponent<HMStateMachine>();
 		root.AddComponent<IntroController>();
 		root.AddComponent<MonsterIslandController>();
+		BuildDialogs();
 
 		// The login screen covers the game until the app is initialized.
 		new GameObject("LoginScreen").AddComponent<LoginScreenVisibility>().ShowMenu();
+	}
+
+	/// <summary>
+	/// Sets a private [SerializeField] field, as the scene's inspector would.
+	/// </summary>
+	static void SetField(object target, string name, object value)
+	{
+		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 	}
 
 	private static void LoadScene(string sceneName)
