@@ -81,7 +81,9 @@ public static partial class MainScene
 		gesture.RSG.TotalDuration = gesture.RSG.DoneTime = 3f;
 		gesture.StartButton.onClick.AddListener(() => controller.StartMiniGame(gesture));
 		gesture.StartButton.onClick.AddListener(gesture.HidePanel);
+		// The game's object is off between plays: StartGame turns it on, which listens again.
 		gesture.OkButton.onClick.AddListener(gesture.HidePanel);
+		gesture.OkButton.onClick.AddListener(() => gesture.gameObject.SetActive(false));
 		gesture.gameObject.SetActive(true);
 	}
 }

@@ -142,20 +142,21 @@ public class MiniGameTests
 	public void TheGestureGameLetsAFailedPlayerRetryAndUnlocksTheTrickForGood()
 	{
 		StartGame();
-		UserModel.CurrentUser.TutorialCheckpoint = 4;
-		Game.Restart();
-		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.")));
 		GestureMiniGame gesture = Object.FindObjectOfType<GestureMiniGame>();
-		// The tutorial's end offers the new trick; the player takes it.
+		// The tutorial's end (TutorialMap) and the island's unlock; it offers the new trick.
 		UIEvents.instance.OnTutorialFinished();
+		GlobalDispatcher.monster.to.enableInteraction();
+		GlobalDispatcher.ui.intro.onTutorialFinished();
 		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.PreGame, 15f));
 		gesture.StartButton.onClick.Invoke();
-		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 5f));
+		Assert.Equal(1, PlayerPrefs.GetInt("gesture001"));
+		// The countdown starts once the intro dialog has gone (its timeout).
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 10f));
 		Assert.True(Game.RunUntil(() => gesture.Header.text == "TRY AGAIN!", 12f));
 
 		gesture.OkButton.onClick.Invoke();
 		Games.StartMiniGame(gesture);
-		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 5f));
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 10f));
 		TouchKit.SimulateTap(new Vector2(540, 960));
 		Assert.True(Game.RunUntil(() => gesture.Header.text == "YOU DID IT!", 4f));
 		Assert.NotEqual(0, PlayerPrefs.GetInt("InteractionsMap") & (int)InteractionController.Interaction.Tap);

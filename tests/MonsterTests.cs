@@ -107,7 +107,7 @@ public class MonsterTests
 	}
 
 	[Fact]
-	public void EvolutionTakesTheInterfaceAwayAndGivesItBack()
+	public void EvolutionTakesTheInterfaceAwaySwapsTheAvatarAndShowsTheMoodTutorial()
 	{
 		StartWithMonster();
 		int uiOff = 0, uiOn = 0;
@@ -130,6 +130,7 @@ public class MonsterTests
 
 		Assert.True(Game.RunUntil(() => MonsterAvatarController.InstantiatedAvatar.name.StartsWith("mini"), 8f));
 		Assert.Same(Anim, Avatar.moodController.animator);
+		Assert.True(Game.RunUntil(() => PlayerPrefs.GetInt("moodtutorial00") == 1 && PlayerPrefs.GetInt("moodtutorial01") == 1, 10f));
 	}
 
 	[Fact]
