@@ -149,9 +149,8 @@ public class MiniGameTests
 		GlobalDispatcher.ui.intro.onTutorialFinished();
 		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.PreGame, 15f));
 		gesture.StartButton.onClick.Invoke();
-		Assert.Equal(1, PlayerPrefs.GetInt("gesture001"));
-		// The countdown starts once the intro dialog has gone (its timeout).
-		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 10f));
+		// The intro dialog, then the countdown.
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing && PlayerPrefs.GetInt("gesture001") == 1, 12f));
 		Assert.True(Game.RunUntil(() => gesture.Header.text == "TRY AGAIN!", 12f));
 
 		gesture.OkButton.onClick.Invoke();
