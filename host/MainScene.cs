@@ -29,9 +29,11 @@ public static partial class MainScene
 		root.AddComponent<HMMixpanel>();
 		root.AddComponent<LocalData>();
 		root.AddComponent<HMStateMachine>();
-		root.AddComponent<IntroController>();
+		// Listening for the tutorial's end before IntroController reports it for a returning player.
 		root.AddComponent<MonsterIslandController>();
+		root.AddComponent<IntroController>();
 		BuildDialogs();
+		BuildRewards();
 
 		// The login screen covers the game until the app is initialized.
 		new GameObject("LoginScreen").AddComponent<LoginScreenVisibility>().ShowMenu();

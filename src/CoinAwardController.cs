@@ -36,6 +36,7 @@ public class CoinAwardController : MonoBehaviour
 		GlobalDispatcher.ui.bubbleSystem.showAppleAward += onShowAppleAward;
 		GlobalDispatcher.ui.bubbleSystem.doMonsterReward += doMonsterReward;
 		GlobalDispatcher.ui.bubbleSystem.showCoinCounter += onShowCoinCounter;
+		GlobalDispatcher.ui.bubbleSystem.showCoinAward += onShowCoinAward;
 
 		UserModel.CurrentUser.PropertyChanged += updateCoinValue;
 		previousCheckedTime = Time.time;
@@ -110,6 +111,9 @@ public class CoinAwardController : MonoBehaviour
 		
 		// Add throws if the same coin object is mapped twice.
 		coinObjectToValueMap.Add(bigCoin,value);
+		HOTween.To(bigCoin.transform, coinTimeToTween,
+		           new TweenParms().Prop("position", tweenEndTarget.position)
+		           .OnComplete(killEffect, new object[]{bigCoin, new GameObject[0]}));
 	}
 	
 	IEnumerator DoCoinRewardMagic(int value, GameObject coin)
@@ -187,6 +191,7 @@ public class CoinAwardController : MonoBehaviour
 		// number with thousands separators.
 		int currentTotalCoinValue = int.Parse(TotalCoinsLabel.text, NumberStyles.AllowThousands) + 1;
 		TotalCoinsLabel.text = currentTotalCoinValue.ToString("###,###,###");
+		UserModel.CurrentUser.CoinCount++;
 		
 		SoundManager.Get().playSfx("Coin");
 	}

@@ -17,16 +17,19 @@ public static class InputManager
 	/// </summary>
 	public static List<InputReciever> pokeDownPosList = new List<InputReciever>();
 
-	static InputManager()
-	{
-		GlobalDispatcher.SharedMonoBehavior.Update += DispatchPokes;
-	}
+	static bool listening;
 
 	/// <summary>
-	/// Adds the receiver after those of the same or higher priority.
+	/// Adds the receiver after those of the same or higher priority; the first one starts the
+	/// dispatch on the shared update.
 	/// </summary>
 	public static void listenToPoke(List<InputReciever> list, InputReciever receiver)
 	{
+		if (!listening)
+		{
+			listening = true;
+			GlobalDispatcher.SharedMonoBehavior.Update += DispatchPokes;
+		}
 		int index = list.FindIndex(r => r.priority < receiver.priority);
 		list.Insert(index < 0 ? list.Count : index, receiver);
 	}

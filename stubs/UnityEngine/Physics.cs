@@ -1,5 +1,6 @@
-// Stand-in for physics: nothing simulates and a raycast hits nothing; bodies and colliders hold their values, bounds come from the transform.
+// Stand-in for physics: nothing simulates and a raycast hits the colliders' bounds; bodies and colliders hold their values, bounds come from the transform.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -7,10 +8,39 @@ namespace UnityEngine
 	{
 		public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 		public const int DefaultRaycastLayers = -5;
+		/// <summary>The nearest enabled collider of an active scene object on the mask's layers whose bounds the ray enters within maxDistance.</summary>
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
 			hitInfo = default;
-			return false;
+			foreach (var g in Engine.objects.ToArray())
+			{
+				if (g.destroyed || !g.activeInHierarchy || (layerMask & (1 << g.layer)) == 0) continue;
+				foreach (var c in g.components.OfType<Collider>())
+				{
+					float d = Enter(ray, c.bounds);
+					if (c.enabled && d <= maxDistance && (hitInfo.collider == null || d < hitInfo.distance))
+						hitInfo = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d) };
+				}
+			}
+			return hitInfo.collider != null;
+		}
+
+		/// <summary>Distance along the ray to where it enters the box (0 from inside); infinity when it misses.</summary>
+		static float Enter(Ray ray, Bounds b)
+		{
+			float near = 0f, far = float.PositiveInfinity;
+			Vector3 ro = ray.origin, rd = ray.direction, bmin = b.min, bmax = b.max;
+			float[] os = { ro.x, ro.y, ro.z }, ds = { rd.x, rd.y, rd.z }, mins = { bmin.x, bmin.y, bmin.z }, maxs = { bmax.x, bmax.y, bmax.z };
+			for (int i = 0; i < 3; i++)
+			{
+				float o = os[i], d = ds[i], min = mins[i], max = maxs[i];
+				if (Math.Abs(d) < 1e-9f) { if (o < min || o > max) return float.PositiveInfinity; continue; }
+				float t1 = (min - o) / d, t2 = (max - o) / d;
+				near = Math.Max(near, Math.Min(t1, t2));
+				far = Math.Min(far, Math.Max(t1, t2));
+				if (near > far) return float.PositiveInfinity;
+			}
+			return near;
 		}
 	}
 

@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.Linq;
+using Parse;
+using UnityEngine;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+/// <summary>
+/// J23, J24, J25: reward bubbles and coins; dialogs from the dialog file and their queue; push messages.
+/// </summary>
+public class DialogTests
+{
+	/// <summary>
+	/// A player past the tutorial, started again and logged in.
+	/// </summary>
+	static void ReturningPlayer()
+	{
+		Game.Fresh();
+		Game.Start();
+		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.")));
+		Game.RunUntil(() => false, 5);
+		UserModel.CurrentUser.TutorialCheckpoint = 4;
+		Game.Restart();
+		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.")));
+	}
+
+	[Fact]
+	public void AwardedCoinsComeAsBubblesAndPoppedOnesReachTheUserAndTheCounter()
+	{
+		ReturningPlayer();
+		int enabled = 0;
+		GlobalDispatcher.monster.to.enableInteraction += () => enabled++;
+		GlobalDispatcher.ui.bubbleSystem.doMonsterReward("Well walked!", 100, 0);
+		BubbleParticle[] shown = null;
+		Assert.True(Game.RunUntil(() => (shown = Object.FindObjectsOfType<BubbleParticle>().Where(b => b.transform.Find("hm_bubbble_mesh").gameObject.activeSelf).ToArray()).Length > 0, 5));
+		BubbleParticle tapped = shown.First(b => b.coins > 0);
+		Assert.Equal(100, Object.FindObjectsOfType<BubbleParticle>().Sum(b => b.coins));
+
+		// It floats into the view area (the physics' part), then a finger pokes it.
+		tapped.SendMessage("OnTriggerEnter", GameObject.Find("BubbleViewArea").GetComponent<Collider>());
+		Input.mousePosition = Camera.main.WorldToScreenPoint(tapped.transform.position);
+		Input.SimulateMouseButtonDown(0);
+		Engine.Frame();
+		Assert.False(tapped.transform.Find("hm_bubbble_mesh").gameObject.activeSelf);
+
+		Assert.True(Game.RunUntil(() => UserModel.CurrentUser.CoinCount == 100 && enabled > 0, 30));
+		Assert.Equal("100", GameObject.Find("TotalCoinsLabel").GetComponent<UnityEngine.UI.Text>().text);
+	}
+
+	[Fact]
+	public void StreakDialogShowsTheNameCountsQueuesAndStopsAtItsLimit()
+	{
+		ReturningPlayer();
+		PlayerPrefs.SetInt("streak001", 1);
+		float start = Time.time;
+		var first = (GenericSpeechBubbleScript)DialogController.instance.ShowDialogForID("streak001");
+		var second = (GenericSpeechBubbleScript)DialogController.instance.ShowDialogForID("streak001");
+		Assert.Equal("Alf loves your walking streak!", first.DisplayText.text);
+		Assert.True(first.gameObject.activeSelf);
+		Assert.False(second.gameObject.activeSelf);
+		Assert.Equal(2, PlayerPrefs.GetInt("streak001"));
+
+		Assert.True(Game.RunUntil(() => second.gameObject.activeSelf, 6));
+		Assert.True(Time.time - start >= 5f);
+		Assert.Equal(3, PlayerPrefs.GetInt("streak001"));
+		Assert.Null(DialogController.instance.ShowDialogForID("streak001"));
+	}
+
+	[Fact]
+	public void QueuedDialogsShowNewestRequestFirstAndPushedOnesLast()
+	{
+		ReturningPlayer();
+		DialogController dialogs = DialogController.instance;
+		List<string> shown = new List<string>();
+		dialogs.ShowDialogForID("tutorialFinish00");
+		DialogController.GenericDialogHidden += id => shown.Add(id);
+		var pushed = GenericSpeechBubbleScript.CreateDialogInstance(dialogs.SpeechBubbleLeftPrefab, "pushed", 1f);
+		pushed.DialogID = "pushed";
+		dialogs.AddExternalDialog(pushed);
+		dialogs.ShowDialogForID("streak001");
+		dialogs.ShowDialogForID("moodtutorial01");
+		Assert.True(Game.RunUntil(() => shown.Count == 4, 30));
+		Assert.Equal(new[] { "tutorialFinish00", "moodtutorial01", "streak001", "pushed" }, shown);
+	}
+
+	[Fact]
+	public void PushMessageShowsAsASpeechBubbleForTenSeconds()
+	{
+		ReturningPlayer();
+		HMNotificationServices.AllowRemoteNotifications();
+		ParsePush.SimulateReceived(new Dictionary<string, object> { { "message", "Your team walked 10,000 steps!" } });
+		GenericSpeechBubbleScript bubble = null;
+		Assert.True(Game.RunUntil(() => (bubble = Object.FindObjectsOfType<GenericSpeechBubbleScript>().FirstOrDefault(b => b.gameObject.activeSelf)) != null, 1));
+		Assert.Equal("Your team walked 10,000 steps!", bubble.DisplayText.text);
+		float shownAt = Time.time;
+		Assert.True(Game.RunUntil(() => bubble == null, 12));
+		Assert.InRange(Time.time - shownAt, 10f, 10.5f);
+	}
+
+	[Theory]
+	[InlineData("", 2f)]
+	[InlineData("Fourteen chars", 2f)]
+	[InlineData("Fifteen chars!!", 3f)]
+	[InlineData("A message of forty-four characters, exactly.", 4f)]
+	public void BubbleMessageStaysTwoSecondsAndOneMorePerFifteenCharacters(string message, float seconds)
+	{
+		Assert.Equal(seconds, new BubbleMessageObject(message).displayTime);
+		Assert.Equal(9f, new BubbleMessageObject(message, false, true, 1f, 1f, 9f, 0.5f).displayTime);
+	}
+}
