@@ -34,6 +34,8 @@ public static partial class MainScene
 		root.AddComponent<IntroController>();
 		BuildDialogs();
 		BuildRewards();
+		BuildMonster();
+		BuildMiniGames();
 
 		// The login screen covers the game until the app is initialized.
 		new GameObject("LoginScreen").AddComponent<LoginScreenVisibility>().ShowMenu();
