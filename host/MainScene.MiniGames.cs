@@ -14,10 +14,6 @@ public static partial class MainScene
 		T Part<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }
 		GameObject Hidden(string name) { GameObject g = new GameObject(name); g.SetActive(false); return g; }
 
-		if (Camera.main == null)
-		{
-			Part<Camera>("Main Camera").tag = "MainCamera";
-		}
 		MiniGamesController controller = Part<MiniGamesController>("MiniGames");
 		new GameObject("Apple Spawn Point");
 		GameObject fading = Resources.Load<GameObject>("AppleGame/FadingScore");

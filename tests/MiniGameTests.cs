@@ -62,7 +62,10 @@ public class MiniGameTests
 		Assert.True(Shown("50 POINTS"));
 		Assert.True(Monster.GetBool("EatApple"));
 		Assert.Equal("YOU WON!", Apple.GameWinMessage.text);
+		// The win's reward: apples dropped to pick up.
+		Assert.NotEmpty(Object.FindObjectsOfType<ApplePickupScript>());
 		Game.RunUntil(() => false, 2f);
+		Assert.True(missed == null);
 		Assert.False(lifeEventRan);
 
 		// The quit dialog's button.
