@@ -33,6 +33,5 @@ public static partial class MainScene
 		coins.bigCoinSprite = Resources.Load<GameObject>("BigCoin");
 		coins.tweenEndTarget = (RectTransform)counter.transform;
 
-		new GameObject("PodSummaryAndMapPanel").AddComponent<MapController>();
 	}
 }

@@ -31,7 +31,8 @@ public class ModelTests
 		Game.Fresh();
 		Game.Start();
 		Assert.True(Game.RunUntil(() => LoginController.LoggedInToParse && User.Monster.ParseObjectId != null
-			&& User.Monster.Journey.ParseObjectId != null && User.ParseObjectId != null));
+			&& User.Monster.Journey.ParseObjectId != null && User.ParseObjectId != null
+			&& Row("_User", User.ParseObjectId).ContainsKey("currentMonster")));
 	}
 
 	[Fact]

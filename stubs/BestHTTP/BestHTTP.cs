@@ -43,6 +43,7 @@ namespace BestHTTP
 		public HTTPRequest Send()
 		{
 			MainThreadQueue.Ensure();
+			Engine.BeginWork();
 			Task.Run(async () =>
 			{
 				HTTPResponse response = null;
@@ -55,6 +56,7 @@ namespace BestHTTP
 					MainThreadQueue.Post(() => Debug.LogWarning("BestHTTP: " + method + " " + uri + " failed: " + e.Message));
 				}
 				MainThreadQueue.Post(() => callback?.Invoke(this, response));
+				Engine.EndWork();
 			});
 			return this;
 		}

@@ -37,6 +37,7 @@ namespace Parse
 		{
 			lock (queueLock)
 			{
+				Engine.BeginWork();
 				Task<T> task = queue.ContinueWith(_ => {
 					try
 					{
@@ -48,6 +49,10 @@ namespace Parse
 						if (onFail != null) onFail();
 						if (e is ParseException) throw;
 						throw new ParseException(ParseException.ErrorCode.OtherCause, e.Message, e);
+					}
+					finally
+					{
+						Engine.EndWork();
 					}
 				}, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
 				queue = task;

@@ -65,8 +65,17 @@ namespace UnityEngine
 			frame++;
 			now += TimeStep;
 			phase = Phase.Idle;
+			SpinWait.SpinUntil(() => Volatile.Read(ref pendingWork) <= 0, 10000);
 			Thread.Sleep(1);
 		}
+		static int pendingWork;
+		/// <summary>
+		/// The stand-ins' background work (Parse calls, HTTP requests) is counted here: a frame ends only
+		/// once none is in flight (at most 10 s of real time), so game time never runs ahead of it.
+		/// </summary>
+		internal static void BeginWork() { Interlocked.Increment(ref pendingWork); }
+		internal static void EndWork() { Interlocked.Decrement(ref pendingWork); }
+
 		static (Object obj, double at)[] Due() => destroyQueue.Where(d => d.at <= now + 1e-6).ToArray();
 
 		public static void RunFrames(int frames) { for (int i = 0; i < frames; i++) Frame(); }

@@ -37,6 +37,7 @@ namespace UnityEngine
 		WWW(string url, byte[] postData, Dictionary<string, string> headers, Action<byte[]> onDone)
 		{
 			this.url = url;
+			Engine.BeginWork();
 			task = Task.Run(() => Send(postData, headers, onDone));
 		}
 
@@ -62,6 +63,7 @@ namespace UnityEngine
 				else onDone?.Invoke(body);
 			}
 			catch (Exception e) { error = e.InnerException?.Message ?? e.Message; }
+			finally { Engine.EndWork(); }
 		}
 
 		/// <summary>Downloads like WWW(url) and keeps the bytes under Caching's folder by url and version.</summary>
