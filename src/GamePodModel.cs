@@ -343,6 +343,7 @@ public sealed class GamePodModel : BaseModel
 	{
 		parseObject.ObjectId = this.ParseObjectId;
 		parseObject["podName"] = this.PodName;
+		parseObject["active"] = this.Active;
 
 		// Owner must be set. A pod built with createAsOwner false and never filled throws here.
 		if (Owner.ParseObjectId != null)

@@ -74,6 +74,32 @@ public static unsafe class Game
 		Start();
 	}
 
+	/// <summary>
+	/// Quits and starts again as another device on the same Parse server: this device's files (all
+	/// but the Parse stand-in's store) are put aside as device `from`, and those of device `to` come
+	/// back (none yet: a new device).
+	/// </summary>
+	public static void SwitchDevice(string from, string to)
+	{
+		Engine.Quit();
+		string devices = Path.Combine(DataPath, "devices");
+		string aside = Path.Combine(devices, from), back = Path.Combine(devices, to);
+		Directory.CreateDirectory(aside);
+		foreach (string path in Directory.GetFileSystemEntries(DataPath).Where(p => p != devices && !p.EndsWith("parse-server.json")))
+		{
+			Directory.Move(path, Path.Combine(aside, Path.GetFileName(path)));
+		}
+		if (Directory.Exists(back))
+		{
+			foreach (string path in Directory.GetFileSystemEntries(back)) Directory.Move(path, Path.Combine(DataPath, Path.GetFileName(path)));
+		}
+		ResetStatics();
+		ParseUser.LogOut();
+		Engine.Reset();
+		lock (Logs) Logs.Clear();
+		Start();
+	}
+
 	public static bool RunUntil(Func<bool> done, float gameSeconds = 60f)
 	{
 		return Engine.RunUntil(done, gameSeconds);

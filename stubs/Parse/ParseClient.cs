@@ -14,9 +14,10 @@ namespace Parse
 		/// <summary>Stand-in switch: while true the device is offline and every call faults with ConnectionFailed.</summary>
 		public static volatile bool Offline;
 
-		/// <summary>Starts the client: (re)loads the server's store from the data folder.</summary>
+		/// <summary>Starts the client (nothing seen from the server yet): (re)loads the server's store from the data folder.</summary>
 		public static void Initialize(string applicationId, string dotnetKey)
 		{
+			ParseObject.ForgetKnown();
 			lock (ParseServer.Gate) ParseServer.Load();
 			Debug.Log("Parse stand-in initialized for " + applicationId + ": store in " + Application.persistentDataPath);
 		}

@@ -51,6 +51,8 @@ namespace Parse
 		static readonly object SetOp = new object();
 		static readonly ConcurrentDictionary<string, Type> subclasses = new ConcurrentDictionary<string, Type>();
 		static readonly ConcurrentDictionary<string, string> fieldNames = new ConcurrentDictionary<string, string>();
+		/// <summary>The fields this client last had from the server per "class/objectId" (results, saves), as its object cache.</summary>
+		static readonly ConcurrentDictionary<string, Dictionary<string, object>> known = new ConcurrentDictionary<string, Dictionary<string, object>>();
 
 		readonly Dictionary<string, object> data = new Dictionary<string, object>();
 		Dictionary<string, object> ops = new Dictionary<string, object>();
@@ -72,7 +74,7 @@ namespace Parse
 		public string ObjectId { get; set; }
 		public DateTime? CreatedAt { get; private set; }
 		public DateTime? UpdatedAt { get; private set; }
-		/// <summary>False for objects made by CreateWithoutData (pointers) until their data comes from the server.</summary>
+		/// <summary>False for pointers (CreateWithoutData of an object this client has not seen) until their data comes from the server.</summary>
 		public bool IsDataAvailable { get; private set; }
 
 		#region Fields
@@ -165,12 +167,34 @@ namespace Parse
 
 		public static T CreateWithoutData<T>(string objectId) where T : ParseObject
 		{
-			return (T)WithoutData(NameOf(typeof(T), true), objectId, typeof(T));
+			return (T)Known(WithoutData(NameOf(typeof(T), true), objectId, typeof(T)));
 		}
 
 		public static ParseObject CreateWithoutData(string className, string objectId)
 		{
-			return WithoutData(className, objectId, null);
+			return Known(WithoutData(className, objectId, null));
+		}
+
+		/// <summary>o with the fields the client last had from the server for it, when it has seen it.</summary>
+		static ParseObject Known(ParseObject o)
+		{
+			Dictionary<string, object> fields;
+			if (o.ObjectId == null || !known.TryGetValue(o.className + "/" + o.ObjectId, out fields)) return o;
+			lock (o.data) foreach (KeyValuePair<string, object> kv in fields) o.data[kv.Key] = kv.Value;
+			o.IsDataAvailable = true;
+			return o;
+		}
+
+		/// <summary>Keeps o's fields as the client's last copy of the server's (under o's lock).</summary>
+		static void Remember(ParseObject o)
+		{
+			if (o.ObjectId != null) known[o.className + "/" + o.ObjectId] = new Dictionary<string, object>(o.data);
+		}
+
+		/// <summary>A new client process: nothing seen yet.</summary>
+		internal static void ForgetKnown()
+		{
+			known.Clear();
 		}
 
 		/// <summary>Objects of T's [ParseClassName] class coming from the server are then made as T.</summary>
@@ -234,6 +258,7 @@ namespace Parse
 					}
 				}
 				IsDataAvailable = true;
+				Remember(this);
 			}
 		}
 		#endregion
@@ -326,6 +351,7 @@ namespace Parse
 				foreach (KeyValuePair<string, object> kv in saved)
 					if (kv.Value != SetOp && !ops.ContainsKey(kv.Key)) data[kv.Key] = Decode(row[kv.Key], false);
 				if (className == "_User" && !ops.ContainsKey("password")) data.Remove("password");
+				Remember(this);
 			}
 		}
 

@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Facebook.Unity;
+using Parse;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+/// <summary>
+/// J16, J3: the team (game pod) made at sign-in, invites through Branch links, joining, the owner's
+/// writes, and the Facebook sign-in.
+/// </summary>
+public class PodTests
+{
+	/// <summary>
+	/// A dialog prefab for the scene's DialogController: T with a child for each of its UI fields,
+	/// kept under an inactive object as an asset is.
+	/// </summary>
+	public static GameObject DialogPrefab<T>() where T : DialogBase
+	{
+		GameObject assets = new GameObject("Assets");
+		assets.SetActive(false);
+		GameObject prefab = new GameObject(typeof(T).Name);
+		prefab.transform.SetParent(assets.transform);
+		T dialog = prefab.AddComponent<T>();
+		foreach (FieldInfo field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
+		{
+			GameObject child = new GameObject(field.Name);
+			child.transform.SetParent(prefab.transform);
+			field.SetValue(dialog, child.AddComponent(field.FieldType));
+		}
+		return prefab;
+	}
+
+	/// <summary>
+	/// The main screen's pod summary as a scene holds it: the team name and four mate slots.
+	/// </summary>
+	static PodSummaryView Summary()
+	{
+		GameObject panel = new GameObject("PodSummary");
+		for (int i = 0; i < GamePodController.MaxPodSize; i++)
+		{
+			GameObject slot = new GameObject("Mate" + i);
+			slot.transform.SetParent(panel.transform);
+			typeof(GamePodMateView).GetField("PlayerNameTextField", BindingFlags.NonPublic | BindingFlags.Instance)
+				.SetValue(slot.AddComponent<GamePodMateView>(), slot.AddComponent<Text>());
+		}
+		PodSummaryView summary = panel.AddComponent<PodSummaryView>();
+		summary.TeamNameTextField = panel.AddComponent<Text>();
+		return summary;
+	}
+
+	static string[] Slots(PodSummaryView summary)
+	{
+		return summary.GetComponentsInChildren<GamePodMateView>().Select(m => m.GetComponent<Text>().text).ToArray();
+	}
+
+	static IDictionary<string, object> PodRow(string id)
+	{
+		return ParseServer.Rows("GamePod").Single(r => Equals(r["objectId"], id));
+	}
+
+	static bool PodSaved()
+	{
+		return GamePodController.CurrentGamePod != null && GamePodController.CurrentGamePod.ParseObjectId != null;
+	}
+
+	[Fact]
+	public void FirstSignInFoundsATeamKeptOverARestart()
+	{
+		Game.Fresh();
+		Game.Start();
+		PodSummaryView summary = Summary();
+		int ready = 0;
+		GamePodController.GamePodReady += () => ready++;
+		Assert.True(Game.RunUntil(PodSaved));
+		GamePodModel pod = GamePodController.CurrentGamePod;
+		Assert.True(pod.AmITheOwner());
+		Assert.Equal(1, ready);
+		IDictionary<string, object> row = PodRow(pod.ParseObjectId);
+		Assert.Equal("Team Monster", row["podName"]);
+		Assert.Equal(UserModel.CurrentUser.PublicModel.ParseObjectId, ((IDictionary<string, object>)Assert.Single((IList<object>)row["players"]))["objectId"]);
+		Assert.True(File.Exists(Path.Combine(Game.DataPath, "hm-save-file.game-pod")));
+		Assert.True(Game.RunUntil(() => Slots(summary).SequenceEqual(new[] { "Alf", "Invite", "Invite", "Invite" })));
+		Assert.Equal("Team Monster", summary.TeamNameTextField.text);
+
+		// The next start takes the saved team and finds it again on Parse.
+		UserModel.CurrentUser.TutorialCheckpoint = 4;
+		Game.Restart();
+		Assert.True(Game.RunUntil(() => LoginController.LoggedInToParse));
+		Game.RunUntil(() => false, 5);
+		Assert.Equal(pod.ParseObjectId, GamePodController.CurrentGamePod.ParseObjectId);
+		Assert.Single(ParseServer.Rows("GamePod"));
+	}
+
+	[Fact]
+	public void AnInvitedPlayerJoinsTheTeamAndOnlyTheOwnerWritesIt()
+	{
+		Game.Fresh();
+		Game.Start();
+		Assert.True(Game.RunUntil(PodSaved));
+		UserModel.CurrentUser.TutorialCheckpoint = 4;
+		string podId = GamePodController.CurrentGamePod.ParseObjectId, ownerId = UserModel.CurrentUser.PublicModel.ParseObjectId;
+		GamePodController.InviteToGamePod("Join my team!");
+		string link = Game.Logs.Last(l => l.StartsWith("Branch.shareLink shared params: ")).Substring(32);
+		NameValueCollection query = LoginController.ParseQueryString(link);
+		Assert.Equal(ownerId, query["referral"]);
+		Assert.Equal(podId, query["pod"]);
+
+		// A second player on a new device opens the link.
+		Game.SwitchDevice("A", "B");
+		DialogController.instance.GenericYesNoPrefab = DialogController.instance.GenericYesNoPrefab ?? DialogPrefab<GenericExpandingYesNoModal>();
+		Engine.Frame();
+		Branch.SimulateOpenedLink(query.AllKeys.ToDictionary(k => k, k => (object)Uri.UnescapeDataString(query[k])));
+		Engine.SetFocus(true);
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>() != null && PodSaved()));
+		UserModel.CurrentUser.Monster.Name = "Bo";
+		UserModel.CurrentUser.TutorialCheckpoint = 4;
+		string ownPodId = GamePodController.CurrentGamePod.ParseObjectId;
+		GenericExpandingYesNoModal ask = UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>();
+		Assert.Equal("Alf invited you to their team. Join?", ask.DisplayText.text);
+		ask.OnClick(true);
+		Assert.True(Game.RunUntil(() => GamePodController.CurrentGamePod.ParseObjectId == podId));
+		Assert.Equal(2, GamePodController.CurrentGamePod.Players.Count);
+		Assert.False(GamePodController.CurrentGamePod.AmITheOwner());
+		Assert.True(Game.RunUntil(() => false.Equals(PodRow(ownPodId)["active"])));
+		GamePodController.RenameGamePod(GamePodController.CurrentGamePod, "Bo's team");
+		Game.RunUntil(() => false, 15);
+		Assert.Equal("Team Monster", PodRow(podId)["podName"]);
+
+		// The owner sees the new player after the next import, and renames the team.
+		Game.SwitchDevice("B", "A");
+		PodSummaryView summary = Summary();
+		Assert.True(Game.RunUntil(() => Slots(summary)[1] == "Bo"));
+		Assert.Equal(new[] { "Alf", "Bo", "Invite", "Invite" }, Slots(summary));
+		GamePodController.RenameGamePod(GamePodController.CurrentGamePod, "Alf's team");
+		Assert.True(Game.RunUntil(() => "Alf's team".Equals(PodRow(podId)["podName"]) && summary.TeamNameTextField.text == "Alf's team"));
+	}
+
+	[Fact]
+	public void TheOwnersFloobitChangeGoesToParseAsAnIncrement()
+	{
+		Game.Fresh();
+		Game.Start();
+		Assert.True(Game.RunUntil(PodSaved));
+		string podId = GamePodController.CurrentGamePod.ParseObjectId;
+		// The server keeps the team's total from 0 on.
+		ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "objectId", podId }, { "podTotalFloobits", 0 } });
+		UserModel.CurrentUser.TutorialCheckpoint = 4;
+		Game.Restart();
+		Assert.True(Game.RunUntil(() => LoginController.LoggedInToParse));
+		Game.RunUntil(() => false, 15);
+
+		// Another change reaches the server before the owner's is sent.
+		ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "objectId", podId }, { "podTotalFloobits", 25 } });
+		GamePodController.CurrentGamePod.AddUserFloobitDelta(30);
+		Assert.True(Game.RunUntil(() => 55.0.Equals(PodRow(podId)["podTotalFloobits"])));
+	}
+
+	[Theory]
+	[InlineData("https://app.link.local/?referral=u1&pod=p1", "referral=u1;pod=p1")]
+	[InlineData("referral=u1&pod", "referral=u1;pod=")]
+	[InlineData("vallarel://invite?a=1=2&b=", "a=;b=")]
+	[InlineData("", "=")]
+	public void ParseQueryStringSplitsTheQuery(string url, string pairs)
+	{
+		NameValueCollection query = LoginController.ParseQueryString(url);
+		Assert.Equal(pairs, string.Join(";", query.AllKeys.Select(k => k + "=" + query[k])));
+	}
+
+	[Fact]
+	public void FacebookSignInLinksTheUserAndSendsTheProfile()
+	{
+		Game.Fresh();
+		Game.Start();
+		Assert.True(Game.RunUntil(PodSaved));
+		UserModel.CurrentUser.TutorialCheckpoint = 4;
+		string birthday = DateTime.UtcNow.AddDays(-(365 * 30 + 100)).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+		Dictionary<string, object> me = new Dictionary<string, object> {
+			{ "email", "bo@example.com" }, { "name", "Bo Test" }, { "first_name", "Bo" }, { "birthday", birthday } };
+		FB.SetTestUser("fb-1", me);
+		new GameObject("Buttons").AddComponent<LoginButtons>().OnFacebookButtonClicked();
+		Assert.True(Game.RunUntil(() => ParseServer.Rows("_User")[0].ContainsKey("authData")));
+		Assert.Equal("fb-1", ((IDictionary<string, object>)((IDictionary<string, object>)ParseServer.Rows("_User")[0]["authData"])["facebook"])["id"]);
+
+		// The next start fetches "/me" while signing in, as the Facebook session is still there.
+		Game.Restart();
+		FB.SetTestUser("fb-1", me);
+		Assert.True(Game.RunUntil(() => "bo@example.com".Equals(ParseServer.Rows("_User")[0]["email"])));
+		IDictionary<string, object> profile = Mixpanel.SentProfiles.Single(p => p.Key == "$set" && p.Value.ContainsKey("age")).Value;
+		Assert.Equal(30, profile["age"]);
+		Assert.Equal("bo@example.com", profile["$email"]);
+		Assert.Equal("Bo", profile["$first_name"]);
+	}
+}
