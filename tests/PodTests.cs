@@ -73,6 +73,17 @@ public class PodTests
 		return GamePodController.CurrentGamePod != null && GamePodController.CurrentGamePod.ParseObjectId != null;
 	}
 
+	/// <summary>
+	/// After a restart: the saved team has been read again from Parse.
+	/// </summary>
+	static bool Imported()
+	{
+		Engine.Frame();
+		bool imported = false;
+		GamePodController.CurrentGamePod.PropertyChanged += (sender, e) => imported |= e.PropertyName == "Owner";
+		return Game.RunUntil(() => imported);
+	}
+
 	[Fact]
 	public void FirstSignInFoundsATeamKeptOverARestart()
 	{
@@ -95,8 +106,7 @@ public class PodTests
 		// The next start takes the saved team and finds it again on Parse.
 		UserModel.CurrentUser.TutorialCheckpoint = 4;
 		Game.Restart();
-		Assert.True(Game.RunUntil(() => LoginController.LoggedInToParse));
-		Game.RunUntil(() => false, 5);
+		Assert.True(Imported());
 		Assert.Equal(pod.ParseObjectId, GamePodController.CurrentGamePod.ParseObjectId);
 		Assert.Single(ParseServer.Rows("GamePod"));
 	}
@@ -156,8 +166,10 @@ public class PodTests
 		ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "objectId", podId }, { "podTotalFloobits", 0 } });
 		UserModel.CurrentUser.TutorialCheckpoint = 4;
 		Game.Restart();
-		Assert.True(Game.RunUntil(() => LoginController.LoggedInToParse));
-		Game.RunUntil(() => false, 15);
+		Assert.True(Imported());
+		// The owner saves the team once after reading it.
+		object updated = PodRow(podId)["updatedAt"];
+		Assert.True(Game.RunUntil(() => !updated.Equals(PodRow(podId)["updatedAt"])));
 
 		// Another change reaches the server before the owner's is sent.
 		ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "objectId", podId }, { "podTotalFloobits", 25 } });
