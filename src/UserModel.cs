@@ -278,11 +278,6 @@ public sealed class UserModel : BaseModel
 	/// </summary>
 	public override void SaveToParse()
 	{
-		if (PublicModel.ParseObjectId == null)
-		{
-			PublicModel.SaveToParse();
-		}
-
 		ParseUserObject parseUser = ParseObjectId != null ? ParseObject.CreateWithoutData<ParseUserObject>(ParseObjectId) : ParseUserObject.GetMyUser();
 		if (parseUser == null)
 		{

@@ -85,6 +85,9 @@ public static unsafe class Game
 		string devices = Path.Combine(DataPath, "devices");
 		string aside = Path.Combine(devices, from), back = Path.Combine(devices, to);
 		Directory.CreateDirectory(aside);
+		// Everything of the device goes aside, but the Parse server's store, which the devices share.
+		string server = Path.Combine(DataPath, "stand-ins", "parse-server.json");
+		File.Move(server, Path.Combine(DataPath, "parse-server.json"));
 		foreach (string path in Directory.GetFileSystemEntries(DataPath).Where(p => p != devices && !p.EndsWith("parse-server.json")))
 		{
 			Directory.Move(path, Path.Combine(aside, Path.GetFileName(path)));
@@ -93,6 +96,8 @@ public static unsafe class Game
 		{
 			foreach (string path in Directory.GetFileSystemEntries(back)) Directory.Move(path, Path.Combine(DataPath, Path.GetFileName(path)));
 		}
+		Directory.CreateDirectory(Path.GetDirectoryName(server));
+		File.Move(Path.Combine(DataPath, "parse-server.json"), server);
 		ResetStatics();
 		ParseUser.LogOut();
 		Engine.Reset();
