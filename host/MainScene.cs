@@ -36,6 +36,7 @@ public static partial class MainScene
 		BuildRewards();
 		BuildMonster();
 		BuildMiniGames();
+		BuildTutorial();
 
 		// The login screen covers the game until the app is initialized.
 		new GameObject("LoginScreen").AddComponent<LoginScreenVisibility>().ShowMenu();
@@ -52,5 +53,6 @@ public static partial class MainScene
 	private static void LoadScene(string sceneName)
 	{
 		Debug.Log("Loading scene " + sceneName);
+		if (sceneName == "Tutorial") LoadTutorial();
 	}
 }

@@ -13,24 +13,10 @@ using Assert = Xunit.Assert;
 /// </summary>
 public class DialogTests
 {
-	/// <summary>
-	/// A player past the tutorial, started again and logged in.
-	/// </summary>
-	static void ReturningPlayer()
-	{
-		Game.Fresh();
-		Game.Start();
-		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.")));
-		Game.RunUntil(() => false, 5);
-		UserModel.CurrentUser.TutorialCheckpoint = 4;
-		Game.Restart();
-		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.")));
-	}
-
 	[Fact]
 	public void AwardedCoinsComeAsBubblesAndPoppedOnesReachTheUserAndTheCounter()
 	{
-		ReturningPlayer();
+		Game.ReturningPlayer();
 		int enabled = 0;
 		GlobalDispatcher.monster.to.enableInteraction += () => enabled++;
 		GlobalDispatcher.ui.bubbleSystem.doMonsterReward("Well walked!", 100, 0);
@@ -51,9 +37,29 @@ public class DialogTests
 	}
 
 	[Fact]
+	public void StepGainDropsApplesByItsTierAtMostOnceAnHour()
+	{
+		Game.ReturningPlayer();
+		// A step update as StepCalculator reports it: 1200 steps in the last hour, no average yet.
+		var gain = new StepCalculator.StepCalculatorEventArgs(5000, 10000, 50, 60, 1200, 0, 0, 0);
+		LootDropController.instance.CalculateLootDrop(null, gain);
+		Assert.True(Game.RunUntil(() => Object.FindObjectsOfType<ApplePickupScript>().Length > 0, 21));
+		Assert.InRange(Object.FindObjectsOfType<ApplePickupScript>().Length, 8, 11);
+		Assert.Equal(1, PlayerPrefs.GetInt("loot001"));
+		Assert.Equal(1, PlayerPrefs.GetInt("NumLootDrops"));
+		Assert.True(PlayerPrefs.HasKey("LastLootDrop"));
+
+		Object.FindObjectsOfType<ApplePickupScript>().ToList().ForEach(Object.Destroy);
+		LootDropController.instance.CalculateLootDrop(null, gain);
+		Game.RunUntil(() => false, 21);
+		Assert.Empty(Object.FindObjectsOfType<ApplePickupScript>());
+		Assert.Equal(1, PlayerPrefs.GetInt("NumLootDrops"));
+	}
+
+	[Fact]
 	public void StreakDialogShowsTheNameCountsQueuesAndStopsAtItsLimit()
 	{
-		ReturningPlayer();
+		Game.ReturningPlayer();
 		PlayerPrefs.SetInt("streak001", 1);
 		float start = Time.time;
 		var first = (GenericSpeechBubbleScript)DialogController.instance.ShowDialogForID("streak001");
@@ -72,12 +78,12 @@ public class DialogTests
 	[Fact]
 	public void QueuedDialogsShowNewestRequestFirstAndPushedOnesLast()
 	{
-		ReturningPlayer();
+		Game.ReturningPlayer();
 		DialogController dialogs = DialogController.instance;
 		List<string> shown = new List<string>();
 		dialogs.ShowDialogForID("tutorialFinish00");
 		DialogController.GenericDialogHidden += id => shown.Add(id);
-		var pushed = GenericSpeechBubbleScript.CreateDialogInstance(dialogs.SpeechBubbleLeftPrefab, "pushed", 1f);
+		var pushed = GenericSpeechBubbleScript.CreateDialogInstance(dialogs.SpeechBubbleLeftPrefab, "pushed", 2f);
 		pushed.DialogID = "pushed";
 		dialogs.AddExternalDialog(pushed);
 		dialogs.ShowDialogForID("streak001");
@@ -89,7 +95,7 @@ public class DialogTests
 	[Fact]
 	public void PushMessageShowsAsASpeechBubbleForTenSeconds()
 	{
-		ReturningPlayer();
+		Game.ReturningPlayer();
 		HMNotificationServices.AllowRemoteNotifications();
 		ParsePush.SimulateReceived(new Dictionary<string, object> { { "message", "Your team walked 10,000 steps!" } });
 		GenericSpeechBubbleScript bubble = null;

@@ -74,6 +74,21 @@ public static unsafe class Game
 		Start();
 	}
 
+	/// <summary>
+	/// A player past the tutorial (checkpoint 4), started again and logged in.
+	/// </summary>
+	public static void ReturningPlayer()
+	{
+		Fresh();
+		Start();
+		Xunit.Assert.True(RunUntil(() => Logged("Logged in.")));
+		RunUntil(() => false, 5);
+		UserModel.CurrentUser.TutorialCheckpoint = 4;
+		Restart();
+		Xunit.Assert.True(RunUntil(() => Logged("Logged in.")));
+		Xunit.Assert.False(Logged("Loading scene Tutorial"));
+	}
+
 	public static bool RunUntil(Func<bool> done, float gameSeconds = 60f)
 	{
 		return Engine.RunUntil(done, gameSeconds);

@@ -141,7 +141,7 @@ public class MiniGameTests
 	[Fact]
 	public void TheGestureGameLetsAFailedPlayerRetryAndUnlocksTheTrickForGood()
 	{
-		StartGame();
+		Game.ReturningPlayer();
 		GestureMiniGame gesture = Object.FindObjectOfType<GestureMiniGame>();
 		// The tutorial's end (TutorialMap) and the island's unlock; it offers the new trick.
 		UIEvents.instance.OnTutorialFinished();

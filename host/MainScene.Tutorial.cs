@@ -1,0 +1,28 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class MainScene
+{
+	/// <summary>
+	/// What the tutorial finds in the main scene: the monster's evolution, the main screen's buttons
+	/// (the map and step meter buttons tell UIEvents of their clicks), and the tilt sensor.
+	/// </summary>
+	static void BuildTutorial()
+	{
+		GameObject.Find("monster").AddComponent<EvolutionController>();
+		new GameObject("MainMapButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnMapButtonClicked());
+		new GameObject("StepMeterButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnStepTrackerButtonClicked());
+		new GameObject("MainButtonBar");
+		new GameObject("MainMoreButton").AddComponent<MainMoreButton>();
+		new GameObject("AppleButton");
+		new GameObject("TiltController").AddComponent<TiltController>();
+	}
+
+	/// <summary>
+	/// The additive scene "Tutorial": its controller.
+	/// </summary>
+	static void LoadTutorial()
+	{
+		new GameObject("Tutorial").AddComponent<TutorialController>();
+	}
+}
