@@ -76,20 +76,46 @@ public class DialogTests
 	}
 
 	[Fact]
-	public void QueuedDialogsShowNewestRequestFirstAndPushedOnesLast()
+	public void QueuedDialogsShowNewestRequestFirstAndPushedOnesLastAsEachIsDismissed()
 	{
 		Game.ReturningPlayer();
 		DialogController dialogs = DialogController.instance;
-		List<string> shown = new List<string>();
-		dialogs.ShowDialogForID("tutorialFinish00");
-		DialogController.GenericDialogHidden += id => shown.Add(id);
+		List<string> hidden = new List<string>();
+		DialogController.GenericDialogHidden += hidden.Add;
+		DialogBase narrator = dialogs.ShowDialogForID("map03");
 		var pushed = GenericSpeechBubbleScript.CreateDialogInstance(dialogs.SpeechBubbleLeftPrefab, "pushed", 2f);
 		pushed.DialogID = "pushed";
 		dialogs.AddExternalDialog(pushed);
 		dialogs.ShowDialogForID("streak001");
-		dialogs.ShowDialogForID("moodtutorial01");
-		Assert.True(Game.RunUntil(() => shown.Count == 4, 30));
-		Assert.Equal(new[] { "tutorialFinish00", "moodtutorial01", "streak001", "pushed" }, shown);
+		var mood = (GenericSpeechBubbleScript)dialogs.ShowDialogForID("moodtutorial01");
+		Game.RunUntil(() => false, 1);
+		Assert.True(narrator.gameObject.activeSelf);
+
+		// A tap hides the scene's narrator; the newest request shows next, and its button closes it.
+		Input.SimulateMouseButtonDown(0);
+		Assert.True(Game.RunUntil(() => mood.gameObject.activeSelf, 1));
+		Assert.False(narrator.gameObject.activeSelf);
+		Game.RunUntil(() => false, 1);
+		mood.OnClick();
+		Assert.True(Game.RunUntil(() => hidden.Count == 4, 10));
+		Assert.Equal(new[] { "map03", "moodtutorial01", "streak001", "pushed" }, hidden);
+	}
+
+	[Fact]
+	public void YesNoModalAnswersThroughItsButtonsAndGoes()
+	{
+		Game.Fresh();
+		Game.Start();
+		List<bool> answers = new List<bool>();
+		foreach (bool yes in new[] { true, false })
+		{
+			var modal = GenericExpandingYesNoModal.CreateDialogInstance("Team invite", "Alf invited you to their team. Join?", "Yes", "No", answers.Add);
+			modal.ShowDialog();
+			Game.RunUntil(() => false, 0.5f);
+			modal.OnClick(yes);
+			Assert.True(Game.RunUntil(() => modal == null, 1));
+		}
+		Assert.Equal(new[] { true, false }, answers);
 	}
 
 	[Fact]
