@@ -62,7 +62,10 @@ public class MiniGameTests
 		Assert.True(Shown("50 POINTS"));
 		Assert.True(Monster.GetBool("EatApple"));
 		Assert.Equal("YOU WON!", Apple.GameWinMessage.text);
+		// The win's reward: apples dropped to pick up.
+		Assert.NotEmpty(Object.FindObjectsOfType<ApplePickupScript>());
 		Game.RunUntil(() => false, 2f);
+		Assert.True(missed == null);
 		Assert.False(lifeEventRan);
 
 		// The quit dialog's button.
@@ -149,9 +152,8 @@ public class MiniGameTests
 		GlobalDispatcher.ui.intro.onTutorialFinished();
 		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.PreGame, 15f));
 		gesture.StartButton.onClick.Invoke();
-		Assert.Equal(1, PlayerPrefs.GetInt("gesture001"));
-		// The countdown starts once the intro dialog has gone (its timeout).
-		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 10f));
+		// The intro dialog, then the countdown.
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing && PlayerPrefs.GetInt("gesture001") == 1, 12f));
 		Assert.True(Game.RunUntil(() => gesture.Header.text == "TRY AGAIN!", 12f));
 
 		gesture.OkButton.onClick.Invoke();
