@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Parse;
-using Prime31.StateKit;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
