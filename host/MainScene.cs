@@ -48,7 +48,7 @@ public static partial class MainScene
 	/// <summary>
 	/// Sets a private [SerializeField] field as the scene's inspector would.
 	/// </summary>
-	static void SetField(object target, string name, object value)
+	public static void SetField(object target, string name, object value)
 	{
 		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 	}

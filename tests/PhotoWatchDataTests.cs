@@ -17,9 +17,6 @@ using Assert = Xunit.Assert;
 /// </summary>
 public class PhotoWatchDataTests
 {
-	static void Set(object o, string field, object value) =>
-		o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
-
 	/// <summary>What the delete resolved to, pumping frames meanwhile; null when it has not.</summary>
 	static bool? Deleted(Task delete) => Game.RunUntil(() => delete.IsCompleted, 5) ? ((Task<bool>)delete).Result : null;
 
@@ -38,13 +35,13 @@ public class PhotoWatchDataTests
 		cam.transform.position = new Vector3(0, 0, -10);
 		cam.AddComponent<Camera>();
 		CameraTestClean snapper = cam.AddComponent<CameraTestClean>();
-		Set(snapper, "leftTop", Point("LeftTop", -1, 1));
-		Set(snapper, "rightBottom", Point("RightBottom", 2, -0.5f));
+		MainScene.SetField(snapper, "leftTop", Point("LeftTop", -1, 1));
+		MainScene.SetField(snapper, "rightBottom", Point("RightBottom", 2, -0.5f));
 		Canvas canvas = new GameObject("MonstieCanvas").AddComponent<Canvas>();
 		RawImage preview = new GameObject("Preview").AddComponent<RawImage>();
 		monstieTest monstie = new GameObject("Monstie").AddComponent<monstieTest>();
-		Set(monstie, "monstieCanvas", canvas);
-		Set(monstie, "preview", preview);
+		MainScene.SetField(monstie, "monstieCanvas", canvas);
+		MainScene.SetField(monstie, "preview", preview);
 		Engine.RunFrames(2);
 		Assert.Same(cam.GetComponent<Camera>(), canvas.worldCamera);
 		Assert.Null(preview.texture);
@@ -67,7 +64,7 @@ public class PhotoWatchDataTests
 		Game.Fresh();
 		WebCamTexture.devices = devices.Split(',', System.StringSplitOptions.RemoveEmptyEntries).Select(d => new WebCamDevice(d, d == "front")).ToArray();
 		RawImage image = new GameObject("RenderTest").AddComponent<RawImage>();
-		Set(image.gameObject.AddComponent<WebCamTest>(), "RenderTest", image);
+		MainScene.SetField(image.gameObject.AddComponent<WebCamTest>(), "RenderTest", image);
 		Engine.RunFrames(1);
 		WebCamTexture texture = image.texture as WebCamTexture;
 		Assert.Equal(played, texture?.deviceName);

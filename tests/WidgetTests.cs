@@ -14,9 +14,6 @@ using Assert = Xunit.Assert;
 /// </summary>
 public class WidgetTests
 {
-	static void Set(object o, string field, object value) =>
-		o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(o, value);
-
 	static T Child<T>(GameObject parent, string name) where T : Component
 	{
 		GameObject g = new GameObject(name);
@@ -37,7 +34,7 @@ public class WidgetTests
 		Game.Fresh();
 		GameObject g = new GameObject("Steps");
 		g.AddComponent<Text>().text = label;
-		Set(g.AddComponent<HumanReadableNumbers>(), "NumberOfDecimalPlaces", decimals);
+		MainScene.SetField(g.AddComponent<HumanReadableNumbers>(), "NumberOfDecimalPlaces", decimals);
 		Engine.RunFrames(1);
 		Assert.Equal(shown, g.GetComponent<Text>().text);
 	}
@@ -83,20 +80,20 @@ public class WidgetTests
 		GameObject stars = new GameObject("Stars");
 		GameObject g = new GameObject("World");
 		DayNightController c = g.AddComponent<DayNightController>();
-		Set(c, "_isDay", true);
-		Set(c, "_materials", new[] { sky });
-		Set(c, "_dayTextures", new[] { day });
-		Set(c, "_nightTextures", new[] { night });
-		Set(c, "_othersObjects", new[] { hill });
-		Set(c, "_othersDayTextures", new[] { hillDay });
-		Set(c, "_othersNightTextures", new[] { hillNight });
-		Set(c, "_stars", stars);
+		MainScene.SetField(c, "_isDay", true);
+		MainScene.SetField(c, "_materials", new[] { sky });
+		MainScene.SetField(c, "_dayTextures", new[] { day });
+		MainScene.SetField(c, "_nightTextures", new[] { night });
+		MainScene.SetField(c, "_othersObjects", new[] { hill });
+		MainScene.SetField(c, "_othersDayTextures", new[] { hillDay });
+		MainScene.SetField(c, "_othersNightTextures", new[] { hillNight });
+		MainScene.SetField(c, "_stars", stars);
 		Engine.RunFrames(1);
 		Assert.Same(day, sky.mainTexture);
 		Assert.Same(hillDay, hill.GetComponent<MeshRenderer>().material.mainTexture);
 		Assert.False(stars.activeSelf);
 
-		Set(c, "_isDay", false);
+		MainScene.SetField(c, "_isDay", false);
 		Engine.RunFrames(1);
 		Assert.Same(night, sky.mainTexture);
 		Assert.Same(hillNight, hill.GetComponent<MeshRenderer>().material.mainTexture);
@@ -198,8 +195,8 @@ public class WidgetTests
 		text.text = "Loading";
 		text.enabled = false;
 		LoadingTextRandomizer r = g.AddComponent<LoadingTextRandomizer>();
-		Set(r, "QuipDisplayText", text);
-		Set(r, "QuipFrequency", 1f);
+		MainScene.SetField(r, "QuipDisplayText", text);
+		MainScene.SetField(r, "QuipFrequency", 1f);
 		string[] quips = (string[])typeof(LoadingTextRandomizer).GetField("quips", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r);
 		Engine.RunSeconds(0.9f);
 		Assert.True(text.enabled);

@@ -5,13 +5,14 @@ using UnityEngine;
 
 namespace Prime31.StateKit
 {
-	#region Plain machine
-	public abstract class SKState<T>
+	#region Shared core
+	/// <summary>What both kinds of state have: their machine, its context and the begin/reason/end steps.</summary>
+	public abstract class SKStateBase<T, M>
 	{
-		protected SKStateMachine<T> _machine;
+		protected M _machine;
 		protected T _context;
 
-		internal void setMachineAndContext(SKStateMachine<T> machine, T context)
+		internal void setMachineAndContext(M machine, T context)
 		{
 			_machine = machine;
 			_context = context;
@@ -19,22 +20,22 @@ namespace Prime31.StateKit
 
 		public virtual void begin() { }
 		public virtual void reason() { }
-		public abstract void update(float deltaTime);
 		public virtual void end() { }
 	}
 
-	public class SKStateMachine<T>
+	/// <summary>States keyed by their type; one of them current.</summary>
+	public abstract class SKMachineBase<T, S, M> where S : SKStateBase<T, M> where M : SKMachineBase<T, S, M>
 	{
 		protected T _context;
-		private readonly Dictionary<Type, SKState<T>> states = new Dictionary<Type, SKState<T>>();
+		private readonly Dictionary<Type, S> states = new Dictionary<Type, S>();
 
 		public event Action onStateChanged;
-		public SKState<T> currentState { get; private set; }
-		public SKState<T> previousState { get; private set; }
+		public S currentState { get; private set; }
+		public S previousState { get; private set; }
 		public float elapsedTimeInState;
 
 		/// <summary>Adds initialState and begins it.</summary>
-		public SKStateMachine(T context, SKState<T> initialState)
+		protected SKMachineBase(T context, S initialState)
 		{
 			_context = context;
 			addState(initialState);
@@ -42,100 +43,73 @@ namespace Prime31.StateKit
 			currentState.begin();
 		}
 
-		public void addState(SKState<T> state)
+		public void addState(S state)
 		{
-			state.setMachineAndContext(this, _context);
+			state.setMachineAndContext((M)this, _context);
 			states[state.GetType()] = state;
 		}
 
-		public void update(float deltaTime)
+		/// <summary>Counts the time in the current state and lets it reason before its update.</summary>
+		protected void reason(float deltaTime)
 		{
 			elapsedTimeInState += deltaTime;
 			currentState.reason();
-			currentState.update(deltaTime);
 		}
 
 		/// <summary>Ends the current state and begins the added state of type R; returns it.</summary>
-		public R changeState<R>() where R : SKState<T>
+		public R changeState<R>() where R : S
 		{
 			if (currentState is R) return (R)currentState;
-			if (!states.TryGetValue(typeof(R), out SKState<T> next)) throw new Exception(GetType().Name + ": state " + typeof(R).Name + " does not exist. Did you forget to add it by calling addState?");
+			if (!states.TryGetValue(typeof(R), out S next)) throw new Exception(GetType().Name + ": state " + typeof(R).Name + " does not exist. Did you forget to add it by calling addState?");
 			currentState.end();
 			previousState = currentState;
 			currentState = next;
 			currentState.begin();
 			elapsedTimeInState = 0f;
 			onStateChanged?.Invoke();
-			return currentState as R;
+			return (R)currentState;
+		}
+	}
+	#endregion
+
+	#region Plain machine
+	public abstract class SKState<T> : SKStateBase<T, SKStateMachine<T>>
+	{
+		public abstract void update(float deltaTime);
+	}
+
+	public class SKStateMachine<T> : SKMachineBase<T, SKState<T>, SKStateMachine<T>>
+	{
+		public SKStateMachine(T context, SKState<T> initialState) : base(context, initialState) { }
+
+		public void update(float deltaTime)
+		{
+			reason(deltaTime);
+			currentState.update(deltaTime);
 		}
 	}
 	#endregion
 
 	#region Mecanim machine
-	public abstract class SKMecanimState<T>
+	public abstract class SKMecanimState<T> : SKStateBase<T, SKMecanimStateMachine<T>>
 	{
-		protected SKMecanimStateMachine<T> _machine;
-		protected T _context;
-
-		internal void setMachineAndContext(SKMecanimStateMachine<T> machine, T context)
-		{
-			_machine = machine;
-			_context = context;
-		}
-
-		public virtual void begin() { }
-		public virtual void reason() { }
 		public abstract void update(float deltaTime, AnimatorStateInfo stateInfo);
-		public virtual void end() { }
 	}
 
-	public class SKMecanimStateMachine<T>
+	public class SKMecanimStateMachine<T> : SKMachineBase<T, SKMecanimState<T>, SKMecanimStateMachine<T>>
 	{
-		protected T _context;
 		protected Animator _animator;
-		private readonly Dictionary<Type, SKMecanimState<T>> states = new Dictionary<Type, SKMecanimState<T>>();
 
-		public event Action onStateChanged;
-		public SKMecanimState<T> currentState { get; private set; }
-		public SKMecanimState<T> previousState { get; private set; }
-		public float elapsedTimeInState;
-
-		/// <summary>Adds initialState and begins it.</summary>
-		public SKMecanimStateMachine(Animator animator, T context, SKMecanimState<T> initialState)
+		public SKMecanimStateMachine(Animator animator, T context, SKMecanimState<T> initialState) : base(context, initialState)
 		{
 			_animator = animator;
-			_context = context;
-			addState(initialState);
-			currentState = initialState;
-			currentState.begin();
-		}
-
-		public void addState(SKMecanimState<T> state)
-		{
-			state.setMachineAndContext(this, _context);
-			states[state.GetType()] = state;
 		}
 
 		/// <summary>Runs the current state with the animator's base layer state.</summary>
 		public void update(float deltaTime)
 		{
-			elapsedTimeInState += deltaTime;
-			currentState.reason();
+			reason(deltaTime);
 			currentState.update(deltaTime, _animator.GetCurrentAnimatorStateInfo(0));
-		}
-
-		/// <summary>Ends the current state and begins the added state of type R; returns it.</summary>
-		public R changeState<R>() where R : SKMecanimState<T>
-		{
-			if (currentState is R) return (R)currentState;
-			if (!states.TryGetValue(typeof(R), out SKMecanimState<T> next)) throw new Exception(GetType().Name + ": state " + typeof(R).Name + " does not exist. Did you forget to add it by calling addState?");
-			currentState.end();
-			previousState = currentState;
-			currentState = next;
-			currentState.begin();
-			elapsedTimeInState = 0f;
-			onStateChanged?.Invoke();
-			return currentState as R;
 		}
 	}
 	#endregion
