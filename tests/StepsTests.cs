@@ -94,11 +94,8 @@ public class StepsTests
 		using IDisposable clock = Tracker.LocalHour(10);
 		Game.Fresh();
 		Game.Start();
-		// What the avatar (MonsterAvatarController) does once it exists: points the mood controller
-		// at its animator and starts it.
-		MonsterMoodController mood = new GameObject("monster").AddComponent<MonsterMoodController>();
-		mood.animator = new GameObject("avatar").AddComponent<Animator>();
-		mood.StartMonsterMoodController();
+		// The scene's monster: its avatar points the mood controller at the avatar's animator.
+		MonsterMoodController mood = UnityEngine.Object.FindObjectOfType<MonsterMoodController>();
 		List<(float floobits, StepCalculator.StepCalculatorEventArgs args)> updates = new List<(float, StepCalculator.StepCalculatorEventArgs)>();
 		StepCalculator.StepUpdateEventHandler += (sender, e) => updates.Add((UserModel.CurrentUser.CurrentFloobits, e));
 
