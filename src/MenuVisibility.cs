@@ -4,7 +4,8 @@ using DG.Tweening;
 /// <summary>
 /// Fades a menu panel in and out through its CanvasGroup and counts the menus that are open, so
 /// pet interaction can wait while any menu covers the screen. The object stays active while
-/// hidden, so subclasses keep listening for the events that show them.
+/// hidden, so subclasses keep listening for the events that show them. Showing a menu refreshes
+/// the screens on it (IRefreshable).
 /// </summary>
 public class MenuVisibility : MonoBehaviour
 {
@@ -37,6 +38,10 @@ public class MenuVisibility : MonoBehaviour
 		NumMenusVisible++;
 		Group.interactable = true;
 		Group.blocksRaycasts = true;
+		foreach (IRefreshable screen in GetComponentsInChildren<IRefreshable>())
+		{
+			screen.Refresh();
+		}
 		Group.DOFade(1f, FadeDuration).OnComplete(ShowComplete);
 	}
 

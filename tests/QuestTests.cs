@@ -103,12 +103,39 @@ public class QuestTests
 	public void AQuestEveryPlayerWalksToTheGoalEarnsTheKeyAndOpensTheGate()
 	{
 		TeamAtTheGate();
+		ParseServer.PutRow("PublicUser", new Dictionary<string, object> { { "objectId", bo }, { "questFloobits", 5 } });
 		string id = ParseServer.PutRow("Quests", new Dictionary<string, object> {
 			{ "players", new List<object> { Pointer(bo), Pointer(me) } }, { "providesKey", "IceWorld" }, { "active", true },
 			{ "startDate", DateTime.UtcNow.AddHours(-1) }, { "finishDate", DateTime.UtcNow.AddHours(23) }, { "playerFloobitGoal", 10 } });
 		Assert.True(Game.RunUntil(() => QuestController.CurrentQuest?.Status == QuestStatus.InProgress, 90));
 		Assert.True(Game.RunUntil(() => label.text.StartsWith("Quest in Progress\nTime left: 2"), LabelWait));
 		Assert.Equal(id, QuestController.CurrentQuest.ParseObjectId);
+
+		// The key quest screen, shown as a menu, lists the team and each member's share of the goal.
+		GameObject screen = new GameObject("KeyQuestScreen");
+		ProgressSegmentController progress = screen.AddComponent<ProgressSegmentController>();
+		progress.segments = Enumerable.Range(0, 2).Select(i => {
+			CircleSegment segment = new GameObject("Segment").AddComponent<CircleSegment>();
+			segment.background = new GameObject("Background").AddComponent<Image>();
+			segment.fill = new GameObject("Fill").AddComponent<Image>();
+			segment.border = new GameObject("Border").AddComponent<Image>();
+			return segment;
+		}).ToArray();
+		QuestUserInfo[] members = Enumerable.Range(0, 2).Select(i => new GameObject("Member").AddComponent<QuestUserInfo>()).ToArray();
+		foreach (QuestUserInfo member in members) member.username = member.gameObject.AddComponent<Text>();
+		progress.layouts = new[] { new ProgressSegmentController.UserLayout { layoutGameObject = new GameObject("Solo"), users = new QuestUserInfo[0] },
+			new ProgressSegmentController.UserLayout { layoutGameObject = new GameObject("Pair"), users = members } };
+		progress.totalProgressImage = new GameObject("Total").AddComponent<Image>();
+		progress.percentageText = new GameObject("Percent").AddComponent<Text>();
+		KeyQuestScreenController controller = screen.AddComponent<KeyQuestScreenController>();
+		controller.Screen = screen.AddComponent<KeyQuestScreen>();
+		MainScene.SetField(controller.Screen, "progressController", progress);
+		controller.PlayerListPanel = new GameObject("PlayerList");
+		controller.QuestProgressPanel = new GameObject("QuestProgress");
+		screen.AddComponent<MenuVisibility>().ShowMenu();
+		Assert.Equal(new[] { "Bo", "Alf" }, members.Select(m => m.username.text));
+		Assert.Equal(new[] { 0.25f, 0f }, progress.segments.Select(s => s.GetProgress()));
+		Assert.False(controller.PlayerListPanel.activeSelf);
 
 		// The player's quest steps go to Parse with its public data; Bo's come from Bo's device.
 		UserModel.CurrentUser.PublicModel.QuestFloobits = 10.5f;
