@@ -6,7 +6,7 @@ using UnityEngine;
 
 /// <summary>
 /// The monster's wardrobe: an avatar body per species, and the customizer items ("MonsterAssets")
-/// fetched from Parse when the closet starts.
+/// fetched from Parse when the closet starts, with their prefabs from their asset bundles.
 /// </summary>
 public class Closet : SA_Singleton<Closet>
 {
@@ -31,6 +31,12 @@ public class Closet : SA_Singleton<Closet>
 		ParseCloudController.ParseQueryWithCallback(new ParseQuery<ParseMonsterAsset>(), t =>
 		{
 			CustomizerItems = t.Result.ToList();
+			// Each item's prefab comes in an asset bundle: its "assetBundle" file, by "version".
+			ParseAssetBundleExtractor bundles = new ParseAssetBundleExtractor();
+			foreach (ParseMonsterAsset item in CustomizerItems.Where(item => item.ContainsKey("assetBundle")))
+			{
+				bundles.AddToDownloadQueue((item["assetBundle"] as ParseFile).Url.ToString(), item.modelName, item.ContainsKey("version") ? item.Get<int>("version") : 0, 0);
+			}
 			CustomizerItemsDownloaded = true;
 			if (OnClosetAssetsFetched != null)
 			{

@@ -137,12 +137,13 @@ public class MonsterTests
 	public void AWornItemShowsOnTheAvatarAndIsStoredOnTheMonster()
 	{
 		Game.Fresh();
-		string hatId = ParseServer.PutRow("MonsterAssets", new Dictionary<string, object> { { "modelName", "hat" }, { "replacesMesh", "ears" }, { "wearable", true } });
-		Game.Start();
-		Assert.True(Game.RunUntil(() => ParseServer.Rows("Monsters").Count == 1 && GlobalDispatcher.parse.monsterInventory.Count == 1));
 		using var server = new BundleServer();
 		server.Files["/hat"] = "{\"name\": \"hat\", \"components\": [{\"type\": \"UnityEngine.MeshRenderer\"}]}";
-		new ParseAssetBundleExtractor().AddToDownloadQueue(server.Url("/hat"), "hat", 1, 0);
+		string hatId = ParseServer.PutRow("MonsterAssets", new Dictionary<string, object> { { "modelName", "hat" }, { "replacesMesh", "ears" }, { "wearable", true },
+			{ "assetBundle", new Dictionary<string, object> { { "__type", "File" }, { "name", "hat" }, { "url", server.Url("/hat") } } }, { "version", 1 } });
+		Game.Start();
+		// The closet fetches the item and downloads its bundle.
+		Assert.True(Game.RunUntil(() => ParseServer.Rows("Monsters").Count == 1 && GlobalDispatcher.parse.monsterInventory.Count == 1));
 		MonsterInventoryItem hat = GlobalDispatcher.parse.monsterInventory[0];
 		Assert.True(Game.RunUntil(() => hat.instantiatedAsset != null, 5f));
 		Assert.False(hat.instantiatedAsset.activeSelf);
