@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Facebook.Unity;
 using Parse;
 using UnityEngine;
@@ -21,26 +20,6 @@ using Assert = Xunit.Assert;
 public class PodTests
 {
 	/// <summary>
-	/// A dialog prefab for the scene's DialogController: T with a child for each of its UI fields,
-	/// kept under an inactive object as an asset is.
-	/// </summary>
-	public static GameObject DialogPrefab<T>() where T : DialogBase
-	{
-		GameObject assets = new GameObject("Assets");
-		assets.SetActive(false);
-		GameObject prefab = new GameObject(typeof(T).Name);
-		prefab.transform.SetParent(assets.transform);
-		T dialog = prefab.AddComponent<T>();
-		foreach (FieldInfo field in typeof(T).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
-		{
-			GameObject child = new GameObject(field.Name);
-			child.transform.SetParent(prefab.transform);
-			field.SetValue(dialog, child.AddComponent(field.FieldType));
-		}
-		return prefab;
-	}
-
-	/// <summary>
 	/// The main screen's pod summary as a scene holds it: the team name and four mate slots.
 	/// </summary>
 	static PodSummaryView Summary()
@@ -50,8 +29,7 @@ public class PodTests
 		{
 			GameObject slot = new GameObject("Mate" + i);
 			slot.transform.SetParent(panel.transform);
-			typeof(GamePodMateView).GetField("PlayerNameTextField", BindingFlags.NonPublic | BindingFlags.Instance)
-				.SetValue(slot.AddComponent<GamePodMateView>(), slot.AddComponent<Text>());
+			MainScene.SetField(slot.AddComponent<GamePodMateView>(), "PlayerNameTextField", slot.AddComponent<Text>());
 		}
 		PodSummaryView summary = panel.AddComponent<PodSummaryView>();
 		summary.TeamNameTextField = panel.AddComponent<Text>();
@@ -127,7 +105,6 @@ public class PodTests
 
 		// A second player on a new device opens the link.
 		Game.SwitchDevice("A", "B");
-		DialogController.instance.GenericYesNoPrefab = DialogController.instance.GenericYesNoPrefab ?? DialogPrefab<GenericExpandingYesNoModal>();
 		Engine.Frame();
 		Branch.SimulateOpenedLink(query.AllKeys.ToDictionary(k => k, k => (object)Uri.UnescapeDataString(query[k])));
 		Engine.SetFocus(true);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Parse;
 using UnityEngine;
 using UnityEngine.UI;
@@ -33,12 +32,11 @@ public class QuestTests
 		GameObject stepMeter = new GameObject("StepMeter");
 		mainButton = new GameObject("MainScreenQuestButton");
 		mainButton.AddComponent<Button>();
-		typeof(MainScreenQuestButton).GetField("StepMeter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mainButton.AddComponent<MainScreenQuestButton>(), stepMeter);
+		MainScene.SetField(mainButton.AddComponent<MainScreenQuestButton>(), "StepMeter", stepMeter);
 		GameObject questButton = new GameObject("QuestButton");
 		button = questButton.AddComponent<Button>();
 		label = questButton.AddComponent<Text>();
 		button.onClick.AddListener(questButton.AddComponent<QuestButton>().StartQuestClicked);
-		DialogController.instance.GenericYesNoPrefab = DialogController.instance.GenericYesNoPrefab ?? PodTests.DialogPrefab<GenericExpandingYesNoModal>();
 		Assert.True(Game.RunUntil(() => GamePodController.CurrentGamePod?.ParseObjectId != null));
 
 		bo = ParseServer.PutRow("PublicUser", new Dictionary<string, object> { { "monsterName", "Bo" } });
