@@ -39,6 +39,7 @@ public static partial class MainScene
 		BuildMonster();
 		BuildMiniGames();
 		BuildTutorial();
+		BuildPods();
 
 		// The login screen covers the game until the app is initialized.
 		new GameObject("LoginScreen").AddComponent<LoginScreenVisibility>().ShowMenu();
