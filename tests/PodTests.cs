@@ -19,26 +19,36 @@ using Assert = Xunit.Assert;
 /// </summary>
 public class PodTests
 {
-	/// <summary>
-	/// The main screen's pod summary as a scene holds it: the team name and four mate slots.
-	/// </summary>
-	static PodSummaryView Summary()
+	static T Find<T>() where T : Component
 	{
-		GameObject panel = new GameObject("PodSummary");
-		for (int i = 0; i < GamePodController.MaxPodSize; i++)
-		{
-			GameObject slot = new GameObject("Mate" + i);
-			slot.transform.SetParent(panel.transform);
-			MainScene.SetField(slot.AddComponent<GamePodMateView>(), "PlayerNameTextField", slot.AddComponent<Text>());
-		}
-		PodSummaryView summary = panel.AddComponent<PodSummaryView>();
-		summary.TeamNameTextField = panel.AddComponent<Text>();
-		return summary;
+		return UnityEngine.Object.FindObjectOfType<T>();
 	}
 
-	static string[] Slots(PodSummaryView summary)
+	static string[] Slots(Component view)
 	{
-		return summary.GetComponentsInChildren<GamePodMateView>().Select(m => m.GetComponent<Text>().text).ToArray();
+		return view.GetComponentsInChildren<GamePodMateView>().Select(m => m.GetComponent<Text>().text).ToArray();
+	}
+
+	/// <summary>
+	/// Taps the pod summary, which opens the team screen, and waits for the screen to list the slots.
+	/// </summary>
+	static void OpenTeam(params string[] slots)
+	{
+		Find<PodSummaryView>().GetComponent<Button>().onClick.Invoke();
+		PodDetailView team = Find<PodDetailView>();
+		Assert.True(Game.RunUntil(() => Slots(team).SequenceEqual(slots)));
+	}
+
+	/// <summary>
+	/// Taps the team screen's rename button and submits the name in the dialog it opens.
+	/// </summary>
+	static void Rename(string name)
+	{
+		GameObject.Find("EditPodNameButton").GetComponent<Button>().onClick.Invoke();
+		GenericExpandingInputDialog dialog = Find<GenericExpandingInputDialog>();
+		dialog.TextInput.text = name;
+		dialog.OnClick();
+		Assert.True(Game.RunUntil(() => dialog == null));
 	}
 
 	static IDictionary<string, object> PodRow(string id)
@@ -67,7 +77,6 @@ public class PodTests
 	{
 		Game.Fresh();
 		Game.Start();
-		PodSummaryView summary = Summary();
 		int ready = 0;
 		GamePodController.GamePodReady += () => ready++;
 		Assert.True(Game.RunUntil(PodSaved));
@@ -78,6 +87,7 @@ public class PodTests
 		Assert.Equal("Team Monster", row["podName"]);
 		Assert.Equal(UserModel.CurrentUser.PublicModel.ParseObjectId, ((IDictionary<string, object>)Assert.Single((IList<object>)row["players"]))["objectId"]);
 		Assert.True(File.Exists(Path.Combine(Game.DataPath, "hm-save-file.game-pod")));
+		PodSummaryView summary = Find<PodSummaryView>();
 		Assert.True(Game.RunUntil(() => Slots(summary).SequenceEqual(new[] { "Alf", "Invite", "Invite", "Invite" })));
 		Assert.Equal("Team Monster", summary.TeamNameTextField.text);
 
@@ -97,7 +107,12 @@ public class PodTests
 		Assert.True(Game.RunUntil(PodSaved));
 		UserModel.CurrentUser.TutorialCheckpoint = 4;
 		string podId = GamePodController.CurrentGamePod.ParseObjectId, ownerId = UserModel.CurrentUser.PublicModel.ParseObjectId;
-		GamePodController.InviteToGamePod("Join my team!");
+		// The team screen's invite panel sends the invite as a link.
+		OpenTeam("Alf", "Invite", "Invite", "Invite");
+		GameObject.Find("InviteButton").GetComponent<Button>().onClick.Invoke();
+		GenericExpandingEditorDialog invite = Find<GenericExpandingEditorDialog>();
+		invite.TextInput.text = "Join my team!";
+		invite.OnClick();
 		string link = Game.Logs.Last(l => l.StartsWith("Branch.shareLink shared params: ")).Substring(32);
 		NameValueCollection query = LoginController.ParseQueryString(link);
 		Assert.Equal(ownerId, query["referral"]);
@@ -112,6 +127,8 @@ public class PodTests
 		UserModel.CurrentUser.Monster.Name = "Bo";
 		UserModel.CurrentUser.TutorialCheckpoint = 4;
 		string ownPodId = GamePodController.CurrentGamePod.ParseObjectId;
+		// Bo's name is on Parse before Bo answers, as after the tutorial.
+		Assert.True(Game.RunUntil(() => ParseServer.Rows("PublicUser").Any(r => "Bo".Equals(r["monsterName"]))));
 		GenericExpandingYesNoModal ask = UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>();
 		Assert.Equal("Alf invited you to their team. Join?", ask.DisplayText.text);
 		ask.OnClick(true);
@@ -119,16 +136,23 @@ public class PodTests
 		Assert.Equal(2, GamePodController.CurrentGamePod.Players.Count);
 		Assert.False(GamePodController.CurrentGamePod.AmITheOwner());
 		Assert.True(Game.RunUntil(() => false.Equals(PodRow(ownPodId)["active"])));
+		OpenTeam("Bo", "Alf", "Invite", "Invite");
+		Assert.Null(GameObject.Find("EditPodNameButton"));
 		GamePodController.RenameGamePod(GamePodController.CurrentGamePod, "Bo's team");
 		Game.RunUntil(() => false, 15);
 		Assert.Equal("Team Monster", PodRow(podId)["podName"]);
 
-		// The owner sees the new player after the next import, and renames the team.
+		// The owner sees the new player after the next import, and renames the team from the team
+		// screen; an empty name is refused.
 		Game.SwitchDevice("B", "A");
-		PodSummaryView summary = Summary();
+		PodSummaryView summary = Find<PodSummaryView>();
 		Assert.True(Game.RunUntil(() => Slots(summary)[1] == "Bo"));
 		Assert.Equal(new[] { "Alf", "Bo", "Invite", "Invite" }, Slots(summary));
-		GamePodController.RenameGamePod(GamePodController.CurrentGamePod, "Alf's team");
+		OpenTeam("Alf", "Bo", "Invite", "Invite");
+		Rename("");
+		Assert.Equal("Pod name cannot be empty.", Find<GenericExpandingDialogScript>().DisplayText.text);
+		Assert.Equal("Team Monster", PodRow(podId)["podName"]);
+		Rename("Alf's team");
 		Assert.True(Game.RunUntil(() => "Alf's team".Equals(PodRow(podId)["podName"]) && summary.TeamNameTextField.text == "Alf's team"));
 	}
 

@@ -22,21 +22,17 @@ public class QuestTests
 	string bo, me;
 
 	/// <summary>
-	/// The running game with the main screen's quest buttons, the player in Bo's team (joined as an
-	/// invite does) and its walk brought up to the IceWorld gate by a step update.
+	/// The running game with the main screen's and the team screen's quest buttons, the player in
+	/// Bo's team (joined as an invite does) and its walk brought up to the IceWorld gate by a step
+	/// update.
 	/// </summary>
 	void TeamAtTheGate()
 	{
 		Game.Fresh();
 		Game.Start();
-		GameObject stepMeter = new GameObject("StepMeter");
-		mainButton = new GameObject("MainScreenQuestButton");
-		mainButton.AddComponent<Button>();
-		MainScene.SetField(mainButton.AddComponent<MainScreenQuestButton>(), "StepMeter", stepMeter);
-		GameObject questButton = new GameObject("QuestButton");
-		button = questButton.AddComponent<Button>();
-		label = questButton.AddComponent<Text>();
-		button.onClick.AddListener(questButton.AddComponent<QuestButton>().StartQuestClicked);
+		mainButton = GameObject.Find("MainScreenQuestButton");
+		button = GameObject.Find("PodDetailView/QuestButton").GetComponent<Button>();
+		label = button.GetComponent<Text>();
 		Assert.True(Game.RunUntil(() => GamePodController.CurrentGamePod?.ParseObjectId != null));
 
 		bo = ParseServer.PutRow("PublicUser", new Dictionary<string, object> { { "monsterName", "Bo" } });
@@ -59,6 +55,14 @@ public class QuestTests
 	/// </summary>
 	const float LabelWait = 600;
 
+	/// <summary>
+	/// Taps the pod summary, which opens the team screen.
+	/// </summary>
+	static void OpenTeam()
+	{
+		UnityEngine.Object.FindObjectOfType<PodSummaryView>().GetComponent<Button>().onClick.Invoke();
+	}
+
 	static ParsePublicUser Pointer(string id)
 	{
 		return ParseObject.CreateWithoutData<ParsePublicUser>(id);
@@ -74,6 +78,7 @@ public class QuestTests
 	{
 		TeamAtTheGate();
 		Assert.True(mainButton.activeSelf);
+		OpenTeam();
 		Assert.True(Game.RunUntil(() => label.text == "Start Quest Tomorrow" && button.interactable, LabelWait));
 		button.onClick.Invoke();
 		Assert.False(button.interactable);
@@ -106,34 +111,16 @@ public class QuestTests
 			{ "players", new List<object> { Pointer(bo), Pointer(me) } }, { "providesKey", "IceWorld" }, { "active", true },
 			{ "startDate", DateTime.UtcNow.AddHours(-1) }, { "finishDate", DateTime.UtcNow.AddHours(23) }, { "playerFloobitGoal", 10 } });
 		Assert.True(Game.RunUntil(() => QuestController.CurrentQuest?.Status == QuestStatus.InProgress, 90));
-		Assert.True(Game.RunUntil(() => label.text.StartsWith("Quest in Progress\nTime left: 2"), LabelWait));
 		Assert.Equal(id, QuestController.CurrentQuest.ParseObjectId);
 
-		// The key quest screen, shown as a menu, lists the team and each member's share of the goal.
-		GameObject screen = new GameObject("KeyQuestScreen");
-		ProgressSegmentController progress = screen.AddComponent<ProgressSegmentController>();
-		progress.segments = Enumerable.Range(0, 2).Select(i => {
-			CircleSegment segment = new GameObject("Segment").AddComponent<CircleSegment>();
-			segment.background = new GameObject("Background").AddComponent<Image>();
-			segment.fill = new GameObject("Fill").AddComponent<Image>();
-			segment.border = new GameObject("Border").AddComponent<Image>();
-			return segment;
-		}).ToArray();
-		QuestUserInfo[] members = Enumerable.Range(0, 2).Select(i => new GameObject("Member").AddComponent<QuestUserInfo>()).ToArray();
-		foreach (QuestUserInfo member in members) member.username = member.gameObject.AddComponent<Text>();
-		progress.layouts = new[] { new ProgressSegmentController.UserLayout { layoutGameObject = new GameObject("Solo"), users = new QuestUserInfo[0] },
-			new ProgressSegmentController.UserLayout { layoutGameObject = new GameObject("Pair"), users = members } };
-		progress.totalProgressImage = new GameObject("Total").AddComponent<Image>();
-		progress.percentageText = new GameObject("Percent").AddComponent<Text>();
-		KeyQuestScreenController controller = screen.AddComponent<KeyQuestScreenController>();
-		controller.Screen = screen.AddComponent<KeyQuestScreen>();
-		MainScene.SetField(controller.Screen, "progressController", progress);
-		controller.PlayerListPanel = new GameObject("PlayerList");
-		controller.QuestProgressPanel = new GameObject("QuestProgress");
-		screen.AddComponent<MenuVisibility>().ShowMenu();
-		Assert.Equal(new[] { "Bo", "Alf" }, members.Select(m => m.username.text));
-		Assert.Equal(new[] { 0.25f, 0f }, progress.segments.Select(s => s.GetProgress()));
-		Assert.False(controller.PlayerListPanel.activeSelf);
+		// The team screen shows the key quest: the countdown, and each member's share of the goal.
+		OpenTeam();
+		Assert.True(Game.RunUntil(() => label.text.StartsWith("Quest in Progress\nTime left: 2"), LabelWait));
+		ProgressSegmentController progress = UnityEngine.Object.FindObjectOfType<ProgressSegmentController>();
+		Assert.Equal(new[] { "Bo", "Alf" }, progress.layouts[1].users.Select(m => m.username.text));
+		Assert.Equal(new[] { 0.25f, 0f }, progress.segments.Take(2).Select(s => s.GetProgress()));
+		Assert.True(Game.RunUntil(() => progress.percentageText.text == "25%"));
+		Assert.Null(GameObject.Find("PlayerListPanel"));
 
 		// The player's quest steps go to Parse with its public data; Bo's come from Bo's device.
 		UserModel.CurrentUser.PublicModel.QuestFloobits = 10.5f;
