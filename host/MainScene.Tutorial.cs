@@ -5,12 +5,13 @@ public static partial class MainScene
 {
 	/// <summary>
 	/// What the tutorial finds in the main scene: the monster's evolution, the main screen's buttons
-	/// (the map and step meter buttons tell UIEvents of their clicks), and the tilt sensor.
+	/// (the map, monster and step meter buttons tell UIEvents of their clicks), and the tilt sensor.
 	/// </summary>
 	static void BuildTutorial()
 	{
 		GameObject.Find("monster").AddComponent<EvolutionController>();
 		new GameObject("MainMapButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnMapButtonClicked());
+		new GameObject("MonsterButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnMonsterButtonClicked());
 		new GameObject("StepMeterButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnStepTrackerButtonClicked());
 		new GameObject("MainButtonBar");
 		new GameObject("MainMoreButton").AddComponent<MainMoreButton>();

@@ -70,17 +70,15 @@ public class JourneyTests
 	[Fact]
 	public void MapOpensWithLifeEventsHeldAndClosesOnTheMonsterButton()
 	{
-		Game.Fresh();
-		Game.Start();
-		Game.RunUntil(() => false, 0.1f);
+		Game.ReturningPlayer();
 		MapController map = UnityEngine.Object.FindObjectOfType<MapController>();
 		bool ran = false;
-		UIEvents.instance.OnMapButtonClicked();
+		GameObject.Find("MainMapButton").GetComponent<Button>().onClick.Invoke();
 		LifeEventManager.QueueLifeEvent(() => ran = true, 1f, "test");
 		Assert.False(Game.RunUntil(() => ran, 3f));
 		Assert.True(map.IsVisible());
 
-		UIEvents.instance.OnMonsterButtonClicked();
+		GameObject.Find("MonsterButton").GetComponent<Button>().onClick.Invoke();
 		Assert.True(Game.RunUntil(() => ran, 1f));
 		Assert.False(map.IsVisible());
 	}

@@ -60,7 +60,7 @@ public class TutorialTests
 		Assert.IsType<TutorialMap>(TutorialState());
 		bool finished = false;
 		UIEvents.instance.TutorialFinished += (s, e) => finished = true;
-		UIEvents.instance.OnMonsterButtonClicked();
+		GameObject.Find("MonsterButton").GetComponent<Button>().onClick.Invoke();
 		Assert.True(finished);
 		Assert.IsType<IdleState>(TutorialState());
 		Assert.Equal(4, UserModel.CurrentUser.TutorialCheckpoint);
