@@ -133,11 +133,12 @@ public static class LoginController {
 	private static void AuthCallback(ILoginResult result)
 	{
 		if (FB.IsLoggedIn) {
+			AfterFacebookLogin();
+		} else if (result.Error != null) {
 			Debug.LogWarning("Error Response:\n" + result.Error);
 			HMMixpanel.SendError("Facebook login error: " + result.Error, string.Empty);
 
 			GlobalDispatcher.ui.intro.loadingScreen.showFacebookButton();
-			AfterFacebookLogin();
 		} else {
 			Debug.Log ("User cancelled login");
 		}

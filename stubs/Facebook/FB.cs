@@ -16,9 +16,6 @@ namespace Facebook.Unity
 	{
 		private static IDictionary<string, object> meFields;
 
-		/// <summary>Stand-in: every ShareLink call as { contentURL, contentTitle, contentDescription, photoURL }.</summary>
-		public static readonly List<object[]> SharedLinks = new List<object[]>();
-
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
 		/// <summary>Stand-in hook: signs in the Facebook user a test plays (its "/me" fields); null signs out.</summary>
@@ -42,14 +39,15 @@ namespace Facebook.Unity
 
 		public static void ActivateApp() { }
 
-		/// <summary>Answers as the login dialog would: the test user's token, or a cancelled result when none is set.</summary>
+		/// <summary>Answers as the login dialog would when it closes on the next frame: the token of the test user signed in by then, or a cancelled result.</summary>
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
-			AccessToken token = AccessToken.CurrentAccessToken;
-			var result = token == null
-				? new GraphResult("{\"cancelled\":true}", null)
-				: new GraphResult(Json.Serialize(new Dictionary<string, object> { { "user_id", token.UserId }, { "access_token", token.TokenString }, { "granted_permissions", new List<string>(permissions ?? new string[0]) } }), null);
-			Later(() => callback?.Invoke(result));
+			Later(() => {
+				AccessToken token = AccessToken.CurrentAccessToken;
+				callback?.Invoke(token == null
+					? new GraphResult("{\"cancelled\":true}", null)
+					: new GraphResult(Json.Serialize(new Dictionary<string, object> { { "user_id", token.UserId }, { "access_token", token.TokenString }, { "granted_permissions", new List<string>(permissions ?? new string[0]) } }), null));
+			});
 		}
 
 		/// <summary>Graph API: "/me" answers the test user's fields; anything else is an error.</summary>
@@ -64,18 +62,13 @@ namespace Facebook.Unity
 
 		public static void ShareLink(Uri contentURL, string contentTitle, string contentDescription, Uri photoURL, FacebookDelegate<IShareResult> callback)
 		{
-			SharedLinks.Add(new object[] { contentURL, contentTitle, contentDescription, photoURL });
 			Later(() => callback?.Invoke(new GraphResult("{}", null)));
 		}
 
 		public static class Mobile
 		{
-			/// <summary>Stand-in: every AppInvite call as { appLinkUrl, previewImageUrl }.</summary>
-			public static readonly List<object[]> AppInvites = new List<object[]>();
-
 			public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl, FacebookDelegate<IAppInviteResult> callback)
 			{
-				AppInvites.Add(new object[] { appLinkUrl, previewImageUrl });
 				Later(() => callback?.Invoke(new GraphResult("{}", null)));
 			}
 		}

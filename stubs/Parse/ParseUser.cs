@@ -24,17 +24,6 @@ namespace Parse
 			get { return new ParseQuery<ParseUser>(); }
 		}
 
-		public string Username
-		{
-			get { return GetProperty<string>(); }
-			set { SetProperty(value); }
-		}
-
-		public string Password
-		{
-			set { SetProperty(value); }
-		}
-
 		public string Email
 		{
 			get { return GetProperty<string>(); }
