@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The main scene's objects, made in code since no scene file is here: what Unity would load first.
@@ -40,8 +41,13 @@ public static partial class MainScene
 		BuildMiniGames();
 		BuildTutorial();
 
-		// The login screen covers the game until the app is initialized.
-		new GameObject("LoginScreen").AddComponent<LoginScreenVisibility>().ShowMenu();
+		// The login screen covers the game until the app is initialized; its buttons sign in with
+		// Facebook or try the anonymous sign-in again.
+		GameObject login = new GameObject("LoginScreen");
+		login.AddComponent<LoginScreenVisibility>().ShowMenu();
+		LoginButtons buttons = login.AddComponent<LoginButtons>();
+		Part(login, "FacebookButton", typeof(Button)).GetComponent<Button>().onClick.AddListener(buttons.OnFacebookButtonClicked);
+		Part(login, "AnonymousLoginButton", typeof(Button)).GetComponent<Button>().onClick.AddListener(buttons.OnAnonymousLoginClicked);
 		BuildTrackers();
 	}
 

@@ -175,9 +175,11 @@ public class PodTests
 		string birthday = DateTime.UtcNow.AddDays(-(365 * 30 + 100)).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 		Dictionary<string, object> me = new Dictionary<string, object> {
 			{ "email", "bo@example.com" }, { "name", "Bo Test" }, { "first_name", "Bo" }, { "birthday", birthday } };
+		// The login screen's button opens Facebook's dialog, where the player signs in.
+		GameObject.Find("FacebookButton").GetComponent<Button>().onClick.Invoke();
 		FB.SetTestUser("fb-1", me);
-		new GameObject("Buttons").AddComponent<LoginButtons>().OnFacebookButtonClicked();
 		Assert.True(Game.RunUntil(() => ParseServer.Rows("_User")[0].ContainsKey("authData")));
+		Assert.False(Game.Logged("Error Response"));
 		Assert.Equal("fb-1", ((IDictionary<string, object>)((IDictionary<string, object>)ParseServer.Rows("_User")[0]["authData"])["facebook"])["id"]);
 
 		// The next start fetches "/me" while signing in, as the Facebook session is still there.

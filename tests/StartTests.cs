@@ -76,7 +76,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void FailedLoginsMakeTheAccountOnce()
+	public void FailedLoginsMakeTheAccountOnceAndTheLoginScreenTriesAgain()
 	{
 		Game.Fresh();
 		// The login before the account and the one after it both fail.
@@ -87,5 +87,10 @@ public class StartTests
 		Assert.Single(ParseServer.Rows("_User"));
 		Assert.Equal(2, Events().Count(e => e == "login_clicked"));
 		Assert.False(LoginController.LoggedInToParse);
+
+		// The login screen's button tries again.
+		GameObject.Find("AnonymousLoginButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.True(Game.RunUntil(LoggedIn));
+		Assert.Single(ParseServer.Rows("_User"));
 	}
 }
