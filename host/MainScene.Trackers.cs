@@ -5,8 +5,9 @@ public static partial class MainScene
 {
 	/// <summary>
 	/// The tracker menu (ServiceSelectorPopup on a WidgetVisibility panel, its default and advanced
-	/// toggle groups) and the service row prefab it copies: a Toggle whose onValueChanged calls
-	/// HealthServiceToggle.SelectionChanged, with its Name and Icon.
+	/// toggle groups, its dismiss button) and the service row prefab it copies: a Toggle whose
+	/// onValueChanged calls HealthServiceToggle.SelectionChanged, with its Name and Icon. The Health
+	/// App's prompt, tapped to go on, and the LifeLog badge with its border and Connect button.
 	/// </summary>
 	static void BuildTrackers()
 	{
@@ -27,7 +28,20 @@ public static partial class MainScene
 		popup.ServiceButtonPrefab = row;
 		popup.DefaultToggleGroup = TrackerMenuPart(menu, "DefaultServices").AddComponent<ToggleGroup>();
 		popup.AdvancedToggleGroup = TrackerMenuPart(menu, "AdvancedServices").AddComponent<ToggleGroup>();
+		WidgetVisibility visibility = menu.GetComponent<WidgetVisibility>();
+		visibility.DismissButton = TrackerMenuPart(menu, "DismissButton").AddComponent<Button>();
+		visibility.DismissButton.onClick.AddListener(popup.OnTrackerMenuDismissClicked);
+		visibility.DismissButton.onClick.AddListener(visibility.Hide);
 		menu.SetActive(true);
+
+		HealthKitPromptScript prompt = new GameObject("HealthKitPrompt").AddComponent<HealthKitPromptScript>();
+		prompt.gameObject.AddComponent<Button>().onClick.AddListener(prompt.OnClick);
+
+		LifeLogButtonScript lifeLog = new GameObject("LifeLogButton").AddComponent<LifeLogButtonScript>();
+		lifeLog.BadgeImage = lifeLog.gameObject.AddComponent<Image>();
+		lifeLog.BorderImage = TrackerMenuPart(lifeLog.gameObject, "Border").AddComponent<Image>();
+		lifeLog.ConnectButton = TrackerMenuPart(lifeLog.gameObject, "ConnectButton").AddComponent<Button>();
+		lifeLog.ConnectButton.onClick.AddListener(lifeLog.OnConnectButtonClicked);
 	}
 
 	static GameObject TrackerMenuPart(GameObject parent, string name)

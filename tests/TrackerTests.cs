@@ -54,10 +54,15 @@ public class TrackerTests
 	static string Hour(int day, int hour) => DateTime.Today.AddDays(day).AddHours(hour).ToString("yyyy-MM-ddTHH:mm:ss");
 
 	[Fact]
-	public void TestStepsChosenInTheMenuBringsStepsToTheUserAndStaysChosen()
+	public void TheMenuClosesOnItsDismissButtonAndTestStepsChosenInItBringsStepsAndStaysChosen()
 	{
 		StartLoggedIn();
-		WidgetVisibility menu = Choose("Test Steps");
+		OpenMenu();
+		WidgetVisibility menu = Object.FindObjectOfType<ServiceSelectorPopup>().GetComponent<WidgetVisibility>();
+		menu.DismissButton.onClick.Invoke();
+		Assert.False(menu.Showing);
+		Assert.True(Game.RunUntil(() => !menu.gameObject.activeSelf, 1));
+		Choose("Test Steps");
 		Assert.True(Game.RunUntil(() => TrackingServiceController.instance.HasFetchedHistory && UserModel.CurrentUser.TotalSteps > 0, 20));
 		Assert.IsType<TestApiController>(TrackingServiceController.TrackingService);
 		Assert.False(menu.Showing);
@@ -131,12 +136,16 @@ public class TrackerTests
 	[Fact]
 	public void ServicesWithoutAControllerHereAreRefused()
 	{
-		StartLoggedIn();
+		StartLoggedIn(RuntimePlatform.IPhonePlayer);
 		TrackerFailureArgs failure = null;
 		TrackingServiceController.OnTrackerLoginFailed += args => failure = args;
-		new GameObject("HealthKitPrompt").AddComponent<HealthKitPromptScript>();
-		UIEvents.instance.OnHealthKitPromptClicked();
-		Assert.True(Game.RunUntil(() => Game.Logged("No tracking service for Health App"), 15));
+		// The Health App row shows the prompt; tapping it asks for the Health App.
+		Choose("Health App");
+		HealthKitPromptScript prompt = Object.FindObjectOfType<HealthKitPromptScript>();
+		Assert.True(prompt.IsVisible());
+		prompt.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.True(Game.Logged("No tracking service for Health App"));
+		Assert.False(prompt.IsVisible());
 		Assert.Null(TrackingServiceController.TrackingService);
 
 		UIEvents.instance.OnDataTrackingButtonClicked(new DataTrackingArgs { DataServiceName = "Google Fit" });

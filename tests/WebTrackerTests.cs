@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -101,16 +100,12 @@ public class WebTrackerTests : IDisposable
 	}
 
 	[Fact]
-	public void LifeLogSignsInInItsWebViewAndA401SignsOut()
+	public void LifeLogSignsInInItsWebViewA401SignsOutAndConnectSignsInAgain()
 	{
 		server.AddSteps(DateTime.Today.AddDays(-1).AddHours(9), 300);
 		server.AddSteps(DateTime.Now, 40);
 		Start(RuntimePlatform.Android);
-		GameObject badge = new GameObject("LifeLogButton", typeof(Image));
-		LifeLogButtonScript button = badge.AddComponent<LifeLogButtonScript>();
-		button.BadgeImage = badge.GetComponent<Image>();
-		button.BorderImage = new GameObject("Border").AddComponent<Image>();
-		button.ConnectButton = new GameObject("Connect").AddComponent<Button>();
+		LifeLogButtonScript button = Object.FindObjectOfType<LifeLogButtonScript>();
 		TrackerTests.Choose("LifeLog");
 		UniWebView page = Object.FindObjectOfType<UniWebView>();
 		Assert.StartsWith("https://platform.lifelog.sonymobile.com/oauth/2/authorize?", page.url);
@@ -125,5 +120,11 @@ public class WebTrackerTests : IDisposable
 		Game.RunUntil(() => false, 1);
 		Assert.True(button.BorderImage.enabled);
 		Assert.True(button.ConnectButton.gameObject.activeSelf);
+
+		// Connect opens the sign-in page again (once more when the revoked refresh token fails).
+		button.ConnectButton.onClick.Invoke();
+		Game.RunUntil(() => false, 1);
+		Object.FindObjectsOfType<UniWebView>().Last().SimulateNavigation("https://oauth-redirect.example/?state=hm&code=" + server.SignIn());
+		Assert.True(Game.RunUntil(() => button.BadgeImage.enabled && !button.ConnectButton.gameObject.activeSelf));
 	}
 }
