@@ -6,8 +6,9 @@ public static partial class MainScene
 {
 	/// <summary>
 	/// The mini-games, started through MiniGamesController: the apple throw (its panels, target and
-	/// miss zone; prefabs from Resources/AppleGame) and the gesture game (its panel, countdown and
-	/// buttons). Both read their levels from Resources/MiniGames.
+	/// miss zone, the start dialog's button and the quit button with its dialog; prefabs from
+	/// Resources/AppleGame) and the gesture game (its panel, countdown and buttons). Both read their
+	/// levels from Resources/MiniGames.
 	/// </summary>
 	static void BuildMiniGames()
 	{
@@ -54,6 +55,14 @@ public static partial class MainScene
 		apple.LevelUpBackground = Part<CanvasGroup>("AppleLevelUpBackground");
 		apple.ShowTargetToggle = Part<Toggle>("AppleShowTarget");
 		apple.gameObject.SetActive(true);
+		Button start = Part<Button>("AppleGameStartButton");
+		start.onClick.AddListener(() => controller.StartMiniGame(apple));
+		start.onClick.AddListener(apple.DismissStartDialog);
+		Part<Button>("AppleGameQuitButton").onClick.AddListener(apple.QuitDialog.ShowMenu);
+		Button quit = Part<Button>("AppleGameQuitYesButton");
+		quit.onClick.AddListener(() => apple.EndGame(false));
+		quit.onClick.AddListener(apple.QuitDialog.HideMenu);
+		Part<Button>("AppleGameQuitNoButton").onClick.AddListener(apple.QuitDialog.HideMenu);
 
 		GestureMiniGame gesture = Hidden("GestureMiniGame").AddComponent<GestureMiniGame>();
 		gesture.MiniGameDataJSON = Resources.Load<TextAsset>("MiniGames/GestureGameLevels");

@@ -5,7 +5,8 @@ public static partial class MainScene
 {
 	/// <summary>
 	/// What the tutorial finds in the main scene: the monster's evolution, the main screen's buttons
-	/// (the map, monster and step meter buttons tell UIEvents of their clicks), and the tilt sensor.
+	/// (the map, monster, step meter and apple buttons tell UIEvents of their clicks), and the tilt
+	/// sensor.
 	/// </summary>
 	static void BuildTutorial()
 	{
@@ -15,7 +16,7 @@ public static partial class MainScene
 		new GameObject("StepMeterButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnStepTrackerButtonClicked());
 		new GameObject("MainButtonBar");
 		new GameObject("MainMoreButton").AddComponent<MainMoreButton>();
-		new GameObject("AppleButton");
+		new GameObject("AppleButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnLaunchAppleMiniGame());
 		new GameObject("TiltController").AddComponent<TiltController>();
 	}
 
