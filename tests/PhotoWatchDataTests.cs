@@ -20,39 +20,26 @@ public class PhotoWatchDataTests
 	/// <summary>What the delete resolved to, pumping frames meanwhile; null when it has not.</summary>
 	static bool? Deleted(Task delete) => Game.RunUntil(() => delete.IsCompleted, 5) ? ((Task<bool>)delete).Result : null;
 
-	static Transform Point(string name, float x, float y)
-	{
-		Transform t = new GameObject(name).transform;
-		t.position = new Vector3(x, y, 0);
-		return t;
-	}
-
 	[Fact]
-	public void AClickShowsASnapshotOfTheFramedAreaInThePreview()
+	public void ATapOnThePhotoButtonShowsASnapshotOfTheFramedAreaInThePreview()
 	{
 		Game.Fresh();
-		GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
-		cam.transform.position = new Vector3(0, 0, -10);
-		cam.AddComponent<Camera>();
-		CameraTestClean snapper = cam.AddComponent<CameraTestClean>();
-		MainScene.SetField(snapper, "leftTop", Point("LeftTop", -1, 1));
-		MainScene.SetField(snapper, "rightBottom", Point("RightBottom", 2, -0.5f));
-		Canvas canvas = new GameObject("MonstieCanvas").AddComponent<Canvas>();
-		RawImage preview = new GameObject("Preview").AddComponent<RawImage>();
-		monstieTest monstie = new GameObject("Monstie").AddComponent<monstieTest>();
-		MainScene.SetField(monstie, "monstieCanvas", canvas);
-		MainScene.SetField(monstie, "preview", preview);
+		Game.Start();
 		Engine.RunFrames(2);
-		Assert.Same(cam.GetComponent<Camera>(), canvas.worldCamera);
+		RawImage preview = GameObject.Find("Preview").GetComponent<RawImage>();
+		Assert.Same(Camera.main, GameObject.Find("MonstieCanvas").GetComponent<Canvas>().worldCamera);
 		Assert.Null(preview.texture);
 
+		// The finger comes down on the button.
 		Input.SimulateMouseButtonDown(0);
+		GameObject.Find("MonstieButton").GetComponent<Button>().onClick.Invoke();
 		Engine.RunFrames(1);
 		Texture2D shot = Assert.IsType<Texture2D>(preview.texture);
-		Assert.Same(snapper.Snapshot, shot);
-		Assert.Equal((300, 150), (shot.width, shot.height));
+		Assert.Same(Camera.main.GetComponent<CameraTestClean>().Snapshot, shot);
+		// The corners frame the avatar (5 units wide at 100 pixels a unit) at the screen's centre.
+		Assert.Equal((500, 500), (shot.width, shot.height));
 		Rect read = shot.LastReadRect;
-		Assert.Equal((Screen.width / 2f - 100, Screen.height / 2f - 50, 300f, 150f), (read.x, read.y, read.width, read.height));
+		Assert.Equal((Screen.width / 2f - 250, Screen.height / 2f - 250, 500f, 500f), (read.x, read.y, read.width, read.height));
 	}
 
 	[Theory]
@@ -63,9 +50,9 @@ public class PhotoWatchDataTests
 	{
 		Game.Fresh();
 		WebCamTexture.devices = devices.Split(',', System.StringSplitOptions.RemoveEmptyEntries).Select(d => new WebCamDevice(d, d == "front")).ToArray();
-		RawImage image = new GameObject("RenderTest").AddComponent<RawImage>();
-		MainScene.SetField(image.gameObject.AddComponent<WebCamTest>(), "RenderTest", image);
+		Game.Start();
 		Engine.RunFrames(1);
+		RawImage image = GameObject.Find("RenderTest").GetComponent<RawImage>();
 		WebCamTexture texture = image.texture as WebCamTexture;
 		Assert.Equal(played, texture?.deviceName);
 		if (played == null) Assert.True(Game.Logged("No camera found!"));
