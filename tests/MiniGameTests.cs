@@ -166,7 +166,7 @@ public class MiniGameTests
 		gesture.OkButton.onClick.Invoke();
 		Games.StartMiniGame(gesture);
 		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 10f));
-		TouchKit.SimulateTap(new Vector2(540, 960));
+		TouchKit.SimulateTap(new Vector2(540, 300));
 		Assert.True(Game.RunUntil(() => gesture.Header.text == "YOU DID IT!", 4f));
 		Assert.NotEqual(0, PlayerPrefs.GetInt("InteractionsMap") & (int)InteractionController.Interaction.Tap);
 	}

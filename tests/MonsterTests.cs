@@ -180,4 +180,18 @@ public class MonsterTests
 		Assert.Equal(10, server.Asked.Count(p => p == "/missing"));
 		Assert.Equal(1, server.MostAtOnce);
 	}
+
+	[Fact]
+	public void ATapOnTheMonstersBodyOrEyePokesIt()
+	{
+		Game.ReturningPlayer();
+		List<InteractionController.Interaction> raised = new List<InteractionController.Interaction>();
+		InteractionController.GenericInteractionEvent += raised.Add;
+		foreach (string hitbox in new[] { "alf_mesh/body", "alf_mesh/eye" })
+		{
+			TouchKit.SimulateTap(Camera.main.WorldToScreenPoint(MonsterAvatarController.InstantiatedAvatar.transform.Find(hitbox).position));
+		}
+		Assert.Equal(new[] { InteractionController.Interaction.BellyPoke, InteractionController.Interaction.EyePoke }, raised);
+		Assert.True(Anim.GetBool("Poke") && Anim.GetBool("PokeEye"));
+	}
 }

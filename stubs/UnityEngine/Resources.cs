@@ -87,8 +87,8 @@ namespace UnityEngine
 	///                  "target": {"ref": "child/path", "component": "TypeName"}}}],
 	///  "children": [ the same shape ]}
 	/// Types are found by full or short name in the loaded assemblies; fields or settable properties of any
-	/// visibility take numbers, strings (also enum names), bools and refs (path from the root, "" = the root;
-	/// a GameObject, Transform or component field gets that object's matching part).
+	/// visibility take numbers, strings (also enum names), bools, [x, y, z] (a Vector3) and refs (path from the root,
+	/// "" = the root; a GameObject, Transform or component field gets that object's matching part).
 	/// </summary>
 	internal static class PrefabJson
 	{
@@ -163,6 +163,7 @@ namespace UnityEngine
 			else if (v.ValueKind == JsonValueKind.String) set(type.IsEnum ? Enum.Parse(type, v.GetString()) : v.GetString());
 			else if (v.ValueKind == JsonValueKind.True || v.ValueKind == JsonValueKind.False) set(v.GetBoolean());
 			else if (v.ValueKind == JsonValueKind.Number) set(type.IsEnum ? Enum.ToObject(type, v.GetInt64()) : Convert.ChangeType(v.GetDouble(), type));
+			else if (v.ValueKind == JsonValueKind.Array) { float[] xyz = v.EnumerateArray().Select(x => x.GetSingle()).ToArray(); set(new Vector3(xyz[0], xyz[1], xyz[2])); }
 		}
 	}
 }
