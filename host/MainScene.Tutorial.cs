@@ -5,16 +5,18 @@ public static partial class MainScene
 {
 	/// <summary>
 	/// What the tutorial finds in the main scene: the monster's evolution, the main screen's buttons
-	/// (the map and step meter buttons tell UIEvents of their clicks), and the tilt sensor.
+	/// (the map, monster, step meter and apple buttons tell UIEvents of their clicks), and the tilt
+	/// sensor.
 	/// </summary>
 	static void BuildTutorial()
 	{
 		GameObject.Find("monster").AddComponent<EvolutionController>();
 		new GameObject("MainMapButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnMapButtonClicked());
+		new GameObject("MonsterButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnMonsterButtonClicked());
 		new GameObject("StepMeterButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnStepTrackerButtonClicked());
 		new GameObject("MainButtonBar");
 		new GameObject("MainMoreButton").AddComponent<MainMoreButton>();
-		new GameObject("AppleButton");
+		new GameObject("AppleButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnLaunchAppleMiniGame());
 		new GameObject("TiltController").AddComponent<TiltController>();
 	}
 
