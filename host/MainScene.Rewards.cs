@@ -4,8 +4,7 @@ using UnityEngine.UI;
 public static partial class MainScene
 {
 	/// <summary>
-	/// The main camera, the bubble system with its spawn box and view area, the coin counter, and the
-	/// map panel LootDropController looks up by name.
+	/// The main camera, the bubble system with its spawn box and view area, and the coin counter.
 	/// </summary>
 	static void BuildRewards()
 	{
@@ -32,6 +31,5 @@ public static partial class MainScene
 		SetField(coins, "TotalCoinsLabel", label);
 		coins.bigCoinSprite = Resources.Load<GameObject>("BigCoin");
 		coins.tweenEndTarget = (RectTransform)counter.transform;
-
 	}
 }

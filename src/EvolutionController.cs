@@ -12,8 +12,7 @@ public class EvolutionController : MonoBehaviour
 	public enum MonsterModel
 	{
 		AMOEBA,
-		MINI,
-		JUDGE
+		MINI
 	}
 
 	public bool okayToEvolve = true;
