@@ -75,6 +75,11 @@ public class DialogController : SA_Singleton<DialogController>
     /// </summary>
     private List<DialogBase> DisplayingDialogs = new List<DialogBase>();
 
+    /// <summary>
+    /// The sticky message's bubble, which stays until hideStickyGenericDialog.
+    /// </summary>
+    private DialogBase StickyDialog;
+
     public bool AllowDialogs = true;
 
     public event Action DialogCanShow;
@@ -96,6 +101,30 @@ public class DialogController : SA_Singleton<DialogController>
         // Calls to ShowDialogForID made before Start log an error and return null, because
         // JSONText is not yet set.
         this.JSONText = (Json.Deserialize(this.DialogResourceFile.text) as Dictionary<string, object>);
+        GlobalDispatcher.ui.dialog.showGenericDialog += this.ShowGenericDialog;
+        GlobalDispatcher.ui.dialog.hideStickyGenericDialog += this.HideStickyGenericDialog;
+    }
+
+    /// <summary>
+    /// A message of the monster's (its states, a reward) as a speech bubble queued behind the other
+    /// dialogs, like a push message: on screen for its display time (a sticky one until hidden);
+    /// AfterShowing runs once it is dismissed.
+    /// </summary>
+    private void ShowGenericDialog(BubbleMessageObject message)
+    {
+        DialogBase bubble = GenericSpeechBubbleScript.CreateDialogInstance(this.SpeechBubbleLeftPrefab, message.messageText, message.isSticky ? 0f : message.displayTime, true, message.isInterruptable);
+        bubble.DialogDismissed += (dialog) => message.FireAfterShowing();
+        this.StickyDialog = message.isSticky ? bubble : this.StickyDialog;
+        this.AddExternalDialog(bubble);
+    }
+
+    private void HideStickyGenericDialog()
+    {
+        if (this.StickyDialog != null)
+        {
+            this.StickyDialog.HideDialog();
+            this.StickyDialog = null;
+        }
     }
 
     /// <summary>

@@ -20,6 +20,7 @@ public class DialogTests
 		int enabled = 0;
 		GlobalDispatcher.monster.to.enableInteraction += () => enabled++;
 		GlobalDispatcher.ui.bubbleSystem.doMonsterReward("Well walked!", 100, 0);
+		Assert.True(Game.RunUntil(() => Object.FindObjectsOfType<GenericSpeechBubbleScript>().Any(b => b.DisplayText.text == "Well walked!"), 1));
 		BubbleParticle[] shown = null;
 		Assert.True(Game.RunUntil(() => (shown = Object.FindObjectsOfType<BubbleParticle>().Where(b => b.transform.Find("hm_bubbble_mesh").gameObject.activeSelf).ToArray()).Length > 0, 5));
 		BubbleParticle tapped = shown.First(b => b.coins > 0);

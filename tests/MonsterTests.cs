@@ -111,21 +111,18 @@ public class MonsterTests
 	{
 		StartWithMonster();
 		int uiOff = 0, uiOn = 0;
-		BubbleMessageObject shown = null;
 		GlobalDispatcher.ui.global.disableUi += () => uiOff++;
 		GlobalDispatcher.ui.global.enableUi += () => uiOn++;
-		GlobalDispatcher.ui.dialog.showGenericDialog += m => shown = m;
 		Avatar.StartCoroutine(Avatar.TransformAvatar(EvolutionController.MonsterModel.MINI));
 		MonsterStateController.monsterStateMachine.AddState(new EvolutionStartState(1));
 		MonsterStateController.monsterStateMachine.AddState(new EvolutionEndState(0, Avatar.Screen));
 		Assert.True(Game.RunUntil(() => Avatar.Screen.activeSelf, 2f));
 		Assert.Equal((1, 0), (uiOff, uiOn));
 
-		// The speech bubble has shown the "evolution complete" message.
-		Assert.True(Game.RunUntil(() => shown != null, 2f));
-		shown.FireAfterShowing();
-		Game.RunUntil(() => false, 0.2f);
-		Assert.Equal((1, 1), (uiOff, uiOn));
+		// The speech bubble shows the "evolution complete" message for its time; then the interface is back.
+		Assert.True(Game.RunUntil(() => Object.FindObjectsOfType<GenericSpeechBubbleScript>().Any(b => b.DisplayText.text == "I evolved!"), 2f));
+		Assert.True(Game.RunUntil(() => uiOn == 1, 3f));
+		Assert.Equal(1, uiOff);
 		Assert.False(Avatar.Screen.activeSelf);
 
 		Assert.True(Game.RunUntil(() => MonsterAvatarController.InstantiatedAvatar.name.StartsWith("mini"), 8f));
