@@ -125,6 +125,27 @@ public static unsafe class Game
 		return Engine.RunUntil(done, gameSeconds);
 	}
 
+	/// <summary>
+	/// A finger on the screen, a frame at a time: down at the first point, moving evenly through the
+	/// others over the seconds given and lifted at the last; one point is a finger resting there.
+	/// </summary>
+	public static void Touch(float seconds, params Vector2[] path)
+	{
+		if (path.Length == 1) path = new[] { path[0], path[0] };
+		int frames = Math.Max(1, (int)Math.Round(seconds / Engine.TimeStep));
+		Vector2 last = path[0];
+		for (int f = 0; f <= frames; f++)
+		{
+			float along = (path.Length - 1) * (float)f / frames;
+			int leg = Math.Min((int)along, path.Length - 2);
+			Vector2 at = Vector2.Lerp(path[leg], path[leg + 1], along - leg);
+			TouchPhase phase = f == 0 ? TouchPhase.Began : f == frames ? TouchPhase.Ended : at == last ? TouchPhase.Stationary : TouchPhase.Moved;
+			Input.SimulateTouches(new Touch { position = at, deltaPosition = at - last, deltaTime = f == 0 ? 0f : Engine.TimeStep, phase = phase });
+			Engine.Frame();
+			last = at;
+		}
+	}
+
 	public static bool Logged(string text)
 	{
 		lock (Logs) return Logs.Any(l => l.Contains(text));

@@ -27,7 +27,7 @@ public class MiniGameTests
 	/// <summary>A swipe up on the screen; the apple it threw.</summary>
 	static GameObject Throw()
 	{
-		TouchKit.SimulateSwipe(TKSwipeDirection.Up, new Vector2(540, 300), new Vector2(560, 1100), 0.3f);
+		Game.Touch(0.3f, new Vector2(540, 300), new Vector2(560, 1100));
 		return Object.FindObjectsOfType<ApplePhysicsScript>().LastOrDefault(a => a.thrown)?.gameObject;
 	}
 
@@ -159,7 +159,7 @@ public class MiniGameTests
 		gesture.OkButton.onClick.Invoke();
 		Games.StartMiniGame(gesture);
 		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 10f));
-		TouchKit.SimulateTap(new Vector2(540, 960));
+		Game.Touch(0.1f, new Vector2(540, 960));
 		Assert.True(Game.RunUntil(() => gesture.Header.text == "YOU DID IT!", 4f));
 		Assert.NotEqual(0, PlayerPrefs.GetInt("InteractionsMap") & (int)InteractionController.Interaction.Tap);
 	}

@@ -100,11 +100,12 @@ public class TutorialTests
 		Game.ReturningPlayer();
 		List<InteractionController.Interaction> raised = new List<InteractionController.Interaction>();
 		InteractionController.GenericInteractionEvent += raised.Add;
-		foreach (TKSwipeDirection swipe in new[] { TKSwipeDirection.Up, TKSwipeDirection.DownLeft, TKSwipeDirection.Right })
-		{
-			TouchKit.SimulateSwipe(swipe, new Vector2(500, 500), new Vector2(500, 900), 0.2f);
-		}
-		TouchKit.SimulateLongPress(new Vector2(500, 500));
+		// Swipes up, down-left and right, a slow drag (no gesture) and a finger resting a second.
+		Game.Touch(0.2f, new Vector2(500, 500), new Vector2(500, 900));
+		Game.Touch(0.2f, new Vector2(500, 900), new Vector2(200, 600));
+		Game.Touch(0.2f, new Vector2(300, 500), new Vector2(700, 500));
+		Game.Touch(2f, new Vector2(500, 500), new Vector2(500, 900));
+		Game.Touch(1f, new Vector2(500, 500));
 		Assert.Equal(new[] { InteractionController.Interaction.SwipeUp, InteractionController.Interaction.SwipeDownLeft, InteractionController.Interaction.SwipeRight, InteractionController.Interaction.LongPress }, raised);
 		foreach (string trigger in new[] { "SwipeUp", "SwipeDownLeft", "SwipeRight", "LongPress" })
 		{
@@ -151,7 +152,7 @@ public class TutorialTests
 		Game.ReturningPlayer();
 		int swipes = 0;
 		InteractionController.GenericInteractionEvent += i => swipes++;
-		void Swipe() { TouchKit.SimulateSwipe(TKSwipeDirection.Up, new Vector2(500, 500), new Vector2(500, 900), 0.2f); }
+		void Swipe() { Game.Touch(0.2f, new Vector2(500, 500), new Vector2(500, 900)); }
 
 		GlobalDispatcher.monster.to.disableInteraction();
 		GlobalDispatcher.monster.to.disableInteraction();

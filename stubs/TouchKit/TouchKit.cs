@@ -1,4 +1,4 @@
-// Stand-in for prime31's TouchKit: no screen; a test plays a gesture (TouchKit.Simulate*), which feeds its touches to every enabled recognizer and fires the matching ones.
+// Stand-in for prime31's TouchKit: the TouchKit object hands each frame's screen touches (Input.touches) to every enabled recognizer, which judges the finger's path and time itself.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,10 +19,9 @@ public enum TKSwipeDirection
 	All = Left | Right | Up | Down
 }
 
-/// <summary>One finger on the screen.</summary>
+/// <summary>One finger on the screen during a frame.</summary>
 public class TKTouch
 {
-	public int fingerId;
 	public Vector2 position;
 	public Vector2 deltaPosition;
 	public float deltaTime;
@@ -51,94 +50,76 @@ public class TouchKit : MonoBehaviour
 	/// <summary>From the screen's dpi (72 when the screen reports none).</summary>
 	public float ScreenPixelsPerCm { get { return (Screen.dpi > 0f ? Screen.dpi : 72f) / 2.54f; } }
 
+	/// <summary>The first recognizer brings the TouchKit object, whose Update reads the touches.</summary>
 	public static void addGestureRecognizer(TKAbstractGestureRecognizer recognizer)
 	{
 		if (!recognizers.Contains(recognizer)) recognizers.Add(recognizer);
+		_ = instance;
 	}
 
-	public static void removeGestureRecognizer(TKAbstractGestureRecognizer recognizer) { recognizers.Remove(recognizer); }
-
-	public static void removeAllGestureRecognizers() { recognizers.Clear(); }
-
-	#region Stand-in hooks: a test plays the screen
-	/// <summary>A finger moves from one point to another over duration seconds; swipe recognizers for dir fire.</summary>
-	public static void SimulateSwipe(TKSwipeDirection dir, Vector2 from, Vector2 to, float duration)
+	private void Update()
 	{
-		const int steps = 5;
-		var points = new Vector2[steps + 1];
-		for (int i = 0; i <= steps; i++) points[i] = from + (to - from) * ((float)i / steps);
-		Play(points, duration / steps, false, r => (r as TKSwipeRecognizer)?.Recognize(dir) ?? false);
-	}
-
-	/// <summary>A finger touches at and lifts; tap recognizers fire.</summary>
-	public static void SimulateTap(Vector2 at)
-	{
-		Play(new[] { at, at }, 0.1f, false, r => (r as TKTapRecognizer)?.Recognize() ?? false);
-	}
-
-	/// <summary>A finger rests at and lifts; long press recognizers fire while it rests.</summary>
-	public static void SimulateLongPress(Vector2 at)
-	{
-		Play(new[] { at, at }, 1f, true, r => r is TKLongPressRecognizer);
-	}
-
-	/// <summary>Feeds began (first point), moved (inner points), ended (last point) to each enabled recognizer (moves and end only if it took the touch); fires those fire() accepts, just before the end when whileDown.</summary>
-	private static void Play(Vector2[] points, float stepTime, bool whileDown, Func<TKAbstractGestureRecognizer, bool> fire)
-	{
-		foreach (TKAbstractGestureRecognizer r in recognizers.ToArray())
+		foreach (Touch touch in Input.touches)
 		{
-			if (!r.enabled) continue;
-			bool fires = fire(r);
-			var touch = new TKTouch { position = points[0], phase = TouchPhase.Began };
-			bool tracking = r.Touches(touch);
-			for (int i = 1; i < points.Length; i++)
+			var tkTouch = new TKTouch { position = touch.position, deltaPosition = touch.deltaPosition, deltaTime = touch.deltaTime, phase = touch.phase };
+			foreach (TKAbstractGestureRecognizer r in recognizers.ToArray())
 			{
-				touch.deltaPosition = points[i] - touch.position;
-				touch.deltaTime = stepTime;
-				touch.position = points[i];
-				touch.phase = i < points.Length - 1 ? TouchPhase.Moved : TouchPhase.Ended;
-				if (touch.phase == TouchPhase.Ended && whileDown && fires) r.Fire();
-				if (tracking) r.Touches(touch);
-				else r.location = touch.position;
+				if (r.enabled) r.Touches(tkTouch);
 			}
-			if (!whileDown && fires) r.Fire();
 		}
 	}
-	#endregion
 }
 
-/// <summary>Base of every recognizer: gets the touches of each gesture while enabled.</summary>
+/// <summary>Base of every recognizer: follows the finger that came down while it was enabled, until it lifts.</summary>
 public abstract class TKAbstractGestureRecognizer
 {
 	public bool enabled = true;
-	internal Vector2 location;
+	private Vector2 location;
+	private bool tracking;
+
+	/// <summary>Where the finger came down, the seconds since, and the farthest it has been from there (cm).</summary>
+	protected Vector2 startPosition;
+	protected float elapsed;
+	protected float farthestCm;
 
 	/// <summary>Where the gesture's finger is (was, once lifted).</summary>
 	public Vector2 touchLocation() { return location; }
 
-	/// <summary>A finger came down; true to keep getting its moves and its end.</summary>
-	protected virtual bool touchesBegan(List<TKTouch> touches) { return true; }
-	protected virtual void touchesMoved(List<TKTouch> touches) { }
-	protected virtual void touchesEnded(List<TKTouch> touches) { }
+	/// <summary>A finger came down; true to get its moves (and rests) and its lift.</summary>
+	protected abstract bool touchesBegan(List<TKTouch> touches);
+	protected abstract void touchesMoved(List<TKTouch> touches);
+	protected abstract void touchesEnded(List<TKTouch> touches);
 
-	/// <summary>Raises the recognizer's gestureRecognizedEvent.</summary>
-	internal virtual void Fire() { }
-
-	internal bool Touches(TKTouch touch)
+	internal void Touches(TKTouch touch)
 	{
 		location = touch.position;
 		var touches = new List<TKTouch> { touch };
-		switch (touch.phase)
+		if (touch.phase == TouchPhase.Began)
 		{
-			case TouchPhase.Began: return touchesBegan(touches);
-			case TouchPhase.Moved: touchesMoved(touches); return true;
-			default: touchesEnded(touches); return false;
+			startPosition = touch.position;
+			elapsed = farthestCm = 0f;
+			tracking = touchesBegan(touches);
+			return;
+		}
+		if (!tracking) return;
+		elapsed += touch.deltaTime;
+		farthestCm = Mathf.Max(farthestCm, (touch.position - startPosition).magnitude / TouchKit.instance.ScreenPixelsPerCm);
+		if (touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Stationary) touchesMoved(touches);
+		else
+		{
+			tracking = false;
+			touchesEnded(touches);
 		}
 	}
 }
 
+/// <summary>A finger that lifts within half a second, at least a centimetre from where it came down; its direction the nearest of eight.</summary>
 public class TKSwipeRecognizer : TKAbstractGestureRecognizer
 {
+	private const float MaximumSeconds = 0.5f, MinimumCm = 1f;
+	// Counterclockwise from the right, a 45-degree sector each.
+	private static readonly TKSwipeDirection[] Compass = { TKSwipeDirection.Right, TKSwipeDirection.UpRight, TKSwipeDirection.Up, TKSwipeDirection.UpLeft,
+		TKSwipeDirection.Left, TKSwipeDirection.DownLeft, TKSwipeDirection.Down, TKSwipeDirection.DownRight };
 	private readonly TKSwipeDirection swipesToDetect;
 
 	public event Action<TKSwipeRecognizer> gestureRecognizedEvent;
@@ -149,34 +130,61 @@ public class TKSwipeRecognizer : TKAbstractGestureRecognizer
 	/// <summary>Fires only for swipes within the given direction(s).</summary>
 	public TKSwipeRecognizer(TKSwipeDirection direction) { swipesToDetect = direction; }
 
-	internal bool Recognize(TKSwipeDirection dir)
-	{
-		if (dir == TKSwipeDirection.None || (swipesToDetect & dir) != dir) return false;
-		completedSwipeDirection = dir;
-		return true;
-	}
+	protected override bool touchesBegan(List<TKTouch> touches) { return true; }
+	protected override void touchesMoved(List<TKTouch> touches) { }
 
-	internal override void Fire() { gestureRecognizedEvent?.Invoke(this); }
+	protected override void touchesEnded(List<TKTouch> touches)
+	{
+		Vector2 path = touches[0].position - startPosition;
+		if (elapsed > MaximumSeconds || path.magnitude / TouchKit.instance.ScreenPixelsPerCm < MinimumCm) return;
+		TKSwipeDirection direction = Compass[(int)Math.Round(Math.Atan2(path.y, path.x) / (Math.PI / 4)) & 7];
+		if ((swipesToDetect & direction) != direction) return;
+		completedSwipeDirection = direction;
+		gestureRecognizedEvent?.Invoke(this);
+	}
 }
 
+/// <summary>A finger that stays within half a centimetre and lifts within half a second.</summary>
 public class TKTapRecognizer : TKAbstractGestureRecognizer
 {
+	private const float MaximumSeconds = 0.5f, MaximumCm = 0.5f;
+
 	public event Action<TKTapRecognizer> gestureRecognizedEvent;
 
 	/// <summary>When set, taps over UI (EventSystem) are ignored.</summary>
 	public bool ignoreUiTouches { get; set; }
 
-	internal bool Recognize()
-	{
-		return !(ignoreUiTouches && EventSystem.current != null && EventSystem.current.IsPointerOverGameObject());
-	}
+	protected override bool touchesBegan(List<TKTouch> touches) { return true; }
+	protected override void touchesMoved(List<TKTouch> touches) { }
 
-	internal override void Fire() { gestureRecognizedEvent?.Invoke(this); }
+	protected override void touchesEnded(List<TKTouch> touches)
+	{
+		if (elapsed > MaximumSeconds || farthestCm > MaximumCm) return;
+		if (ignoreUiTouches && EventSystem.current != null && EventSystem.current.IsPointerOverGameObject()) return;
+		gestureRecognizedEvent?.Invoke(this);
+	}
 }
 
+/// <summary>A finger that has rested half a second within half a centimetre; fires once, while it rests.</summary>
 public class TKLongPressRecognizer : TKAbstractGestureRecognizer
 {
+	private const float MinimumSeconds = 0.5f, MaximumCm = 0.5f;
+	private bool fired;
+
 	public event Action<TKLongPressRecognizer> gestureRecognizedEvent;
 
-	internal override void Fire() { gestureRecognizedEvent?.Invoke(this); }
+	protected override bool touchesBegan(List<TKTouch> touches)
+	{
+		fired = false;
+		return true;
+	}
+
+	protected override void touchesMoved(List<TKTouch> touches)
+	{
+		if (fired || elapsed < MinimumSeconds || farthestCm > MaximumCm) return;
+		fired = true;
+		gestureRecognizedEvent?.Invoke(this);
+	}
+
+	protected override void touchesEnded(List<TKTouch> touches) { }
 }
