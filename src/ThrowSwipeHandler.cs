@@ -29,8 +29,17 @@ public class ThrowSwipeHandler : TKAbstractGestureRecognizer
 	/// </summary>
 	public float swipeDuration;
 
+	/// <summary>
+	/// A finger throws only while the apple game allows throws and has apples: it turns the
+	/// TouchyManager's object off when none are left.
+	/// </summary>
 	protected override bool touchesBegan(List<TKTouch> touches)
 	{
+		TouchyManager touchy = SA_Singleton<TouchyManager>.instance;
+		if (!touchy.AllowThrows || !touchy.gameObject.activeSelf)
+		{
+			return false;
+		}
 		SwipeSegments.Clear();
 		swipeDuration = 0f;
 		if (touchUpdatedEvent != null)

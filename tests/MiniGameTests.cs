@@ -22,6 +22,7 @@ public class MiniGameTests
 		Game.Fresh();
 		Game.Start();
 		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.") && MonsterStateController.monsterStateMachine != null));
+		UserModel.CurrentUser.AppleCount = 10;
 	}
 
 	/// <summary>A swipe up on the screen; the apple it threw.</summary>
@@ -72,6 +73,19 @@ public class MiniGameTests
 		Apple.EndGame(false);
 		Assert.True(evolution);
 		Assert.True(Game.RunUntil(() => lifeEventRan == true, 1f));
+	}
+
+	[Fact]
+	public void ThrowsStopWhenNoApplesAreLeft()
+	{
+		StartGame();
+		UserModel.CurrentUser.AppleCount = 1;
+		Games.StartMiniGame(Apple);
+		Game.RunUntil(() => false, 2f);
+		Throw();
+		Throw();
+		Assert.Equal(0, UserModel.CurrentUser.AppleCount);
+		Assert.Single(Object.FindObjectsOfType<ApplePhysicsScript>(), a => a.thrown);
 	}
 
 	[Theory]
