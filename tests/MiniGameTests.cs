@@ -58,6 +58,8 @@ public class MiniGameTests
 		Assert.NotEqual(Vector3.zero, missed.GetComponent<Rigidbody>().velocity);
 		Object.FindObjectOfType<AppleMissDetectorScript>().SendMessage("OnTriggerEnter", missed.GetComponent<Collider>());
 		Assert.True(Shown("MISS!"));
+		Transform miss = Object.FindObjectsOfType<FadingScoreScript>().First(f => f.ScoreDisplay.text == "MISS!").transform;
+		Assert.True(Game.RunUntil(() => miss.localScale.x > 1.5f, 1.5f));
 
 		Hit(Throw(), 0f, 0.1f);
 		Assert.True(Shown("50 POINTS"));
