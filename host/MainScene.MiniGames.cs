@@ -70,13 +70,15 @@ public static partial class MainScene
 		gesture.AltLaunchButtonCountdown = Part<Text>("GestureAltCountDown");
 		gesture.OkButton = Part<Button>("GestureOkButton");
 		gesture.StartButton = Part<Button>("GestureStartButton");
-		gesture.AltButton = Part<Button>("GestureAltButton");
+		gesture.AltButton = Hidden("GestureAltButton").AddComponent<Button>();
 		gesture.TimerImage = Part<Image>("GestureTimerImage");
 		gesture.RSG = Part<Text>("GestureReadySetGo").gameObject.AddComponent<ReadySetGoScript>();
 		gesture.RSG.Messages = new[] { "Ready", "Set", "Go!" };
 		gesture.RSG.TotalDuration = gesture.RSG.DoneTime = 3f;
 		gesture.StartButton.onClick.AddListener(() => controller.StartMiniGame(gesture));
 		gesture.StartButton.onClick.AddListener(gesture.HidePanel);
+		// The alternate launch button, left when the offer's panel is gone (a tap, a later start).
+		gesture.AltButton.onClick.AddListener(() => controller.StartMiniGame(gesture));
 		// The game's object is off between plays: StartGame turns it on, which listens again.
 		gesture.OkButton.onClick.AddListener(gesture.HidePanel);
 		gesture.OkButton.onClick.AddListener(() => gesture.gameObject.SetActive(false));

@@ -114,10 +114,6 @@ public class InteractionController : SA_Singleton<InteractionController>
         TapHandler.ignoreUiTouches = true;
         LongPressHandler = new TKLongPressRecognizer();
 
-        // The saved mask is loaded here but replaced at the end of Awake by
-        // SetAllInteractionsAllowable, so it does not survive this method.
-        RestoreInteractionMap();
-
         TouchKit.addGestureRecognizer(TapHandler);
         TouchKit.addGestureRecognizer(GestureHandler);
         TouchKit.addGestureRecognizer(LongPressHandler);
@@ -134,8 +130,10 @@ public class InteractionController : SA_Singleton<InteractionController>
             SetInteractionAllowable(Interaction.EyePoke, true);
         };
         // Sum of all enum values: the listed flags add up to 262143 (bits 0 to 17), plus None (0)
-        // and All (-1), giving 262142. That is every flag except Tap.
+        // and All (-1), giving 262142. That is every flag except Tap. A saved mask (interactions
+        // unlocked since) replaces it.
         SetAllInteractionsAllowable();
+        RestoreInteractionMap();
     }
 
     #endregion

@@ -31,7 +31,6 @@ public class IntroController : MonoBehaviour {
 		if ( doTutorialAnyway || UserModel.CurrentUser.TutorialCheckpoint == 0) {
             LocalData.delete();
 			GlobalDispatcher.ui.dialog.allowGenericDialogs.Invoke();
-			GlobalDispatcher.monster.to.disableInteraction.Invoke();
 			GlobalDispatcher.monster.to.disableRotation.Invoke();
 			StartTutorial();
 		} else {

@@ -251,6 +251,7 @@ public class TutorialMap : SKMecanimState<TutorialContext>
 		_machine.changeState<IdleState>();
 		UIEvents.instance.OnTutorialFinished();
 		GlobalDispatcher.monster.to.enableInteraction();
+		GlobalDispatcher.ui.intro.onTutorialFinished();
 	}
 
 	void OkToShowMorebutton()

@@ -1,6 +1,7 @@
 using System.Linq;
 using AssemblyCSharp;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests;
@@ -157,26 +158,49 @@ public class MiniGameTests
 		Assert.Equal(MiniGame.GameState.NotPlaying, Apple.CurrentState);
 	}
 
-	[Fact]
-	public void TheGestureGameLetsAFailedPlayerRetryAndUnlocksTheTrickForGood()
+	/// <summary>A new player through the tutorial, as TutorialTests plays it (the egg left to hatch by itself).</summary>
+	static void ThroughTheTutorial()
 	{
-		Game.ReturningPlayer();
-		GestureMiniGame gesture = Object.FindObjectOfType<GestureMiniGame>();
-		// The tutorial's end (TutorialMap) and the island's unlock; it offers the new trick.
-		UIEvents.instance.OnTutorialFinished();
-		GlobalDispatcher.monster.to.enableInteraction();
-		GlobalDispatcher.ui.intro.onTutorialFinished();
-		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.PreGame, 15f));
-		gesture.StartButton.onClick.Invoke();
-		// The intro dialog, then the countdown.
-		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing && PlayerPrefs.GetInt("gesture001") == 1, 12f));
-		Assert.True(Game.RunUntil(() => gesture.Header.text == "TRY AGAIN!", 12f));
+		Game.Fresh();
+		Game.Start();
+		NameEntry entry = null;
+		Assert.True(Game.RunUntil(() => (entry = Object.FindObjectOfType<NameEntry>()) != null && Game.Logged("Logged in."), 40f));
+		entry.NameInput.text = "Blob";
+		entry.OkayButton.onClick.Invoke();
+		Game.RunUntil(() => false, 5f);
+		GameObject.Find("MainMapButton").GetComponent<Button>().onClick.Invoke();
+		Assert.True(Game.RunUntil(() => PlayerPrefs.HasKey("tracker00"), 1f));
+		GameObject.Find("StepMeterButton").GetComponent<Button>().onClick.Invoke();
+		UIEvents.instance.OnDataTrackingButtonClicked(new DataTrackingArgs { DataServiceName = "Test Steps" });
+		Game.RunUntil(() => false, 5f);
+		UIEvents.instance.OnMonsterButtonClicked();
+		Assert.Equal(4, UserModel.CurrentUser.TutorialCheckpoint);
+	}
 
-		gesture.OkButton.onClick.Invoke();
-		Games.StartMiniGame(gesture);
-		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 10f));
-		Game.Touch(0.1f, new Vector2(540, 960));
-		Assert.True(Game.RunUntil(() => gesture.Header.text == "YOU DID IT!", 4f));
-		Assert.NotEqual(0, PlayerPrefs.GetInt("InteractionsMap") & (int)InteractionController.Interaction.Tap);
+	[Theory]
+	[InlineData(false, true)]
+	[InlineData(true, false)]
+	public void TheGestureGameOfferedAfterTheTutorialIsWonByItsTrickAndLostByAnother(bool laterStart, bool trick)
+	{
+		ThroughTheTutorial();
+		GestureMiniGame gesture = Object.FindObjectOfType<GestureMiniGame>();
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.PreGame && gesture.UI.IsVisible(), 30f));
+		if (laterStart)
+		{
+			// A later start within the offer's five minutes brings it back on the alternate button.
+			Game.Restart();
+			gesture = Object.FindObjectOfType<GestureMiniGame>();
+			Assert.True(Game.RunUntil(() => gesture.AltButton.gameObject.activeSelf, 10f));
+			gesture.AltButton.onClick.Invoke();
+		}
+		else gesture.StartButton.onClick.Invoke();
+		// The intro dialog, then the countdown; a swipe is not the trick, a tap (off the monster) is.
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 12f));
+		Game.Touch(0.2f, new Vector2(100, 300), new Vector2(100, 900));
+		if (trick) Game.Touch(0.1f, new Vector2(100, 1800));
+		Assert.True(Game.RunUntil(() => gesture.Header.text == (trick ? "YOU DID IT!" : "TRY AGAIN!"), 12f));
+
+		Game.Restart();
+		Assert.Equal(trick, InteractionController.instance.IsInteractionAllowed(InteractionController.Interaction.Tap));
 	}
 }
