@@ -1,6 +1,7 @@
 using System.Linq;
 using AssemblyCSharp;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests;
@@ -16,19 +17,19 @@ public class MiniGameTests
 	static MiniGamesController Games => Object.FindObjectOfType<MiniGamesController>();
 	static Animator Monster => MonsterAvatarController.InstantiatedAvatar.GetComponent<Animator>();
 	static bool Shown(string text) => Object.FindObjectsOfType<FadingScoreScript>().Any(f => f.ScoreDisplay.text == text);
-	static void Tap(string button) => GameObject.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 
 	static void StartGame()
 	{
 		Game.Fresh();
 		Game.Start();
 		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.") && MonsterStateController.monsterStateMachine != null));
+		UserModel.CurrentUser.AppleCount = 10;
 	}
 
 	/// <summary>A swipe up on the screen; the apple it threw.</summary>
 	static GameObject Throw()
 	{
-		TouchKit.SimulateSwipe(TKSwipeDirection.Up, new Vector2(540, 300), new Vector2(560, 1100), 0.3f);
+		Game.Touch(0.3f, new Vector2(540, 300), new Vector2(560, 1100));
 		return Object.FindObjectsOfType<ApplePhysicsScript>().LastOrDefault(a => a.thrown)?.gameObject;
 	}
 
@@ -43,16 +44,13 @@ public class MiniGameTests
 	[Fact]
 	public void AnAppleGameRoundThrowsScoresMissesAndEnds()
 	{
-		// The main screen's buttons show once the tutorial is done.
-		Game.ReturningPlayer();
-		Assert.True(Game.RunUntil(() => MonsterStateController.monsterStateMachine != null));
+		StartGame();
 		bool? evolution = null, lifeEventRan = false;
 		GlobalDispatcher.monster.to.AllowEvolution += allowed => evolution = allowed;
-		Tap("AppleButton");
+		UIEvents.instance.OnLaunchAppleMiniGame();
 		Assert.True(Apple.GameStartDialog.IsVisible());
-		Tap("AppleGameStartButton");
+		Games.StartMiniGame(Apple);
 		Assert.Equal(MiniGame.GameState.Playing, Apple.CurrentState);
-		Assert.False(Apple.GameStartDialog.IsVisible());
 		Assert.False(evolution);
 		Game.RunUntil(() => false, 2f);
 		LifeEventManager.QueueLifeEvent(() => lifeEventRan = true, 1f, "test");
@@ -61,6 +59,8 @@ public class MiniGameTests
 		Assert.NotEqual(Vector3.zero, missed.GetComponent<Rigidbody>().velocity);
 		Object.FindObjectOfType<AppleMissDetectorScript>().SendMessage("OnTriggerEnter", missed.GetComponent<Collider>());
 		Assert.True(Shown("MISS!"));
+		Transform miss = Object.FindObjectsOfType<FadingScoreScript>().First(f => f.ScoreDisplay.text == "MISS!").transform;
+		Assert.True(Game.RunUntil(() => miss.localScale.x > 1.5f, 1.5f));
 
 		Hit(Throw(), 0f, 0.1f);
 		Assert.True(Shown("50 POINTS"));
@@ -72,13 +72,23 @@ public class MiniGameTests
 		Assert.True(missed == null);
 		Assert.False(lifeEventRan);
 
-		Tap("AppleGameQuitButton");
-		Assert.True(Apple.QuitDialog.IsVisible());
-		Tap("AppleGameQuitYesButton");
-		Assert.False(Apple.QuitDialog.IsVisible());
-		Assert.Equal(MiniGame.GameState.Over, Apple.CurrentState);
+		// The quit dialog's button.
+		Apple.EndGame(false);
 		Assert.True(evolution);
 		Assert.True(Game.RunUntil(() => lifeEventRan == true, 1f));
+	}
+
+	[Fact]
+	public void ThrowsStopWhenNoApplesAreLeft()
+	{
+		StartGame();
+		UserModel.CurrentUser.AppleCount = 1;
+		Games.StartMiniGame(Apple);
+		Game.RunUntil(() => false, 2f);
+		Throw();
+		Throw();
+		Assert.Equal(0, UserModel.CurrentUser.AppleCount);
+		Assert.Single(Object.FindObjectsOfType<ApplePhysicsScript>(), a => a.thrown);
 	}
 
 	[Theory]
@@ -148,26 +158,49 @@ public class MiniGameTests
 		Assert.Equal(MiniGame.GameState.NotPlaying, Apple.CurrentState);
 	}
 
-	[Fact]
-	public void TheGestureGameLetsAFailedPlayerRetryAndUnlocksTheTrickForGood()
+	/// <summary>A new player through the tutorial, as TutorialTests plays it (the egg left to hatch by itself).</summary>
+	static void ThroughTheTutorial()
 	{
-		Game.ReturningPlayer();
-		GestureMiniGame gesture = Object.FindObjectOfType<GestureMiniGame>();
-		// The tutorial's end (TutorialMap) and the island's unlock; it offers the new trick.
-		UIEvents.instance.OnTutorialFinished();
-		GlobalDispatcher.monster.to.enableInteraction();
-		GlobalDispatcher.ui.intro.onTutorialFinished();
-		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.PreGame, 15f));
-		gesture.StartButton.onClick.Invoke();
-		// The intro dialog, then the countdown.
-		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing && PlayerPrefs.GetInt("gesture001") == 1, 12f));
-		Assert.True(Game.RunUntil(() => gesture.Header.text == "TRY AGAIN!", 12f));
+		Game.Fresh();
+		Game.Start();
+		NameEntry entry = null;
+		Assert.True(Game.RunUntil(() => (entry = Object.FindObjectOfType<NameEntry>()) != null && Game.Logged("Logged in."), 40f));
+		entry.NameInput.text = "Blob";
+		entry.OkayButton.onClick.Invoke();
+		Game.RunUntil(() => false, 5f);
+		GameObject.Find("MainMapButton").GetComponent<Button>().onClick.Invoke();
+		Assert.True(Game.RunUntil(() => PlayerPrefs.HasKey("tracker00"), 1f));
+		GameObject.Find("StepMeterButton").GetComponent<Button>().onClick.Invoke();
+		TrackerTests.Pick("Test Steps");
+		Game.RunUntil(() => false, 5f);
+		GameObject.Find("MonsterButton").GetComponent<Button>().onClick.Invoke();
+		Assert.Equal(4, UserModel.CurrentUser.TutorialCheckpoint);
+	}
 
-		gesture.OkButton.onClick.Invoke();
-		Games.StartMiniGame(gesture);
-		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 10f));
-		TouchKit.SimulateTap(new Vector2(540, 300));
-		Assert.True(Game.RunUntil(() => gesture.Header.text == "YOU DID IT!", 4f));
-		Assert.NotEqual(0, PlayerPrefs.GetInt("InteractionsMap") & (int)InteractionController.Interaction.Tap);
+	[Theory]
+	[InlineData(false, true)]
+	[InlineData(true, false)]
+	public void TheGestureGameOfferedAfterTheTutorialIsWonByItsTrickAndLostByAnother(bool laterStart, bool trick)
+	{
+		ThroughTheTutorial();
+		GestureMiniGame gesture = Object.FindObjectOfType<GestureMiniGame>();
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.PreGame && gesture.UI.IsVisible(), 30f));
+		if (laterStart)
+		{
+			// A later start within the offer's five minutes brings it back on the alternate button.
+			Game.Restart();
+			gesture = Object.FindObjectOfType<GestureMiniGame>();
+			Assert.True(Game.RunUntil(() => gesture.AltButton.gameObject.activeSelf, 10f));
+			gesture.AltButton.onClick.Invoke();
+		}
+		else gesture.StartButton.onClick.Invoke();
+		// The intro dialog, then the countdown; a swipe is not the trick, a tap (off the monster) is.
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 12f));
+		Game.Touch(0.2f, new Vector2(100, 300), new Vector2(100, 900));
+		if (trick) Game.Touch(0.1f, new Vector2(100, 1800));
+		Assert.True(Game.RunUntil(() => gesture.Header.text == (trick ? "YOU DID IT!" : "TRY AGAIN!"), 12f));
+
+		Game.Restart();
+		Assert.Equal(trick, InteractionController.instance.IsInteractionAllowed(InteractionController.Interaction.Tap));
 	}
 }

@@ -30,7 +30,14 @@ public class TrackerTests
 
 	internal static WidgetVisibility Choose(string service)
 	{
-		OpenMenu().First(row => row.Name.text == service).ServiceToggle.isOn = true;
+		OpenMenu();
+		return Pick(service);
+	}
+
+	/// <summary>Taps the open menu's row of the service.</summary>
+	internal static WidgetVisibility Pick(string service)
+	{
+		Object.FindObjectOfType<ServiceSelectorPopup>().GetComponentsInChildren<HealthServiceToggle>(true).First(row => row.Name.text == service).ServiceToggle.isOn = true;
 		return Object.FindObjectOfType<ServiceSelectorPopup>().GetComponent<WidgetVisibility>();
 	}
 
