@@ -18,6 +18,11 @@ public class ParseMonsterAsset : ParseProxyObject
 		get { return ContainsKey("replacesMesh") ? this["replacesMesh"] as string : null; }
 	}
 
+	/// <summary>
+	/// The "assetBundle" file as the object cache keeps it (ParseProxyObject).
+	/// </summary>
+	public SerializedParseFile SerializedAssetBundle { get; set; }
+
 	public bool IsItemWearable()
 	{
 		return ContainsKey("wearable") && Get<bool>("wearable");

@@ -108,26 +108,22 @@ public class ModelTests
 	}
 
 	[Fact]
-	public void CachedParseObjectsOutliveARestart()
+	public void CachedCustomizerItemsOutliveARestartWithTheirFiles()
 	{
-		ParseObject.RegisterSubclass<ParsePicture>();
 		Game.Fresh();
-		string hat = ParseServer.PutRow("MonsterAssets", new Dictionary<string, object> { { "modelName", "Hat" } });
-		string pic = ParseServer.PutRow("Pictures", new Dictionary<string, object> {
-			{ "title", "Sun" },
-			{ "icon", new Dictionary<string, object> { { "__type", "File" }, { "name", "sun.png" }, { "url", "http://files.example/sun.png" } } },
-			{ "assets", new List<object> { new Dictionary<string, object> { { "__type", "Pointer" }, { "className", "MonsterAssets" }, { "objectId", hat } } } } });
+		ParseServer.PutRow("MonsterAssets", new Dictionary<string, object> { { "modelName", "Hat" },
+			{ "assetBundle", new Dictionary<string, object> { { "__type", "File" }, { "name", "hat" }, { "url", "http://127.0.0.1:1/hat" } } } });
 		Game.Start();
-		ParseSerializeObject.AddUniqueObject(new ParseQuery<ParsePicture>().Include("assets").GetAsync(pic).Result);
+		Assert.True(Game.RunUntil(() => Closet.CustomizerItemsDownloaded));
+		string hat = Closet.CustomizerItems[0].ObjectId;
+		ParseSerializeObject.AddUniqueObject(Closet.CustomizerItems[0]);
 
 		// Saved on ParseExtraInitialization's OnDestroy, loaded at the next start's Awake.
 		Game.Restart();
-		ParsePicture back = Assert.IsType<ParsePicture>(ParseSerializeObject.GetParseObject(pic));
-		Assert.Equal("Sun", back["title"]);
-		Assert.Equal("sun.png", back.SerializedIcon.Name);
-		Assert.Equal("http://files.example/sun.png", back.SerializedIcon.Url);
+		ParseMonsterAsset back = Assert.IsType<ParseMonsterAsset>(ParseSerializeObject.GetParseObject(hat));
+		Assert.Equal("Hat", back.modelName);
+		Assert.Equal(("hat", "http://127.0.0.1:1/hat"), (back.SerializedAssetBundle.Name, back.SerializedAssetBundle.Url));
 		Assert.NotNull(back.SerializedCreatedAt);
-		Assert.Equal(hat, Assert.IsType<ParseMonsterAsset>(Assert.Single((IList<object>)back["assets"])).ObjectId);
 	}
 
 	[Fact]
@@ -192,13 +188,4 @@ public class ModelTests
 		quest.ComputeStatus();
 		Assert.Equal(expected, quest.Status);
 	}
-}
-
-/// <summary>
-/// A cached Parse class with a file: ParseProxyObject keeps it as its SerializedIcon property.
-/// </summary>
-[Parse.ParseClassName("Pictures")]
-public class ParsePicture : ParseProxyObject
-{
-	public SerializedParseFile SerializedIcon { get; set; }
 }
