@@ -159,10 +159,27 @@ public static class GamePodController
 		}
 	}
 
+	/// <summary>
+	/// Joining needs the user's public model on Parse, so the invite waits for that.
+	/// </summary>
 	private static void AskStoredInvite()
 	{
 		if (!PlayerPrefs.HasKey(InviteGamePodIdKey))
 		{
+			return;
+		}
+		PublicUserModel publicModel = UserModel.CurrentUser.PublicModel;
+		if (publicModel.ParseObjectId == null)
+		{
+			PropertyChangedEventHandler retry = null;
+			retry = (sender, e) => {
+				if (e.PropertyName == "ParseObjectId")
+				{
+					publicModel.PropertyChanged -= retry;
+					AskStoredInvite();
+				}
+			};
+			publicModel.PropertyChanged += retry;
 			return;
 		}
 		string monsterName = PlayerPrefs.GetString(InviteMonsterNameKey);

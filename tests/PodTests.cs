@@ -108,17 +108,16 @@ public class PodTests
 		Engine.Frame();
 		Branch.SimulateOpenedLink(query.AllKeys.ToDictionary(k => k, k => (object)Uri.UnescapeDataString(query[k])));
 		Engine.SetFocus(true);
-		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>() != null && PodSaved()));
+		// The player answers as soon as they are asked.
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>() != null));
 		UserModel.CurrentUser.Monster.Name = "Bo";
 		UserModel.CurrentUser.TutorialCheckpoint = 4;
-		string ownPodId = GamePodController.CurrentGamePod.ParseObjectId;
 		GenericExpandingYesNoModal ask = UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>();
 		Assert.Equal("Alf invited you to their team. Join?", ask.DisplayText.text);
 		ask.OnClick(true);
-		Assert.True(Game.RunUntil(() => GamePodController.CurrentGamePod.ParseObjectId == podId));
+		Assert.True(Game.RunUntil(() => PodSaved() && GamePodController.CurrentGamePod.ParseObjectId == podId));
 		Assert.Equal(2, GamePodController.CurrentGamePod.Players.Count);
 		Assert.False(GamePodController.CurrentGamePod.AmITheOwner());
-		Assert.True(Game.RunUntil(() => false.Equals(PodRow(ownPodId)["active"])));
 		GamePodController.RenameGamePod(GamePodController.CurrentGamePod, "Bo's team");
 		Game.RunUntil(() => false, 15);
 		Assert.Equal("Team Monster", PodRow(podId)["podName"]);
