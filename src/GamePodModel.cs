@@ -359,9 +359,13 @@ public sealed class GamePodModel : BaseModel
 		// concurrent changes add up. Example: server 100, local 130, increment 30.
 		if (parseObject.ContainsKey("podTotalFloobits"))
 		{
-			// The first time, before the key exists, nothing is sent.
 			float floobitDelta = this.PodTotalFloobits - parseObject.Get<float>("podTotalFloobits");
 			parseObject.Increment("podTotalFloobits", floobitDelta);
+		}
+		else
+		{
+			// The first time, before the key exists, the total is set.
+			parseObject["podTotalFloobits"] = this.PodTotalFloobits;
 		}
 
 		List<ParseObject> tempPlayers = new List<ParseObject>();

@@ -315,7 +315,13 @@ public static class JourneyController
                 //Do nothing.
                 break;
             case StepTarget.TotalSteps:
+                float floobitsBefore = StepCalculator.instance.GetFloobits();
                 UserModel.CurrentUser.TotalSteps += stepCount;
+                // The team's total grows by the floobits these steps earn.
+                if (GamePodController.CurrentGamePod != null)
+                {
+                    GamePodController.CurrentGamePod.AddUserFloobitDelta(StepCalculator.instance.GetFloobits() - floobitsBefore);
+                }
                 break;
             case StepTarget.CurrentQuestSteps:
                 PublicUserModel userPublicModel = UserModel.CurrentUser.PublicModel;

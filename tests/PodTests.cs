@@ -136,21 +136,15 @@ public class PodTests
 	{
 		Game.Fresh();
 		Game.Start();
-		Assert.True(Game.RunUntil(PodSaved));
+		Tracker.Connect();
+		Tracker.History();
+		Assert.True(Game.RunUntil(() => PodSaved() && PodRow(GamePodController.CurrentGamePod.ParseObjectId).ContainsKey("podTotalFloobits")));
 		string podId = GamePodController.CurrentGamePod.ParseObjectId;
-		// The server keeps the team's total from 0 on.
-		ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "objectId", podId }, { "podTotalFloobits", 0 } });
-		UserModel.CurrentUser.TutorialCheckpoint = 4;
-		Game.Restart();
-		Assert.True(Imported());
-		// The owner saves the team once after reading it.
-		object updated = PodRow(podId)["updatedAt"];
-		Assert.True(Game.RunUntil(() => !updated.Equals(PodRow(podId)["updatedAt"])));
 
-		// Another change reaches the server before the owner's is sent.
+		// Another change reaches the server before the owner's walk is sent.
 		ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "objectId", podId }, { "podTotalFloobits", 25 } });
-		GamePodController.CurrentGamePod.AddUserFloobitDelta(30);
-		Assert.True(Game.RunUntil(() => 55.0.Equals(PodRow(podId)["podTotalFloobits"])));
+		Tracker.Walk(3 * Tracker.Floobit);
+		Assert.True(Game.RunUntil(() => PodRow(podId)["podTotalFloobits"] is double total && Math.Abs(total - 28) < 1e-3));
 	}
 
 	[Theory]
