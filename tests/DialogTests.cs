@@ -132,6 +132,21 @@ public class DialogTests
 		Assert.InRange(Time.time - shownAt, 10f, 10.5f);
 	}
 
+	[Fact]
+	public void AResumeShowsThePushTheDeviceStashedAndOtherwiseNothing()
+	{
+		Game.ReturningPlayer();
+		HMNotificationServices.AllowRemoteNotifications();
+		Engine.SetPause(false);
+		Game.RunUntil(() => false, 1);
+		Assert.False(Game.Logged("Exception"));
+		Assert.DoesNotContain(Object.FindObjectsOfType<GenericSpeechBubbleScript>(), b => b.gameObject.activeSelf);
+
+		AndroidJavaObject.SetResult("getStashedPushMessage", "{\"message\": \"Bo joined your team!\"}");
+		Engine.SetPause(false);
+		Assert.True(Game.RunUntil(() => Object.FindObjectsOfType<GenericSpeechBubbleScript>().Any(b => b.gameObject.activeSelf && b.DisplayText.text == "Bo joined your team!"), 1));
+	}
+
 	[Theory]
 	[InlineData("", 2f)]
 	[InlineData("Fourteen chars", 2f)]

@@ -14,7 +14,7 @@ namespace UnityEngine
 		public override string ToString() => className + "." + method + "(" + string.Join(", ", args) + ")";
 	}
 
-	/// <summary>Records every call in Calls; Call&lt;T&gt; answers what a test gave SetResult, else default(T).</summary>
+	/// <summary>Records every call in Calls; Call&lt;T&gt; answers what a test gave SetResult, else "" for a string (as the push helper's getStashedPushMessage with nothing stashed) or default(T).</summary>
 	public class AndroidJavaObject : IDisposable
 	{
 		public static readonly List<AndroidCall> Calls = new List<AndroidCall>();
@@ -34,7 +34,7 @@ namespace UnityEngine
 				Calls.Add(new AndroidCall { className = className, method = method, args = args ?? new object[0], threadId = Thread.CurrentThread.ManagedThreadId });
 				if (results.TryGetValue(method, out var v)) return (T)v;
 			}
-			return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(className + "." + method) : default;
+			return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(className + "." + method) : typeof(T) == typeof(string) ? (T)(object)"" : default;
 		}
 
 		public void Call(string methodName, params object[] args) => Record<object>(methodName, args);
