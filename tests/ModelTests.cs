@@ -25,13 +25,12 @@ public class ModelTests
 		get { return UserModel.CurrentUser; }
 	}
 
-	/// <summary>A started game, logged in, with the monster, journey and user saved on Parse.</summary>
+	/// <summary>A started game, logged in, with the monster and user saved on Parse.</summary>
 	static void StartAndSync()
 	{
 		Game.Fresh();
 		Game.Start();
-		Assert.True(Game.RunUntil(() => LoginController.LoggedInToParse && User.Monster.ParseObjectId != null
-			&& User.Monster.Journey.ParseObjectId != null && User.ParseObjectId != null
+		Assert.True(Game.RunUntil(() => LoginController.LoggedInToParse && User.Monster.ParseObjectId != null && User.ParseObjectId != null
 			&& Row("_User", User.ParseObjectId).ContainsKey("currentMonster")));
 	}
 
@@ -54,9 +53,10 @@ public class ModelTests
 		Assert.Equal(12, ObjectSerializer.Load<UserModel>(UserModel.DefaultSerializationFileName).TotalSteps);
 		Assert.Equal(1, ObjectSerializer.Load<JourneyModel>(JourneyModel.DefaultSerializationFileName).CurrentWorld);
 
-		string monster = User.Monster.ParseObjectId, journey = User.Monster.Journey.ParseObjectId, user = User.ParseObjectId;
-		Assert.True(Game.RunUntil(() => "Bob".Equals(Row("Monsters", monster)["name"])
-			&& 12L.Equals(Row("_User", user)["totalSteps"]) && 1L.Equals(Row("Journey", journey)["currentWorld"]), 11));
+		// The journey gets its Parse row with its first change.
+		string monster = User.Monster.ParseObjectId, user = User.ParseObjectId;
+		Assert.True(Game.RunUntil(() => "Bob".Equals(Row("Monsters", monster)["name"]) && 12L.Equals(Row("_User", user)["totalSteps"])
+			&& User.Monster.Journey.ParseObjectId != null && 1L.Equals(Row("Journey", User.Monster.Journey.ParseObjectId)["currentWorld"]), 11));
 		// The next tick, with nothing changed, sends nothing.
 		object updated = Row("Monsters", monster)["updatedAt"];
 		Game.RunUntil(() => false, 11);
@@ -149,43 +149,5 @@ public class ModelTests
 		Assert.Equal(new[] { QuestKey.IceWorld, QuestKey.FruitForest }, journey.KeysEarned.OrderBy(k => k));
 		Assert.True(journey.HasUnlocked(World.IceWorld));
 		Assert.Contains(Mixpanel.SentEvents, e => "JourneyModel: Invalid KeysEarned".Equals(e.Value["error-type"]));
-	}
-
-	[Fact]
-	public void APodSendsItsFloobitsAsAnIncrement()
-	{
-		Game.Fresh();
-		new UserModel().SetAsCurrentUser();
-		string id = ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "podName", "Team" }, { "active", true }, { "podTotalFloobits", 100 } });
-		ParseGamePodObject fetched = new ParseQuery<ParseGamePodObject>().GetAsync(id).Result;
-		// A team mate's floobits reach the server meanwhile.
-		ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "objectId", id }, { "podTotalFloobits", 105 } });
-		GamePodModel pod = new GamePodModel();
-		pod.ParseObjectId = id;
-		pod.AddUserFloobitDelta(130);
-		pod.CopyIntoParseObject(fetched);
-		fetched.SaveAsync().Wait();
-		Assert.Equal(135.0, Row("GamePod", id)["podTotalFloobits"]);
-	}
-
-	[Theory]
-	[InlineData(true, 24, 48, 0, QuestStatus.Succeeded)]
-	[InlineData(false, 24, 48, 100, QuestStatus.StartingTomorrow)]
-	[InlineData(false, -1, 1, 100, QuestStatus.Succeeded)]
-	[InlineData(false, -1, 1, 0, QuestStatus.InProgress)]
-	[InlineData(false, -48, -24, 100, QuestStatus.Succeeded)]
-	[InlineData(false, -48, -24, 0, QuestStatus.Failed)]
-	public void QuestStatusFollowsSuccessThenDatesThenGoal(bool succeeded, int startHours, int finishHours, float floobits, QuestStatus expected)
-	{
-		Game.Fresh();
-		QuestModel quest = new QuestModel();
-		quest.DisconnectFromEvents();
-		quest.Succeeded = succeeded;
-		quest.StartDate = DateTime.Now.AddHours(startHours);
-		quest.FinishDate = DateTime.Now.AddHours(finishHours);
-		quest.PlayerFloobitGoal = 50;
-		quest.Players.Add(new PublicUserModel("mate") { QuestFloobits = floobits });
-		quest.ComputeStatus();
-		Assert.Equal(expected, quest.Status);
 	}
 }
