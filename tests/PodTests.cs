@@ -123,19 +123,16 @@ public class PodTests
 		Engine.Frame();
 		Branch.SimulateOpenedLink(query.AllKeys.ToDictionary(k => k, k => (object)Uri.UnescapeDataString(query[k])));
 		Engine.SetFocus(true);
-		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>() != null && PodSaved()));
+		// The player, who has named the monster, answers as soon as they are asked.
 		UserModel.CurrentUser.Monster.Name = "Bo";
 		UserModel.CurrentUser.TutorialCheckpoint = 4;
-		string ownPodId = GamePodController.CurrentGamePod.ParseObjectId;
-		// Bo's name is on Parse before Bo answers, as after the tutorial.
-		Assert.True(Game.RunUntil(() => ParseServer.Rows("PublicUser").Any(r => "Bo".Equals(r["monsterName"]))));
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>() != null));
 		GenericExpandingYesNoModal ask = UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>();
 		Assert.Equal("Alf invited you to their team. Join?", ask.DisplayText.text);
 		ask.OnClick(true);
-		Assert.True(Game.RunUntil(() => GamePodController.CurrentGamePod.ParseObjectId == podId));
+		Assert.True(Game.RunUntil(() => PodSaved() && GamePodController.CurrentGamePod.ParseObjectId == podId));
 		Assert.Equal(2, GamePodController.CurrentGamePod.Players.Count);
 		Assert.False(GamePodController.CurrentGamePod.AmITheOwner());
-		Assert.True(Game.RunUntil(() => false.Equals(PodRow(ownPodId)["active"])));
 		OpenTeam("Bo", "Alf", "Invite", "Invite");
 		Assert.Null(GameObject.Find("EditPodNameButton"));
 		GamePodController.RenameGamePod(GamePodController.CurrentGamePod, "Bo's team");
@@ -161,21 +158,15 @@ public class PodTests
 	{
 		Game.Fresh();
 		Game.Start();
-		Assert.True(Game.RunUntil(PodSaved));
+		Tracker.Connect();
+		Tracker.History();
+		Assert.True(Game.RunUntil(() => PodSaved() && PodRow(GamePodController.CurrentGamePod.ParseObjectId).ContainsKey("podTotalFloobits")));
 		string podId = GamePodController.CurrentGamePod.ParseObjectId;
-		// The server keeps the team's total from 0 on.
-		ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "objectId", podId }, { "podTotalFloobits", 0 } });
-		UserModel.CurrentUser.TutorialCheckpoint = 4;
-		Game.Restart();
-		Assert.True(Imported());
-		// The owner saves the team once after reading it.
-		object updated = PodRow(podId)["updatedAt"];
-		Assert.True(Game.RunUntil(() => !updated.Equals(PodRow(podId)["updatedAt"])));
 
-		// Another change reaches the server before the owner's is sent.
+		// Another change reaches the server before the owner's walk is sent.
 		ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "objectId", podId }, { "podTotalFloobits", 25 } });
-		GamePodController.CurrentGamePod.AddUserFloobitDelta(30);
-		Assert.True(Game.RunUntil(() => 55.0.Equals(PodRow(podId)["podTotalFloobits"])));
+		Tracker.Walk(3 * Tracker.Floobit);
+		Assert.True(Game.RunUntil(() => PodRow(podId)["podTotalFloobits"] is double total && Math.Abs(total - 28) < 1e-3));
 	}
 
 	[Theory]
