@@ -17,6 +17,7 @@ public class MiniGameTests
 	static MiniGamesController Games => Object.FindObjectOfType<MiniGamesController>();
 	static Animator Monster => MonsterAvatarController.InstantiatedAvatar.GetComponent<Animator>();
 	static bool Shown(string text) => Object.FindObjectsOfType<FadingScoreScript>().Any(f => f.ScoreDisplay.text == text);
+	static void Tap(string button) => GameObject.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 
 	static void StartGame()
 	{
@@ -44,13 +45,17 @@ public class MiniGameTests
 	[Fact]
 	public void AnAppleGameRoundThrowsScoresMissesAndEnds()
 	{
-		StartGame();
+		// The main screen's buttons show once the tutorial is done.
+		Game.ReturningPlayer();
+		Assert.True(Game.RunUntil(() => MonsterStateController.monsterStateMachine != null));
+		UserModel.CurrentUser.AppleCount = 10;
 		bool? evolution = null, lifeEventRan = false;
 		GlobalDispatcher.monster.to.AllowEvolution += allowed => evolution = allowed;
-		UIEvents.instance.OnLaunchAppleMiniGame();
+		Tap("AppleButton");
 		Assert.True(Apple.GameStartDialog.IsVisible());
-		Games.StartMiniGame(Apple);
+		Tap("AppleGameStartButton");
 		Assert.Equal(MiniGame.GameState.Playing, Apple.CurrentState);
+		Assert.False(Apple.GameStartDialog.IsVisible());
 		Assert.False(evolution);
 		Game.RunUntil(() => false, 2f);
 		LifeEventManager.QueueLifeEvent(() => lifeEventRan = true, 1f, "test");
@@ -72,8 +77,11 @@ public class MiniGameTests
 		Assert.True(missed == null);
 		Assert.False(lifeEventRan);
 
-		// The quit dialog's button.
-		Apple.EndGame(false);
+		Tap("AppleGameQuitButton");
+		Assert.True(Apple.QuitDialog.IsVisible());
+		Tap("AppleGameQuitYesButton");
+		Assert.False(Apple.QuitDialog.IsVisible());
+		Assert.Equal(MiniGame.GameState.Over, Apple.CurrentState);
 		Assert.True(evolution);
 		Assert.True(Game.RunUntil(() => lifeEventRan == true, 1f));
 	}

@@ -21,7 +21,7 @@ static class Tracker
 	public static void Connect()
 	{
 		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.")));
-		UIEvents.instance.OnDataTrackingButtonClicked(new DataTrackingArgs { DataServiceName = "Test Steps" });
+		TrackerTests.Choose("Test Steps");
 		Assert.True(Game.RunUntil(() => TrackingServiceController.instance.HasFetchedHistory));
 		// Its random polling stops; the test reports the totals from here on.
 		TrackingServiceController.TrackingService.StopPolling();

@@ -51,6 +51,10 @@ public class TutorialTests
 		Assert.False(PlayerPrefs.HasKey("tracker00"));
 		GameObject.Find("MainMapButton").GetComponent<Button>().onClick.Invoke();
 		Assert.True(Game.RunUntil(() => PlayerPrefs.HasKey("tracker00"), 1));
+		// Leaving the tracker menu by its dismiss button brings the reminder back.
+		GameObject.Find("StepMeterButton").GetComponent<Button>().onClick.Invoke();
+		GameObject.Find("DismissButton").GetComponent<Button>().onClick.Invoke();
+		Assert.True(Game.RunUntil(() => PlayerPrefs.HasKey("tracker01"), 1));
 		GameObject.Find("StepMeterButton").GetComponent<Button>().onClick.Invoke();
 		Assert.False(PlayerPrefs.HasKey("map01"));
 		TrackerTests.Pick("Test Steps");
