@@ -64,19 +64,9 @@ public static class GamePodController
 	{
 		LoginController.OnParseLoginComplete -= SearchForGamePodOnParse;
 
-		PublicUserModel publicModel = UserModel.CurrentUser.PublicModel;
-		if (publicModel.ParseObjectId == null)
+		if (!PublicUserOnParse(SearchForGamePodOnParse))
 		{
 			Debug.Log("Public user not on Parse yet, searching for a game pod once it is.");
-			PropertyChangedEventHandler retry = null;
-			retry = (sender, e) => {
-				if (e.PropertyName == "ParseObjectId")
-				{
-					publicModel.PropertyChanged -= retry;
-					SearchForGamePodOnParse();
-				}
-			};
-			publicModel.PropertyChanged += retry;
 			return;
 		}
 
@@ -100,6 +90,28 @@ public static class GamePodController
 				}
 			});
 		});
+	}
+
+	/// <summary>
+	/// True when the user's public model is on Parse; otherwise false, and then runs once it is.
+	/// </summary>
+	private static bool PublicUserOnParse(Action then)
+	{
+		PublicUserModel publicModel = UserModel.CurrentUser.PublicModel;
+		if (publicModel.ParseObjectId != null)
+		{
+			return true;
+		}
+		PropertyChangedEventHandler retry = null;
+		retry = (sender, e) => {
+			if (e.PropertyName == "ParseObjectId")
+			{
+				publicModel.PropertyChanged -= retry;
+				then();
+			}
+		};
+		publicModel.PropertyChanged += retry;
+		return false;
 	}
 
 	private static void DeactivateCurrentGamePod()
@@ -168,18 +180,8 @@ public static class GamePodController
 		{
 			return;
 		}
-		PublicUserModel publicModel = UserModel.CurrentUser.PublicModel;
-		if (publicModel.ParseObjectId == null)
+		if (!PublicUserOnParse(AskStoredInvite))
 		{
-			PropertyChangedEventHandler retry = null;
-			retry = (sender, e) => {
-				if (e.PropertyName == "ParseObjectId")
-				{
-					publicModel.PropertyChanged -= retry;
-					AskStoredInvite();
-				}
-			};
-			publicModel.PropertyChanged += retry;
 			return;
 		}
 		string monsterName = PlayerPrefs.GetString(InviteMonsterNameKey);
