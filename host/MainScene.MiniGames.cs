@@ -6,14 +6,15 @@ public static partial class MainScene
 {
 	/// <summary>
 	/// The mini-games, started through MiniGamesController: the apple throw (its panels, target and
-	/// miss zone, the start dialog's button and the quit button with its dialog; prefabs from
-	/// Resources/AppleGame) and the gesture game (its panel, countdown and buttons). Both read their
-	/// levels from Resources/MiniGames.
+	/// miss zone, the start dialog's button, the quit button with its dialog, the game-over dialog's
+	/// button; prefabs from Resources/AppleGame) and the gesture game (its panel, countdown and
+	/// buttons). Both read their levels from Resources/MiniGames.
 	/// </summary>
 	static void BuildMiniGames()
 	{
 		T Part<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }
 		GameObject Hidden(string name) { GameObject g = new GameObject(name); g.SetActive(false); return g; }
+		Button ButtonOn(MenuVisibility menu, string name) { return MainScene.Part(menu.gameObject, name, typeof(Button)).GetComponent<Button>(); }
 
 		MiniGamesController controller = Part<MiniGamesController>("MiniGames");
 		new GameObject("Apple Spawn Point");
@@ -55,14 +56,17 @@ public static partial class MainScene
 		apple.LevelUpBackground = Part<CanvasGroup>("AppleLevelUpBackground");
 		apple.ShowTargetToggle = Part<Toggle>("AppleShowTarget");
 		apple.gameObject.SetActive(true);
-		Button start = Part<Button>("AppleGameStartButton");
+		// Each button on the panel that shows it: the start dialog's, the quit button on the game's
+		// screen, the quit dialog's Yes and No, and the game-over dialog's, which hides it.
+		Button start = ButtonOn(apple.GameStartDialog, "AppleGameStartButton");
 		start.onClick.AddListener(() => controller.StartMiniGame(apple));
 		start.onClick.AddListener(apple.DismissStartDialog);
-		Part<Button>("AppleGameQuitButton").onClick.AddListener(apple.QuitDialog.ShowMenu);
-		Button quit = Part<Button>("AppleGameQuitYesButton");
+		ButtonOn(apple.UI, "AppleGameQuitButton").onClick.AddListener(apple.QuitDialog.ShowMenu);
+		Button quit = ButtonOn(apple.QuitDialog, "AppleGameQuitYesButton");
 		quit.onClick.AddListener(() => apple.EndGame(false));
 		quit.onClick.AddListener(apple.QuitDialog.HideMenu);
-		Part<Button>("AppleGameQuitNoButton").onClick.AddListener(apple.QuitDialog.HideMenu);
+		ButtonOn(apple.QuitDialog, "AppleGameQuitNoButton").onClick.AddListener(apple.QuitDialog.HideMenu);
+		ButtonOn(apple.GameOverDialog, "AppleGameOverButton").onClick.AddListener(apple.GameOverDialog.HideMenu);
 
 		GestureMiniGame gesture = Hidden("GestureMiniGame").AddComponent<GestureMiniGame>();
 		gesture.MiniGameDataJSON = Resources.Load<TextAsset>("MiniGames/GestureGameLevels");

@@ -30,13 +30,14 @@ public class ThrowSwipeHandler : TKAbstractGestureRecognizer
 	public float swipeDuration;
 
 	/// <summary>
-	/// A finger throws only while the apple game allows throws and has apples: it turns the
-	/// TouchyManager's object off when none are left.
+	/// A finger throws only while the apple game allows throws and the player has apples (the game
+	/// turns the TouchyManager's object off when the last is thrown, but on at its start whatever
+	/// the count).
 	/// </summary>
 	protected override bool touchesBegan(List<TKTouch> touches)
 	{
 		TouchyManager touchy = SA_Singleton<TouchyManager>.instance;
-		if (!touchy.AllowThrows || !touchy.gameObject.activeSelf)
+		if (!touchy.AllowThrows || !touchy.gameObject.activeSelf || UserModel.CurrentUser.AppleCount <= 0)
 		{
 			return false;
 		}

@@ -97,7 +97,7 @@ public class DialogTests
 		Assert.True(Game.RunUntil(() => mood.gameObject.activeSelf, 1));
 		Assert.False(narrator.gameObject.activeSelf);
 		Game.RunUntil(() => false, 1);
-		mood.OnClick();
+		Game.Tap(mood.MainDialog.GetComponent<UnityEngine.UI.Button>());
 		Assert.True(Game.RunUntil(() => hidden.Count == 4, 10));
 		Assert.Equal(new[] { "map03", "moodtutorial01", "streak001", "pushed" }, hidden);
 	}
@@ -113,7 +113,7 @@ public class DialogTests
 			var modal = GenericExpandingYesNoModal.CreateDialogInstance("Team invite", "Alf invited you to their team. Join?", "Yes", "No", answers.Add);
 			modal.ShowDialog();
 			Game.RunUntil(() => false, 0.5f);
-			modal.OnClick(yes);
+			Game.Tap(yes ? "GenericYesNoPrefab(Clone)/YesButton" : "GenericYesNoPrefab(Clone)/NoButton");
 			Assert.True(Game.RunUntil(() => modal == null, 1));
 		}
 		Assert.Equal(new[] { true, false }, answers);

@@ -146,6 +146,29 @@ public static unsafe class Game
 		}
 	}
 
+	/// <summary>
+	/// A finger's tap on a button, which reaches only what shows: the button active and interactable,
+	/// and every menu or canvas group holding it shown.
+	/// </summary>
+	public static void Tap(UnityEngine.UI.Button button)
+	{
+		Xunit.Assert.True(button != null && button.gameObject.activeInHierarchy && button.interactable, "The button is not on the screen.");
+		for (Transform t = button.transform; t != null; t = t.parent)
+		{
+			CanvasGroup group = t.GetComponent<CanvasGroup>();
+			Xunit.Assert.True(t.GetComponent<MenuVisibility>()?.IsVisible() != false && (group == null || group.interactable && group.blocksRaycasts), button.name + " is under " + t.name + ", which is hidden.");
+		}
+		button.onClick.Invoke();
+	}
+
+	/// <summary>
+	/// Taps the button on the object of that name (a path, as GameObject.Find takes it).
+	/// </summary>
+	public static void Tap(string name)
+	{
+		Tap(GameObject.Find(name)?.GetComponent<UnityEngine.UI.Button>());
+	}
+
 	public static bool Logged(string text)
 	{
 		lock (Logs) return Logs.Any(l => l.Contains(text));

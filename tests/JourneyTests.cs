@@ -73,12 +73,12 @@ public class JourneyTests
 		Game.ReturningPlayer();
 		MapController map = UnityEngine.Object.FindObjectOfType<MapController>();
 		bool ran = false;
-		GameObject.Find("MainMapButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("MainMapButton");
 		LifeEventManager.QueueLifeEvent(() => ran = true, 1f, "test");
 		Assert.False(Game.RunUntil(() => ran, 3f));
 		Assert.True(map.IsVisible());
 
-		GameObject.Find("MonsterButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("MonsterButton");
 		Assert.True(Game.RunUntil(() => ran, 1f));
 		Assert.False(map.IsVisible());
 	}

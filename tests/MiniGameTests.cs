@@ -17,7 +17,6 @@ public class MiniGameTests
 	static MiniGamesController Games => Object.FindObjectOfType<MiniGamesController>();
 	static Animator Monster => MonsterAvatarController.InstantiatedAvatar.GetComponent<Animator>();
 	static bool Shown(string text) => Object.FindObjectsOfType<FadingScoreScript>().Any(f => f.ScoreDisplay.text == text);
-	static void Tap(string button) => GameObject.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 
 	static void StartGame()
 	{
@@ -51,9 +50,9 @@ public class MiniGameTests
 		UserModel.CurrentUser.AppleCount = 10;
 		bool? evolution = null, lifeEventRan = false;
 		GlobalDispatcher.monster.to.AllowEvolution += allowed => evolution = allowed;
-		Tap("AppleButton");
+		Game.Tap("AppleButton");
 		Assert.True(Apple.GameStartDialog.IsVisible());
-		Tap("AppleGameStartButton");
+		Game.Tap("AppleGameStartButton");
 		Assert.Equal(MiniGame.GameState.Playing, Apple.CurrentState);
 		Assert.False(Apple.GameStartDialog.IsVisible());
 		Assert.False(evolution);
@@ -77,26 +76,52 @@ public class MiniGameTests
 		Assert.True(missed == null);
 		Assert.False(lifeEventRan);
 
-		Tap("AppleGameQuitButton");
+		Game.Tap("AppleGameQuitButton");
 		Assert.True(Apple.QuitDialog.IsVisible());
-		Tap("AppleGameQuitYesButton");
+		Game.Tap("AppleGameQuitYesButton");
 		Assert.False(Apple.QuitDialog.IsVisible());
 		Assert.Equal(MiniGame.GameState.Over, Apple.CurrentState);
 		Assert.True(evolution);
 		Assert.True(Game.RunUntil(() => lifeEventRan == true, 1f));
 	}
 
-	[Fact]
-	public void ThrowsStopWhenNoApplesAreLeft()
+	/// <summary>A returning player (the main screen's buttons show) starts the game from the apple button.</summary>
+	static void StartFromTheButton(int apples)
 	{
-		StartGame();
-		UserModel.CurrentUser.AppleCount = 1;
-		Games.StartMiniGame(Apple);
+		Game.ReturningPlayer();
+		Assert.True(Game.RunUntil(() => MonsterStateController.monsterStateMachine != null));
+		UserModel.CurrentUser.AppleCount = apples;
+		Game.Tap("AppleButton");
+		Game.Tap("AppleGameStartButton");
 		Game.RunUntil(() => false, 2f);
+	}
+
+	[Fact]
+	public void ThrowsStopWhenNoApplesAreLeftAndTheGameOverDialogGoesOnItsButton()
+	{
+		StartFromTheButton(1);
 		Throw();
 		Throw();
 		Assert.Equal(0, UserModel.CurrentUser.AppleCount);
 		Assert.Single(Object.FindObjectsOfType<ApplePhysicsScript>(), a => a.thrown);
+		Assert.True(Game.RunUntil(() => Apple.GameOverDialog.IsVisible(), 3f));
+
+		Game.Tap("AppleGameOverButton");
+		Assert.False(Apple.GameOverDialog.IsVisible());
+		Game.Tap("AppleGameQuitButton");
+		Game.Tap("AppleGameQuitYesButton");
+		Game.RunUntil(() => false, 2.5f);
+		Assert.Equal(0, MenuVisibility.NumMenusVisible);
+		// The camera is back where it was before the game.
+		Assert.True(Vector3.Distance(new Vector3(0f, 0f, -10f), Camera.main.transform.position) < 1e-3f);
+	}
+
+	[Fact]
+	public void AGameStartedWithNoApplesThrowsNone()
+	{
+		StartFromTheButton(0);
+		Assert.Null(Throw());
+		Assert.Equal(0, UserModel.CurrentUser.AppleCount);
 	}
 
 	[Theory]
@@ -174,14 +199,14 @@ public class MiniGameTests
 		NameEntry entry = null;
 		Assert.True(Game.RunUntil(() => (entry = Object.FindObjectOfType<NameEntry>()) != null && Game.Logged("Logged in."), 40f));
 		entry.NameInput.text = "Blob";
-		entry.OkayButton.onClick.Invoke();
+		Game.Tap(entry.OkayButton);
 		Game.RunUntil(() => false, 5f);
-		GameObject.Find("MainMapButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("MainMapButton");
 		Assert.True(Game.RunUntil(() => PlayerPrefs.HasKey("tracker00"), 1f));
-		GameObject.Find("StepMeterButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("StepMeterButton");
 		TrackerTests.Pick("Test Steps");
 		Game.RunUntil(() => false, 5f);
-		GameObject.Find("MonsterButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("MonsterButton");
 		Assert.Equal(4, UserModel.CurrentUser.TutorialCheckpoint);
 	}
 
@@ -199,9 +224,9 @@ public class MiniGameTests
 			Game.Restart();
 			gesture = Object.FindObjectOfType<GestureMiniGame>();
 			Assert.True(Game.RunUntil(() => gesture.AltButton.gameObject.activeSelf, 10f));
-			gesture.AltButton.onClick.Invoke();
+			Game.Tap(gesture.AltButton);
 		}
-		else gesture.StartButton.onClick.Invoke();
+		else Game.Tap(gesture.StartButton);
 		// The intro dialog, then the countdown; a swipe is not the trick, a tap (off the monster) is.
 		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 12f));
 		Game.Touch(0.2f, new Vector2(100, 300), new Vector2(100, 900));

@@ -32,7 +32,7 @@ public class PhotoWatchDataTests
 
 		// The finger comes down on the button.
 		Input.SimulateMouseButtonDown(0);
-		GameObject.Find("MonstieButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("MonstieButton");
 		Engine.RunFrames(1);
 		Texture2D shot = Assert.IsType<Texture2D>(preview.texture);
 		Assert.Same(Camera.main.GetComponent<CameraTestClean>().Snapshot, shot);

@@ -30,11 +30,13 @@ public class PodTests
 	}
 
 	/// <summary>
-	/// Taps the pod summary, which opens the team screen, and waits for the screen to list the slots.
+	/// Taps the map button and the pod summary on the map, which opens the team screen, and waits
+	/// for the screen to list the slots.
 	/// </summary>
 	static void OpenTeam(params string[] slots)
 	{
-		Find<PodSummaryView>().GetComponent<Button>().onClick.Invoke();
+		Game.Tap("MainMapButton");
+		Game.Tap(Find<PodSummaryView>().GetComponent<Button>());
 		PodDetailView team = Find<PodDetailView>();
 		Assert.True(Game.RunUntil(() => Slots(team).SequenceEqual(slots)));
 	}
@@ -44,10 +46,10 @@ public class PodTests
 	/// </summary>
 	static void Rename(string name)
 	{
-		GameObject.Find("EditPodNameButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("EditPodNameButton");
 		GenericExpandingInputDialog dialog = Find<GenericExpandingInputDialog>();
 		dialog.TextInput.text = name;
-		dialog.OnClick();
+		Game.Tap("GenericInputPrefab(Clone)/OkButton");
 		Assert.True(Game.RunUntil(() => dialog == null));
 	}
 
@@ -102,17 +104,16 @@ public class PodTests
 	[Fact]
 	public void AnInvitedPlayerJoinsTheTeamAndOnlyTheOwnerWritesIt()
 	{
-		Game.Fresh();
-		Game.Start();
+		// The owner is past the tutorial, so the map button shows.
+		Game.ReturningPlayer();
 		Assert.True(Game.RunUntil(PodSaved));
-		UserModel.CurrentUser.TutorialCheckpoint = 4;
 		string podId = GamePodController.CurrentGamePod.ParseObjectId, ownerId = UserModel.CurrentUser.PublicModel.ParseObjectId;
 		// The team screen's invite panel sends the invite as a link.
 		OpenTeam("Alf", "Invite", "Invite", "Invite");
-		GameObject.Find("InviteButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("InviteButton");
 		GenericExpandingEditorDialog invite = Find<GenericExpandingEditorDialog>();
 		invite.TextInput.text = "Join my team!";
-		invite.OnClick();
+		Game.Tap("GenericEditorPrefab(Clone)/OkButton");
 		string link = Game.Logs.Last(l => l.StartsWith("Branch.shareLink shared params: ")).Substring(32);
 		NameValueCollection query = LoginController.ParseQueryString(link);
 		Assert.Equal(ownerId, query["referral"]);
@@ -129,10 +130,13 @@ public class PodTests
 		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>() != null));
 		GenericExpandingYesNoModal ask = UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>();
 		Assert.Equal("Alf invited you to their team. Join?", ask.DisplayText.text);
-		ask.OnClick(true);
+		Game.Tap("GenericYesNoPrefab(Clone)/YesButton");
 		Assert.True(Game.RunUntil(() => PodSaved() && GamePodController.CurrentGamePod.ParseObjectId == podId));
 		Assert.Equal(2, GamePodController.CurrentGamePod.Players.Count);
 		Assert.False(GamePodController.CurrentGamePod.AmITheOwner());
+		// Past the tutorial on the next start, the player opens the team from the map.
+		Game.Restart();
+		Assert.True(Imported());
 		OpenTeam("Bo", "Alf", "Invite", "Invite");
 		Assert.Null(GameObject.Find("EditPodNameButton"));
 		GamePodController.RenameGamePod(GamePodController.CurrentGamePod, "Bo's team");
@@ -147,7 +151,12 @@ public class PodTests
 		Assert.Equal(new[] { "Alf", "Bo", "Invite", "Invite" }, Slots(summary));
 		OpenTeam("Alf", "Bo", "Invite", "Invite");
 		Rename("");
-		Assert.Equal("Pod name cannot be empty.", Find<GenericExpandingDialogScript>().DisplayText.text);
+		GenericExpandingDialogScript error = Find<GenericExpandingDialogScript>();
+		Assert.Equal("Pod name cannot be empty.", error.DisplayText.text);
+		// It stays until its button is tapped, after its first second.
+		Game.RunUntil(() => false, 1.5f);
+		Game.Tap("ModalPrefab(Clone)/OkButton");
+		Assert.True(Game.RunUntil(() => error == null, 1));
 		Assert.Equal("Team Monster", PodRow(podId)["podName"]);
 		Rename("Alf's team");
 		Assert.True(Game.RunUntil(() => "Alf's team".Equals(PodRow(podId)["podName"]) && summary.TeamNameTextField.text == "Alf's team"));
@@ -184,14 +193,16 @@ public class PodTests
 	public void FacebookSignInLinksTheUserAndSendsTheProfile()
 	{
 		Game.Fresh();
+		// The server refuses the first logins, so the login screen stays up with its buttons.
+		ParseServer.FailNextLogins = 2;
 		Game.Start();
-		Assert.True(Game.RunUntil(PodSaved));
+		Assert.False(Game.RunUntil(() => LoginController.LoggedInToParse, 10));
 		UserModel.CurrentUser.TutorialCheckpoint = 4;
 		string birthday = DateTime.UtcNow.AddDays(-(365 * 30 + 100)).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 		Dictionary<string, object> me = new Dictionary<string, object> {
 			{ "email", "bo@example.com" }, { "name", "Bo Test" }, { "first_name", "Bo" }, { "birthday", birthday } };
 		// The login screen's button opens Facebook's dialog, where the player signs in.
-		GameObject.Find("FacebookButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("FacebookButton");
 		FB.SetTestUser("fb-1", me);
 		Assert.True(Game.RunUntil(() => ParseServer.Rows("_User")[0].ContainsKey("authData")));
 		Assert.False(Game.Logged("Error Response"));

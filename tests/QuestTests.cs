@@ -28,8 +28,12 @@ public class QuestTests
 	/// </summary>
 	void TeamAtTheGate()
 	{
+		// Past the tutorial, so the map button shows; the quest button is found before it hides.
 		Game.Fresh();
 		Game.Start();
+		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.")));
+		UserModel.CurrentUser.TutorialCheckpoint = 4;
+		Game.Restart();
 		mainButton = GameObject.Find("MainScreenQuestButton");
 		button = GameObject.Find("PodDetailView/QuestButton").GetComponent<Button>();
 		label = button.GetComponent<Text>();
@@ -39,7 +43,7 @@ public class QuestTests
 		string pod = ParseServer.PutRow("GamePod", new Dictionary<string, object> {
 			{ "podName", "Bo's team" }, { "active", true }, { "owner", Pointer(bo) }, { "players", new List<object> { Pointer(bo) } } });
 		GamePodController.AskToAddUserToPod("Bo", pod, bo);
-		UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>().OnClick(true);
+		Game.Tap("GenericYesNoPrefab(Clone)/YesButton");
 		Assert.True(Game.RunUntil(() => GamePodController.CurrentGamePod.ParseObjectId == pod));
 		me = UserModel.CurrentUser.PublicModel.ParseObjectId;
 
@@ -56,11 +60,12 @@ public class QuestTests
 	const float LabelWait = 600;
 
 	/// <summary>
-	/// Taps the pod summary, which opens the team screen.
+	/// Taps the map button and the pod summary on the map, which opens the team screen.
 	/// </summary>
 	static void OpenTeam()
 	{
-		UnityEngine.Object.FindObjectOfType<PodSummaryView>().GetComponent<Button>().onClick.Invoke();
+		Game.Tap("MainMapButton");
+		Game.Tap(UnityEngine.Object.FindObjectOfType<PodSummaryView>().GetComponent<Button>());
 	}
 
 	static ParsePublicUser Pointer(string id)
@@ -80,7 +85,7 @@ public class QuestTests
 		Assert.True(mainButton.activeSelf);
 		OpenTeam();
 		Assert.True(Game.RunUntil(() => label.text == "Start Quest Tomorrow" && button.interactable, LabelWait));
-		button.onClick.Invoke();
+		Game.Tap(button);
 		Assert.False(button.interactable);
 		Assert.True(Game.RunUntil(() => label.text.StartsWith("Quest Starts In\n"), LabelWait));
 		Assert.Matches(@"^Quest Starts In\n\d+:\d\d:\d\d$", label.text);

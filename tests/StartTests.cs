@@ -89,7 +89,7 @@ public class StartTests
 		Assert.False(LoginController.LoggedInToParse);
 
 		// The login screen's button tries again.
-		GameObject.Find("AnonymousLoginButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Game.Tap("AnonymousLoginButton");
 		Assert.True(Game.RunUntil(LoggedIn));
 		Assert.Single(ParseServer.Rows("_User"));
 	}

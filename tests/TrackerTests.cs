@@ -66,7 +66,7 @@ public class TrackerTests
 		StartLoggedIn();
 		OpenMenu();
 		WidgetVisibility menu = Object.FindObjectOfType<ServiceSelectorPopup>().GetComponent<WidgetVisibility>();
-		menu.DismissButton.onClick.Invoke();
+		Game.Tap(menu.DismissButton);
 		Assert.False(menu.Showing);
 		Assert.True(Game.RunUntil(() => !menu.gameObject.activeSelf, 1));
 		Choose("Test Steps");
@@ -150,7 +150,7 @@ public class TrackerTests
 		Choose("Health App");
 		HealthKitPromptScript prompt = Object.FindObjectOfType<HealthKitPromptScript>();
 		Assert.True(prompt.IsVisible());
-		prompt.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Game.Tap(prompt.GetComponent<UnityEngine.UI.Button>());
 		Assert.True(Game.Logged("No tracking service for Health App"));
 		Assert.False(prompt.IsVisible());
 		Assert.Null(TrackingServiceController.TrackingService);

@@ -42,20 +42,20 @@ public class TutorialTests
 		Assert.True(Game.RunUntil(() => (entry = UnityEngine.Object.FindObjectOfType<NameEntry>()) != null, 10));
 		Assert.True(PlayerPrefs.HasKey("egg02"));
 		entry.NameInput.text = "Blob";
-		entry.OkayButton.onClick.Invoke();
+		Game.Tap(entry.OkayButton);
 		Assert.Equal("Blob", UserModel.CurrentUser.Monster.Name);
 
 		Assert.True(Game.RunUntil(() => TutorialState() is TutorialMap, 2));
 		Assert.True(PlayerPrefs.HasKey("home00"));
 		Game.RunUntil(() => false, 5);
 		Assert.False(PlayerPrefs.HasKey("tracker00"));
-		GameObject.Find("MainMapButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("MainMapButton");
 		Assert.True(Game.RunUntil(() => PlayerPrefs.HasKey("tracker00"), 1));
 		// Leaving the tracker menu by its dismiss button brings the reminder back.
-		GameObject.Find("StepMeterButton").GetComponent<Button>().onClick.Invoke();
-		GameObject.Find("DismissButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("StepMeterButton");
+		Game.Tap("DismissButton");
 		Assert.True(Game.RunUntil(() => PlayerPrefs.HasKey("tracker01"), 1));
-		GameObject.Find("StepMeterButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("StepMeterButton");
 		Assert.False(PlayerPrefs.HasKey("map01"));
 		TrackerTests.Pick("Test Steps");
 		Assert.True(PlayerPrefs.HasKey("map01"));
@@ -64,7 +64,7 @@ public class TutorialTests
 		Assert.IsType<TutorialMap>(TutorialState());
 		bool finished = false;
 		UIEvents.instance.TutorialFinished += (s, e) => finished = true;
-		GameObject.Find("MonsterButton").GetComponent<Button>().onClick.Invoke();
+		Game.Tap("MonsterButton");
 		Assert.True(finished);
 		Assert.IsType<IdleState>(TutorialState());
 		Assert.Equal(4, UserModel.CurrentUser.TutorialCheckpoint);

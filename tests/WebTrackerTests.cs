@@ -122,7 +122,7 @@ public class WebTrackerTests : IDisposable
 		Assert.True(button.ConnectButton.gameObject.activeSelf);
 
 		// Connect opens the sign-in page again (once more when the revoked refresh token fails).
-		button.ConnectButton.onClick.Invoke();
+		Game.Tap(button.ConnectButton);
 		Game.RunUntil(() => false, 1);
 		Object.FindObjectsOfType<UniWebView>().Last().SimulateNavigation("https://oauth-redirect.example/?state=hm&code=" + server.SignIn());
 		Assert.True(Game.RunUntil(() => button.BadgeImage.enabled && !button.ConnectButton.gameObject.activeSelf));

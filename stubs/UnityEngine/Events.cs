@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Events: UnityEvent is a plain list of listeners invoked in order.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -15,13 +16,26 @@ namespace UnityEngine.Events
 		public void RemoveAllListeners() => listeners.Clear();
 		protected void Add(Delegate d) => listeners.Add(d);
 		protected void Remove(Delegate d) => listeners.Remove(d);
-		/// <summary>A copy with its own listener list (for Instantiate): listeners on copied objects call the copies.</summary>
+		/// <summary>A copy with its own listener list (for Instantiate): listeners and stored calls on copied objects call the copies.</summary>
 		internal UnityEventBase Copy(IDictionary<Object, Object> map)
 		{
 			var c = (UnityEventBase)MemberwiseClone();
-			c.listeners = listeners.ConvertAll(d => d.Target is Object o && map.TryGetValue(o, out var m) ? Delegate.CreateDelegate(d.GetType(), m, d.Method) : d);
+			c.listeners = listeners.ConvertAll(d => d.Target is PersistentCall p && map.TryGetValue(p.target, out var t) ? (UnityAction)new PersistentCall(t, p.method, p.arguments).Invoke
+				: d.Target is Object o && map.TryGetValue(o, out var m) ? Delegate.CreateDelegate(d.GetType(), m, d.Method) : d);
 			return c;
 		}
+		/// <summary>A call stored with the event, as a prefab keeps it: the target's method, with the argument set for it where it takes one.</summary>
+		internal void AddPersistentCall(Object target, MethodInfo method, object[] arguments) => Add((UnityAction)new PersistentCall(target, method, arguments).Invoke);
+	}
+
+	/// <summary>A stored call (one without the event's own arguments, as a button's click has none).</summary>
+	internal sealed class PersistentCall
+	{
+		internal readonly Object target;
+		internal readonly MethodInfo method;
+		internal readonly object[] arguments;
+		internal PersistentCall(Object target, MethodInfo method, object[] arguments) { this.target = target; this.method = method; this.arguments = arguments; }
+		internal void Invoke() => method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, arguments, null);
 	}
 
 	[Serializable]

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
+using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -88,7 +89,10 @@ namespace UnityEngine
 	///  "children": [ the same shape ]}
 	/// Types are found by full or short name in the loaded assemblies; fields or settable properties of any
 	/// visibility take numbers, strings (also enum names), bools, [x, y, z] (a Vector3) and refs (path from the root,
-	/// "" = the root; a GameObject, Transform or component field gets that object's matching part).
+	/// "" = the root; a GameObject, Transform or component field gets that object's matching part). An event (a
+	/// Button's "onClick") takes the calls stored with it, as a prefab keeps them:
+	/// [{"target": {"ref": "", "component": "TypeName"}, "method": "OnClick", "argument": true}] ("argument" only
+	/// for a method that takes one).
 	/// </summary>
 	internal static class PrefabJson
 	{
@@ -148,22 +152,40 @@ namespace UnityEngine
 			if (f == null && p?.CanWrite != true) { Debug.LogWarning("Prefab " + root.name + ": " + c.GetType().Name + " has no field " + name); return; }
 			Type type = f?.FieldType ?? p.PropertyType;
 			Action<object> set = x => { if (f != null) f.SetValue(c, x); else p.SetValue(c, x); };
-			if (v.ValueKind == JsonValueKind.Object && v.TryGetProperty("ref", out var path))
-			{
-				string comp = Str(v, "component");
-				refs.Add(() =>
-				{
-					var target = path.GetString() == "" ? root.transform : root.transform.Find(path.GetString());
-					if (target == null) { Debug.LogWarning("Prefab " + root.name + ": no object at " + path.GetString()); return; }
-					set(type == typeof(GameObject) ? target.gameObject
-						: comp != null ? target.gameObject.components.FirstOrDefault(x => x.GetType().Name == comp || x.GetType().FullName == comp)
-						: (object)target.gameObject.GetComponent(type));
-				});
-			}
-			else if (v.ValueKind == JsonValueKind.String) set(type.IsEnum ? Enum.Parse(type, v.GetString()) : v.GetString());
-			else if (v.ValueKind == JsonValueKind.True || v.ValueKind == JsonValueKind.False) set(v.GetBoolean());
-			else if (v.ValueKind == JsonValueKind.Number) set(type.IsEnum ? Enum.ToObject(type, v.GetInt64()) : Convert.ChangeType(v.GetDouble(), type));
-			else if (v.ValueKind == JsonValueKind.Array) { float[] xyz = v.EnumerateArray().Select(x => x.GetSingle()).ToArray(); set(new Vector3(xyz[0], xyz[1], xyz[2])); }
+			if (v.ValueKind == JsonValueKind.Object && v.TryGetProperty("ref", out _))
+				refs.Add(() => set(Ref(v, type, root)));
+			else if (typeof(UnityEventBase).IsAssignableFrom(type))
+				foreach (var call in v.EnumerateArray())
+					refs.Add(() =>
+					{
+						var target = (Object)Ref(call.GetProperty("target"), typeof(Component), root);
+						var method = target?.GetType().GetMethods(all).FirstOrDefault(m => m.Name == Str(call, "method") && m.GetParameters().Length == (call.TryGetProperty("argument", out _) ? 1 : 0));
+						if (method == null) { Debug.LogWarning("Prefab " + root.name + ": no method " + Str(call, "method")); return; }
+						object[] args = method.GetParameters().Select(a => Value(call.GetProperty("argument"), a.ParameterType)).ToArray();
+						((UnityEventBase)(f != null ? f.GetValue(c) : p.GetValue(c))).AddPersistentCall(target, method, args);
+					});
+			else set(Value(v, type));
+		}
+
+		/// <summary>A plain value: a number, string (also an enum name), bool or [x, y, z] (a Vector3).</summary>
+		static object Value(JsonElement v, Type type)
+		{
+			if (v.ValueKind == JsonValueKind.String) return type.IsEnum ? Enum.Parse(type, v.GetString()) : v.GetString();
+			if (v.ValueKind == JsonValueKind.True || v.ValueKind == JsonValueKind.False) return v.GetBoolean();
+			if (v.ValueKind == JsonValueKind.Number) return type.IsEnum ? Enum.ToObject(type, v.GetInt64()) : Convert.ChangeType(v.GetDouble(), type);
+			float[] xyz = v.EnumerateArray().Select(x => x.GetSingle()).ToArray();
+			return new Vector3(xyz[0], xyz[1], xyz[2]);
+		}
+
+		/// <summary>The object a ref names: {"ref": path from the root, "" = the root; "component": a type name where the type leaves it open}.</summary>
+		static object Ref(JsonElement v, Type type, GameObject root)
+		{
+			string path = Str(v, "ref"), comp = Str(v, "component");
+			var target = path == "" ? root.transform : root.transform.Find(path);
+			if (target == null) { Debug.LogWarning("Prefab " + root.name + ": no object at " + path); return null; }
+			return type == typeof(GameObject) ? target.gameObject
+				: comp != null ? target.gameObject.components.FirstOrDefault(x => x.GetType().Name == comp || x.GetType().FullName == comp)
+				: (object)target.gameObject.GetComponent(type);
 		}
 	}
 }
