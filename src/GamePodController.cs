@@ -64,7 +64,7 @@ public static class GamePodController
 	{
 		LoginController.OnParseLoginComplete -= SearchForGamePodOnParse;
 
-		if (!PublicUserOnParse(SearchForGamePodOnParse))
+		if (!OnParse(UserModel.CurrentUser.PublicModel, SearchForGamePodOnParse))
 		{
 			Debug.Log("Public user not on Parse yet, searching for a game pod once it is.");
 			return;
@@ -93,12 +93,11 @@ public static class GamePodController
 	}
 
 	/// <summary>
-	/// True when the user's public model is on Parse; otherwise false, and then runs once it is.
+	/// True when the model is on Parse; otherwise false, and then runs once it is.
 	/// </summary>
-	private static bool PublicUserOnParse(Action then)
+	private static bool OnParse(BaseModel model, Action then)
 	{
-		PublicUserModel publicModel = UserModel.CurrentUser.PublicModel;
-		if (publicModel.ParseObjectId != null)
+		if (model.ParseObjectId != null)
 		{
 			return true;
 		}
@@ -106,11 +105,30 @@ public static class GamePodController
 		retry = (sender, e) => {
 			if (e.PropertyName == "ParseObjectId")
 			{
-				publicModel.PropertyChanged -= retry;
+				model.PropertyChanged -= retry;
 				then();
 			}
 		};
-		publicModel.PropertyChanged += retry;
+		model.PropertyChanged += retry;
+		return false;
+	}
+
+	/// <summary>
+	/// True when the user's own pod is on Parse; otherwise false, and then runs once it is (once the
+	/// pod is found or founded, and its first save is done).
+	/// </summary>
+	private static bool GamePodOnParse(Action then)
+	{
+		if (CurrentGamePod != null)
+		{
+			return OnParse(CurrentGamePod, then);
+		}
+		Action retry = null;
+		retry = () => {
+			GamePodReady -= retry;
+			then();
+		};
+		GamePodReady += retry;
 		return false;
 	}
 
@@ -172,7 +190,8 @@ public static class GamePodController
 	}
 
 	/// <summary>
-	/// Joining needs the user's public model on Parse, so the invite waits for that.
+	/// Joining needs the user's public model on Parse, and closes the user's own pod, which must be
+	/// on Parse to be closed there, so the invite waits for both.
 	/// </summary>
 	private static void AskStoredInvite()
 	{
@@ -180,7 +199,7 @@ public static class GamePodController
 		{
 			return;
 		}
-		if (!PublicUserOnParse(AskStoredInvite))
+		if (!OnParse(UserModel.CurrentUser.PublicModel, AskStoredInvite) || !GamePodOnParse(AskStoredInvite))
 		{
 			return;
 		}

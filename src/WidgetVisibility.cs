@@ -50,8 +50,10 @@ public class WidgetVisibility : MonoBehaviour
 
 	public void Show()
 	{
-		// Activated first so the tweens and button run on a live object.
+		// Activated first so the tweens and button run on a live object; a deactivation still
+		// pending from an earlier hide is dropped.
 		gameObject.SetActive(true);
+		deactivateNextFrame=false;
 		showing=true;
 		if(PreventMonsterInteraction)
 		{

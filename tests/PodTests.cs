@@ -130,10 +130,16 @@ public class PodTests
 		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>() != null));
 		GenericExpandingYesNoModal ask = UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>();
 		Assert.Equal("Alf invited you to their team. Join?", ask.DisplayText.text);
+		System.IO.File.AppendAllText("/tmp/dbg.txt", "pod at ask: " + (GamePodController.CurrentGamePod == null ? "none" : GamePodController.CurrentGamePod.ParseObjectId ?? "unsaved") + "\n");
 		Game.Tap("GenericYesNoPrefab(Clone)/YesButton");
 		Assert.True(Game.RunUntil(() => PodSaved() && GamePodController.CurrentGamePod.ParseObjectId == podId));
 		Assert.Equal(2, GamePodController.CurrentGamePod.Players.Count);
 		Assert.False(GamePodController.CurrentGamePod.AmITheOwner());
+		// The player's own one-person team is closed: the one team row they own is no longer active.
+		string bo = UserModel.CurrentUser.PublicModel.ParseObjectId;
+		Func<IDictionary<string, object>, bool> boOwns = r => Equals(((IDictionary<string, object>)r["owner"])["objectId"], bo);
+		Assert.True(Game.RunUntil(() => ParseServer.Rows("GamePod").Where(boOwns).All(r => false.Equals(r["active"]))));
+		Assert.Single(ParseServer.Rows("GamePod"), r => boOwns(r));
 		// Past the tutorial on the next start, the player opens the team from the map.
 		Game.Restart();
 		Assert.True(Imported());
@@ -187,6 +193,18 @@ public class PodTests
 	{
 		NameValueCollection query = LoginController.ParseQueryString(url);
 		Assert.Equal(pairs, string.Join(";", query.AllKeys.Select(k => k + "=" + query[k])));
+	}
+
+	[Theory]
+	[InlineData(RuntimePlatform.Android, "https://play.google.com/store/apps/details?id=com.example.fitpet")]
+	[InlineData(RuntimePlatform.LinuxPlayer, "http://fitpet.example/")]
+	public void TheFacebookShareSendsThePlatformsLink(RuntimePlatform platform, string link)
+	{
+		Game.Fresh();
+		Application.platform = platform;
+		LoginController.ShareMessage("Alf walked 10,000 steps!");
+		Assert.True(Game.Logged("FB.ShareLink shared " + link + " "));
+		Assert.True(Game.Logged("\": Alf walked 10,000 steps! (image http://fitpet.example/img/logo_512.jpg)"));
 	}
 
 	[Fact]

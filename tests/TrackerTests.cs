@@ -103,7 +103,7 @@ public class TrackerTests
 	public void HistoryGivesHourlyAveragesOverPastDaysAndDailyAverages()
 	{
 		StartLoggedIn(RuntimePlatform.Android);
-		UIEvents.instance.OnDataTrackingButtonClicked(new DataTrackingArgs { DataServiceName = "Google Fit" });
+		Choose("Google Fit");
 		Assert.True(Game.RunUntil(() => Calls("QueryFitnessDataHourly", "HourlyStepHistoryCallback").Any()));
 		Device("HourlyStepHistoryCallback", Buckets((Hour(-1, 9), 300), (Hour(-1, 14), 600), (Hour(-2, 9), 600), (Hour(-3, 10), 900), (Hour(0, 0), 50)));
 		Assert.True(Game.RunUntil(() => Calls("QueryFitnessDataDaily", "DailyStepHistoryCallback").Any()));
@@ -125,7 +125,7 @@ public class TrackerTests
 		StartLoggedIn(RuntimePlatform.Android);
 		TrackerFailureArgs failure = null;
 		TrackingServiceController.OnTrackerLoginFailed += args => failure = args;
-		UIEvents.instance.OnDataTrackingButtonClicked(new DataTrackingArgs { DataServiceName = "Google Fit" });
+		Choose("Google Fit");
 		Assert.True(Game.RunUntil(() => Calls("QueryFitnessDataHourly", "StepsTodayCallback").Any()));
 		Assert.Single(Calls("RequestGoogleFit", "TrackingPluginListener"));
 		Device("StepsTodayCallback", Buckets((Hour(0, 0), 200), (Hour(0, 1), 300)));

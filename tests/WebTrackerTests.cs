@@ -43,7 +43,7 @@ public class WebTrackerTests : IDisposable
 	}
 
 	[Fact]
-	public void FitbitSignsInInTheBrowserAndLaterStartsWithItsStoredToken()
+	public void FitbitSignsInInTheBrowserAndLaterStartsWithItsStoredTokenAndWhenRevokedTheMenuOpensOnOneTap()
 	{
 		SignInToFitbit();
 		Assert.Equal(300f, TrackingServiceController.instance.HourlyAverages[9]);
@@ -55,6 +55,14 @@ public class WebTrackerTests : IDisposable
 		server.AddSteps(DateTime.Today.AddMinutes(30), 50);
 		Assert.True(Game.RunUntil(() => Arrived(250)));
 		Assert.Empty(Application.OpenedURLs);
+
+		// The tokens revoked, the tracker fails; one tap on the step meter opens the menu.
+		TrackingServiceController.OnTrackerLoginFailed += args => failure = args;
+		server.ExpireTokens(refresh: true);
+		Assert.True(Game.RunUntil(() => failure != null));
+		Game.Tap("StepMeterButton");
+		Game.RunUntil(() => false, 0.5f);
+		Assert.True(Object.FindObjectOfType<ServiceSelectorPopup>()?.GetComponent<WidgetVisibility>().Showing);
 	}
 
 	[Fact]

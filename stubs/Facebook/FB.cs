@@ -60,8 +60,10 @@ namespace Facebook.Unity
 			Later(() => callback?.Invoke(result));
 		}
 
+		/// <summary>Logs what is shared, as the share dialog would show it.</summary>
 		public static void ShareLink(Uri contentURL, string contentTitle, string contentDescription, Uri photoURL, FacebookDelegate<IShareResult> callback)
 		{
+			Debug.Log("FB.ShareLink shared " + contentURL + " \"" + contentTitle + "\": " + contentDescription + " (image " + photoURL + ")");
 			Later(() => callback?.Invoke(new GraphResult("{}", null)));
 		}
 
