@@ -164,15 +164,16 @@ namespace UnityEngine
 						object[] args = method.GetParameters().Select(a => Value(call.GetProperty("argument"), a.ParameterType)).ToArray();
 						((UnityEventBase)(f != null ? f.GetValue(c) : p.GetValue(c))).AddPersistentCall(target, method, args);
 					});
-			else set(Value(v, type));
+			else if (Value(v, type) is object value) set(value);
 		}
 
-		/// <summary>A plain value: a number, string (also an enum name), bool or [x, y, z] (a Vector3).</summary>
+		/// <summary>A plain value: a number, string (also an enum name), bool or [x, y, z] (a Vector3); else null (the field is left as it is).</summary>
 		static object Value(JsonElement v, Type type)
 		{
 			if (v.ValueKind == JsonValueKind.String) return type.IsEnum ? Enum.Parse(type, v.GetString()) : v.GetString();
 			if (v.ValueKind == JsonValueKind.True || v.ValueKind == JsonValueKind.False) return v.GetBoolean();
 			if (v.ValueKind == JsonValueKind.Number) return type.IsEnum ? Enum.ToObject(type, v.GetInt64()) : Convert.ChangeType(v.GetDouble(), type);
+			if (v.ValueKind != JsonValueKind.Array) return null;
 			float[] xyz = v.EnumerateArray().Select(x => x.GetSingle()).ToArray();
 			return new Vector3(xyz[0], xyz[1], xyz[2]);
 		}
