@@ -258,6 +258,7 @@ public abstract class BaseModel : SavableModel, INotifyPropertyChanged
 	/// </summary>
 	public virtual void DisconnectFromEvents()
 	{
+		PropertyChanged -= Save;
 		GlobalDispatcher.SharedMonoBehavior.OnApplicationQuit -= Save;
 		GlobalDispatcher.SharedMonoBehavior.OnApplicationFocus -= Save;
 		GlobalDispatcher.SharedMonoBehavior.OnApplicationQuit -= SaveToParse;
@@ -265,6 +266,9 @@ public abstract class BaseModel : SavableModel, INotifyPropertyChanged
 		GlobalDispatcher.SharedMonoBehavior.RepeatEveryTenSeconds -= SaveToParseConditionally;
 		GlobalDispatcher.SharedMonoBehavior.OnApplicationFocus -= SaveToParseConditionally;
 		GlobalDispatcher.SharedMonoBehavior.OnApplicationQuit -= SaveToParseConditionally;
+		// So the auto-saves can be set up again.
+		LocalSavingWasSetup = false;
+		ParseSavingWasSetup = false;
 	}
 
 	/// <summary>
@@ -423,8 +427,9 @@ public abstract class BaseModel : SavableModel, INotifyPropertyChanged
 				if (result.IsFaulted || result.IsCanceled)
 				{
 					Debug.LogWarning("Error saving " + GetType() + " to Parse: " + result.Exception);
-					// A failed save marks the network as offline. The object is not marked dirty
-					// again here.
+					// A failed save marks the network as offline, and the object dirty again so a
+					// later tick sends the changes.
+					NeedsToSaveToParse = true;
 					NetworkMonitor.SuggestNetworkIsOffline();
 					return;
 				}

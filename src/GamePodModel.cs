@@ -243,15 +243,24 @@ public sealed class GamePodModel : BaseModel
 					{
 						ParseObject parseResult = (ParseObject)searchResult.Result;
 						
-						// false keeps this user from becoming owner of a pod that was fetched, not
-						// created.
-						GamePodModel result = new GamePodModel(false);
-						result.CopyFromParseObject(parseResult);
-						// Writes the local save file from the continuation thread.
-						result.Save();
-						
-						// Tell the world the game pod has been retrieved!
-						searchTaskSource.SetResult(result);
+						// A throw below is handed to the returned task, or its callers would wait
+						// forever.
+						try
+						{
+							// false keeps this user from becoming owner of a pod that was fetched,
+							// not created.
+							GamePodModel result = new GamePodModel(false);
+							result.CopyFromParseObject(parseResult);
+							// Writes the local save file from the continuation thread.
+							result.Save();
+							
+							// Tell the world the game pod has been retrieved!
+							searchTaskSource.SetResult(result);
+						}
+						catch (Exception e)
+						{
+							searchTaskSource.SetException(e);
+						}
 					}
 				});
 
@@ -394,6 +403,11 @@ public sealed class GamePodModel : BaseModel
 		// A direct cast, so a missing "active" field throws instead of defaulting to false.
 		this.Active = (bool)parseObject["active"];
 		this.PodName = parseObject["podName"] as string;
+		// The owner's first save sets the total (see CopyIntoParseObject); until then there is none.
+		if (parseObject.ContainsKey("podTotalFloobits"))
+		{
+			this.PodTotalFloobits = parseObject.Get<float>("podTotalFloobits");
+		}
 
 		// Makes a new Owner object on every import, so references held to the old owner go stale.
 		Owner = new PublicUserModel(parseObject["owner"] as ParseObject);

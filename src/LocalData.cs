@@ -54,7 +54,7 @@ public class LocalData : UnityEngine.MonoBehaviour
 		}
 
 		set {
-			UnityEngine.PlayerPrefs.SetString(PlayerPrefsKeys.LastLogin, value.ToString(DateFormat));
+			UnityEngine.PlayerPrefs.SetString(PlayerPrefsKeys.LastLogin, value.ToString(DateFormat, System.Globalization.CultureInfo.InvariantCulture));
 		}
 	}
 

@@ -124,6 +124,7 @@ public static class NetworkMonitor
             connectivityTestPassed = false;
             UnityEngine.Debug.Log(string.Format("Connectivity result: '{0}'", connectivityTest.error));
         }
+        connectivityTest.Dispose();
     } // func
 
     private static void SetNetworkEnabled()

@@ -38,9 +38,10 @@ public class ParseCloudController : MonoBehaviour {
 		Action<Task<T>> taskAction = t => {
 			if( t.IsFaulted ) {
 				foreach (var e in t.Exception.InnerExceptions) {
-					ParseException parseError = (ParseException)e;
-					Debug.LogWarning("---------------" + writeController + ": Error message " + parseError.Message);
-					Debug.LogWarning("---------------" + writeController + ": Error code: " + parseError.Code);
+					// A network failure may come as another exception, with no Parse code.
+					ParseException parseError = e as ParseException;
+					Debug.LogWarning("---------------" + writeController + ": Error message " + e.Message);
+					Debug.LogWarning("---------------" + writeController + ": Error code: " + (parseError != null ? parseError.Code.ToString() : e.GetType().Name));
 				}
 			}
 
@@ -81,8 +82,7 @@ public class ParseCloudController : MonoBehaviour {
 		Action<Task<T>> taskAction = t => {
 			if( t.IsFaulted ) {
 				foreach (var e in t.Exception.InnerExceptions) {
-					ParseException parseError = (ParseException)e;
-					Debug.LogError("---------------" + readController + ": Error message " + parseError.Message);
+					Debug.LogError("---------------" + readController + ": Error message " + e.Message);
 				}
 			}
 			
@@ -112,8 +112,8 @@ public class ParseCloudController : MonoBehaviour {
 				Debug.LogWarning("Query Failed!!! " + query.GetType());
 				
 				foreach (var e in t.Exception.InnerExceptions) {
-					ParseException parseError = (ParseException)e;
-					Debug.LogWarning ("Error (" + parseError.Code + "): " + parseError.Message);
+					ParseException parseError = e as ParseException;
+					Debug.LogWarning ("Error (" + (parseError != null ? parseError.Code.ToString() : e.GetType().Name) + "): " + e.Message);
 				}
 				return;
 			}
@@ -136,7 +136,7 @@ public class ParseCloudController : MonoBehaviour {
 
 	/// <summary>
 	/// Unlike the other helpers, this defaults to calling back off the main thread. A faulted get
-	/// returns with no log and no callback.
+	/// is logged and still reaches the callback.
 	/// </summary>
 	public static void ParseGetWithCallback<T>(ParseQuery<T> query, string objectId, GetCallback<T> callback = null, bool callbackInMainThread = false) where T : ParseObject {
 
@@ -144,7 +144,7 @@ public class ParseCloudController : MonoBehaviour {
 		
 		Action<Task<T>> taskAction = t => {
 			if (t.IsFaulted) {
-				return;
+				Debug.LogWarning("Get Failed!!! " + objectId + ": " + t.Exception.InnerException.Message);
 			}
 
 			if (callbackInMainThread) {

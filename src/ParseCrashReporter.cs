@@ -12,10 +12,12 @@ public class ParseCrashReporter : MonoBehaviour {
 			crashReporter["text"] = report.text;
 			crashReporter["time"] = report.time;
 			crashReporter["user"] = ParseUser.CurrentUser;
-			// The save is not awaited, and the report is removed right after the save starts.
-			crashReporter.SaveAsync ();
-			
-			report.Remove ();
+			// The report is removed once it is saved, so a failed upload is sent at the next start.
+			crashReporter.SaveAsync ().ContinueWith(t => {
+				if (!t.IsFaulted && !t.IsCanceled) {
+					ParseProcessQueue.QueueOnMainThread(report.Remove);
+				}
+			});
 
 			// Track the event in mixpanel
 			string eventString = "user_sent_crash_report";

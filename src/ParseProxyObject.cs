@@ -183,7 +183,8 @@ public class ParseProxyObject : ParseObject {
 
 			System.Type altType = this[key].GetType ();
 
-			// Types are matched exactly, not by inheritance.
+			// Types are matched exactly, not by inheritance, save ParseObjects: subclasses such as
+			// proxies and users are ParseObjects too.
 			if (altType == typeof(Dictionary<string, object>)) {
 
 				dataToDictionary[key] = this[key];
@@ -229,7 +230,7 @@ public class ParseProxyObject : ParseObject {
 
 				dataToDictionary[key] = this[key];
 
-			} else if (altType == typeof(ParseObject)) {
+			} else if (typeof(ParseObject).IsAssignableFrom(altType)) {
 
 				ParseObject po = this[key] as ParseObject;
 
@@ -288,6 +289,11 @@ public class ParseProxyObject : ParseObject {
 				case "SerializedUpdatedAt":
 				case "UpdatedAt":
 					SerializedUpdatedAt = DateTime.Parse (kvpValueString);
+					break;
+
+				// Bookkeeping of GetDataAsDictionary, not data: the object was made with them.
+				case "ClassName":
+				case "ObjectId":
 					break;
 
 				default:

@@ -30,8 +30,8 @@ public class ParsePushController : SA_Singleton<ParsePushController> {
 	void OnApplicationPause (bool pauseStatus) {
 
 		// On resume, this picks up a push that the Android helper stashed while the app was in the
-		// background. It uses Android-only classes.
-		if (!pauseStatus) {
+		// background. It uses Android-only classes, so it runs on Android alone.
+		if (!pauseStatus && Application.platform == RuntimePlatform.Android) {
 			AndroidJavaClass jc = new AndroidJavaClass("com.parse.ParsePushUnityHelper");
 			AndroidJavaClass jcPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 			AndroidJavaObject currentActivity = jcPlayer.GetStatic<AndroidJavaObject>("currentActivity"); 

@@ -306,9 +306,17 @@ public sealed class PublicUserModel : BaseModel
 				}
 				else 
 				{
-					// This runs on a Parse continuation thread, not on Unity's main thread.
-					var publicUserModel = new PublicUserModel(searchResult.Result);
-					searchTaskSource.SetResult(publicUserModel);
+					// This runs on a Parse continuation thread, not on Unity's main thread. A throw
+					// here is handed to the returned task, or its callers would wait forever.
+					try
+					{
+						var publicUserModel = new PublicUserModel(searchResult.Result);
+						searchTaskSource.SetResult(publicUserModel);
+					}
+					catch (Exception e)
+					{
+						searchTaskSource.SetException(e);
+					}
 				}
 			});
 		});

@@ -59,8 +59,8 @@ public class QuestCollection : SavableModel
     }
 
     /// <summary>
-    /// Polling starts only once the Parse login completes. Each completed login adds another
-    /// per-minute handler, since subscribing the same handler again does not replace it.
+    /// Polling starts only once the Parse login completes. Each completed login subscribes the
+    /// per-minute handler afresh, so it runs once a minute however often the user logs in.
     /// </summary>
     public void SetupRefresh()
     {
@@ -68,6 +68,7 @@ public class QuestCollection : SavableModel
         {
             this.SearchForQuestsOnParse();
             
+            GlobalDispatcher.SharedMonoBehavior.RepeatEveryMinute -= SearchForQuestsOnParse;
             GlobalDispatcher.SharedMonoBehavior.RepeatEveryMinute += SearchForQuestsOnParse;
         };
     }

@@ -137,6 +137,8 @@ public class DialogTests
 	public void AResumeShowsThePushTheDeviceStashedAndOtherwiseNothing()
 	{
 		Game.ReturningPlayer();
+		// The push helper that stashes a push is Android's.
+		Application.platform = RuntimePlatform.Android;
 		HMNotificationServices.AllowRemoteNotifications();
 		Engine.SetPause(false);
 		Game.RunUntil(() => false, 1);

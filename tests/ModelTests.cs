@@ -111,12 +111,14 @@ public class ModelTests
 	public void CachedCustomizerItemsOutliveARestartWithTheirFiles()
 	{
 		Game.Fresh();
-		ParseServer.PutRow("MonsterAssets", new Dictionary<string, object> { { "modelName", "Hat" },
+		// The hat points at the scarf it goes with.
+		string scarf = ParseServer.PutRow("MonsterAssets", new Dictionary<string, object> { { "modelName", "Scarf" } });
+		ParseServer.PutRow("MonsterAssets", new Dictionary<string, object> { { "modelName", "Hat" }, { "goesWith", ParseObject.CreateWithoutData("MonsterAssets", scarf) },
 			{ "assetBundle", new Dictionary<string, object> { { "__type", "File" }, { "name", "hat" }, { "url", "http://127.0.0.1:1/hat" } } } });
 		Game.Start();
 		Assert.True(Game.RunUntil(() => Closet.CustomizerItemsDownloaded));
-		string hat = Closet.CustomizerItems[0].ObjectId;
-		ParseSerializeObject.AddUniqueObject(Closet.CustomizerItems[0]);
+		string hat = Closet.CustomizerItems[1].ObjectId;
+		ParseSerializeObject.AddUniqueObject(Closet.CustomizerItems[1]);
 
 		// Saved on ParseExtraInitialization's OnDestroy, loaded at the next start's Awake.
 		Game.Restart();
@@ -124,6 +126,7 @@ public class ModelTests
 		Assert.Equal("Hat", back.modelName);
 		Assert.Equal(("hat", "http://127.0.0.1:1/hat"), (back.SerializedAssetBundle.Name, back.SerializedAssetBundle.Url));
 		Assert.NotNull(back.SerializedCreatedAt);
+		Assert.Contains("\"goesWith\":{\"ClassName\":\"MonsterAssets\",\"ObjectId\":\"" + scarf + "\"", File.ReadAllText(ParseSerializeObject.StoragePathAndFilename));
 	}
 
 	[Fact]

@@ -131,9 +131,12 @@ public class PodTests
 		GenericExpandingYesNoModal ask = UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>();
 		Assert.Equal("Alf invited you to their team. Join?", ask.DisplayText.text);
 		System.IO.File.AppendAllText("/tmp/dbg.txt", "pod at ask: " + (GamePodController.CurrentGamePod == null ? "none" : GamePodController.CurrentGamePod.ParseObjectId ?? "unsaved") + "\n");
+		// The team has walked 25 floobits so far.
+		ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "objectId", podId }, { "podTotalFloobits", 25 } });
 		Game.Tap("GenericYesNoPrefab(Clone)/YesButton");
 		Assert.True(Game.RunUntil(() => PodSaved() && GamePodController.CurrentGamePod.ParseObjectId == podId));
 		Assert.Equal(2, GamePodController.CurrentGamePod.Players.Count);
+		Assert.Equal(25, GamePodController.CurrentGamePod.PodTotalFloobits);
 		Assert.False(GamePodController.CurrentGamePod.AmITheOwner());
 		// The player's own one-person team is closed: the one team row they own is no longer active.
 		string bo = UserModel.CurrentUser.PublicModel.ParseObjectId;

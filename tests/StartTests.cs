@@ -40,9 +40,9 @@ public class StartTests
 		Assert.Contains("ftue_start", Events());
 		Assert.Equal(0, UserModel.CurrentUser.TutorialCheckpoint);
 		Assert.True(Game.RunUntil(() => !GameObject.Find("LoginScreen").GetComponent<LoginScreenVisibility>().IsVisible(), 1));
-		// The crash report went to Parse once and was removed.
+		// The crash report went to Parse once and was removed once saved.
 		Assert.Equal("crashed", Assert.Single(ParseServer.Rows("CrashReports"))["text"]);
-		Assert.Null(CrashReport.lastReport);
+		Assert.True(Game.RunUntil(() => CrashReport.lastReport == null, 1));
 
 		// The tutorial's end sets checkpoint 4 (TutorialMap:247); an unfinished tutorial starts over
 		// with fresh sign-in data (IntroController wipes LocalData at checkpoint 0).
