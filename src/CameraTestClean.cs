@@ -46,6 +46,8 @@ public class CameraTestClean : MonoBehaviour {
             result.ReadPixels(new Rect(GetComponent<Camera>().WorldToScreenPoint(leftTop.position).x, GetComponent<Camera>().WorldToScreenPoint(rightBottom.position).y, snapWidth, snapHeight), 0, 0);
             result.Apply();
 
+            if (Snapshot != null)
+                Destroy(Snapshot);
             Snapshot = result;
         }
     }

@@ -473,11 +473,13 @@ public class DialogController : SA_Singleton<DialogController>
     }
 
     /// <summary>
-    /// Subscribing before showing keeps the dismissal handler from missing the event. Each show
-    /// raises the stored count used by "limit" and "prerequisite".
+    /// Subscribing before showing keeps the dismissal handler from missing the event; a scene Dialog
+    /// shown again keeps one subscription. Each show raises the stored count used by "limit" and
+    /// "prerequisite".
     /// </summary>
     private void ShowDialog(DialogBase dialog)
     {
+        dialog.DialogDismissed -= OnDialogHidden;
         dialog.DialogDismissed += OnDialogHidden;
         dialog.ShowDialog();
 

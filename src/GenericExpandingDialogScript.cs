@@ -63,6 +63,10 @@ public class GenericExpandingDialogScript : DialogBase
         {
             this.GroupForAlpha.DOFade(1f, 0.25f);
         }
+        else
+        {
+            this.GroupForAlpha.alpha = 1f;
+        }
 
         if (this.TimeOut > 0f)
         {
@@ -123,6 +127,7 @@ public class GenericExpandingDialogScript : DialogBase
     /// </summary>
     private void CloseDialog()
     {
+        this.StopAllCoroutines();
         this.OnDialogDismissed();
         InteractionController.GenericInteractionEvent -= ClickHandler;
         this.GroupForAlpha.DOFade(0f, 0.25f).OnComplete(this.DoneFadeout);

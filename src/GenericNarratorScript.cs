@@ -47,6 +47,10 @@ public class GenericNarratorScript : DialogBase
         {
             this.GroupForAlpha.DOFade(1f, 0.25f);
         }
+        else
+        {
+            this.GroupForAlpha.alpha = 1f;
+        }
 
         if (this.TimeOut > 0f)
         {
@@ -81,7 +85,7 @@ public class GenericNarratorScript : DialogBase
     }
 
     /// <summary>
-    /// The timeout is real seconds after showing; a later click may already have closed it.
+    /// The timeout is real seconds after showing; a click that closes it first stops it.
     /// </summary>
     private IEnumerator WaitThenDisappear(float time)
     {
@@ -100,6 +104,7 @@ public class GenericNarratorScript : DialogBase
     /// </summary>
     private void CloseDialog()
     {
+        this.StopAllCoroutines();
         this.OnDialogDismissed();
         this.GroupForAlpha.DOFade(0f, 0.25f).OnComplete(this.DoneFadeout);
     }

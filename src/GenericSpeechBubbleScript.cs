@@ -67,6 +67,10 @@ public class GenericSpeechBubbleScript : DialogBase
         {
             this.GroupForAlpha.DOFade(1f, 0.25f);
         }
+        else
+        {
+            this.GroupForAlpha.alpha = 1f;
+        }
 
         if (this.TimeOut > 0f)
         {
@@ -116,6 +120,7 @@ public class GenericSpeechBubbleScript : DialogBase
     /// </summary>
     private void CloseDialog()
     {
+        this.StopAllCoroutines();
         this.OnDialogDismissed();
         this.GroupForAlpha.DOFade(0f, 0.25f).OnComplete(this.DoneFadeout);
     }

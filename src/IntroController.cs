@@ -3,6 +3,7 @@ using System.Collections;
 
 public class IntroController : MonoBehaviour {
 	[SerializeField] private bool doTutorialAnyway;
+	private bool loadingScreenHidden;
 	
 	void Start () {
 		if (UserModel.CurrentUser == null) {
@@ -16,7 +17,9 @@ public class IntroController : MonoBehaviour {
     IEnumerator WaitForEndofFrame()
     {
         yield return new WaitForEndOfFrame();
-        GlobalDispatcher.ui.intro.loadingScreen.show.Invoke();
+        // A returning player's check may already have hidden it this frame.
+        if (!loadingScreenHidden)
+            GlobalDispatcher.ui.intro.loadingScreen.show.Invoke();
     }
 
 	/// <summary>
@@ -24,7 +27,7 @@ public class IntroController : MonoBehaviour {
 	/// decision waits until CurrentUser exists.
 	/// </summary>
 	void CheckForStartOfTutorial () {
-		LoginController.OnParseLoginComplete -= CheckForStartOfTutorial;
+		LoginController.OnUserReady -= CheckForStartOfTutorial;
 		
 		// A checkpoint of 0 means the tutorial has not started; doTutorialAnyway forces it and
 		// wipes LocalData first.
@@ -36,6 +39,7 @@ public class IntroController : MonoBehaviour {
 		} else {
             // Returning players skip straight to the finished-tutorial signal, which is what
             // unlocks the island screen.
+            loadingScreenHidden = true;
             GlobalDispatcher.ui.intro.loadingScreen.hide.Invoke();
 			GlobalDispatcher.ui.intro.onTutorialFinished.Invoke();
 		}

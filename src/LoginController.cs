@@ -416,7 +416,7 @@ public static class LoginController {
 	/// </summary>
 	public static void SendBranchInvite(string text)
 	{
-		new Assert(GamePodController.CurrentGamePod.ParseObjectId).IsNotNull();
+		new Assert(GamePodController.CurrentGamePod != null ? GamePodController.CurrentGamePod.ParseObjectId : null).IsNotNull();
 		Debug.Log("Creating invite: " + string.Format("user: {0}, pod:{1}",
 		                                              UserModel.CurrentUser.PublicModel.ParseObjectId,
 		                                              GamePodController.CurrentGamePod != null ?  GamePodController.CurrentGamePod.ParseObjectId : string.Empty));

@@ -109,6 +109,7 @@ public class TutorialEgg : SKMecanimState<TutorialContext>
 		DidClick += ClickToTransition;
 
 		yield return new WaitForSeconds(DialogDelayAfterHatch);
+		DidClick -= ClickToTransition;
 		if(!ignoreCoroutine)
 			GlobalDispatcher.SharedMonoBehavior.StartCoroutine(WaitThenTransition());
 	}

@@ -21,6 +21,8 @@ public class TutorialMap : SKMecanimState<TutorialContext>
 
 	public override void begin()
 	{
+		// Added first, as a finished tutorial changes to it at once below.
+		_machine.addState(new IdleState());
 		// Checkpoint 4 means the tutorial is already done, so every prompt is skipped and the
 		// finish runs at once.
 		if(UserModel.CurrentUser.TutorialCheckpoint >= 4)
@@ -54,8 +56,6 @@ public class TutorialMap : SKMecanimState<TutorialContext>
 		// screen for as long as UIEvents lives.
 		UIEvents.instance.MapButtonClicked += delegate { ShowingMap = true; };
 		UIEvents.instance.MonsterButtonClicked += delegate { ShowingMap = false; };
-
-		_machine.addState(new IdleState());
 	}
 
 	void MapButtonClicked(object sender, EventArgs e)

@@ -37,4 +37,9 @@ public class WebCamTest : MonoBehaviour {
         RenderTest.material.mainTexture = webCamTexture;
         webCamTexture.Play();
     }
+
+    void OnDestroy(){
+        if (webCamTexture != null)
+            webCamTexture.Stop();
+    }
 }

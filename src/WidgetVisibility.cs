@@ -89,7 +89,7 @@ public class WidgetVisibility : MonoBehaviour
 	/// </summary>
 	public virtual void HideComplete()
 	{
-		deactivateNextFrame=DeactivateOnHide;
+		deactivateNextFrame=DeactivateOnHide&&!showing;
 	}
 
 	public void Toggle()

@@ -100,6 +100,12 @@ public class DialogTests
 		Game.Tap(mood.MainDialog.GetComponent<UnityEngine.UI.Button>());
 		Assert.True(Game.RunUntil(() => hidden.Count == 4, 10));
 		Assert.Equal(new[] { "map03", "moodtutorial01", "streak001", "pushed" }, hidden);
+
+		// The scene's narrator shows again and is hidden once.
+		dialogs.ShowDialogForID("map03");
+		Input.SimulateMouseButtonDown(0);
+		Game.RunUntil(() => false, 1);
+		Assert.Equal(new[] { "map03", "moodtutorial01", "streak001", "pushed", "map03" }, hidden);
 	}
 
 	[Fact]

@@ -48,7 +48,12 @@ public class StartTests
 		// with fresh sign-in data (IntroController wipes LocalData at checkpoint 0).
 		UserModel.CurrentUser.TutorialCheckpoint = 4;
 		Game.Restart();
+		// The returning player's loading screen is hidden, not shown after that.
+		bool loading = false;
+		GlobalDispatcher.ui.intro.loadingScreen.show += () => loading = true;
+		GlobalDispatcher.ui.intro.loadingScreen.hide += () => loading = false;
 		Assert.True(Game.RunUntil(LoggedIn));
+		Assert.False(loading);
 		Assert.False(Game.Logged("No user found on disk"));
 		Assert.Equal(4, UserModel.CurrentUser.TutorialCheckpoint);
 		user = Assert.Single(ParseServer.Rows("_User"));

@@ -81,6 +81,25 @@ public class TutorialTests
 	}
 
 	[Fact]
+	public void TutorialReplayedForAFinishedPlayerEndsInIdleAfterTheName()
+	{
+		Game.Fresh();
+		Game.Start();
+		Assert.True(Game.RunUntil(() => Game.Logged("Logged in.")));
+		UserModel.CurrentUser.TutorialCheckpoint = 4;
+		Game.Restart();
+		// The scene asks for the tutorial anyway.
+		MainScene.SetField(UnityEngine.Object.FindObjectOfType<IntroController>(), "doTutorialAnyway", true);
+		Assert.True(Game.RunUntil(() => Game.Logged("Loading scene Tutorial") && PlayerPrefs.HasKey("egg00")));
+		Tap(); Tap(); Tap();
+		NameEntry entry = null;
+		Assert.True(Game.RunUntil(() => (entry = UnityEngine.Object.FindObjectOfType<NameEntry>()) != null, 10));
+		entry.NameInput.text = "Blob";
+		Game.Tap(entry.OkayButton);
+		Assert.True(Game.RunUntil(() => TutorialState() is IdleState, 2));
+	}
+
+	[Fact]
 	public void UntappedEggBreaksBySelfAfterTheReminder()
 	{
 		Game.Fresh();

@@ -56,7 +56,7 @@ namespace Prime31.StateKit
 			currentState.reason();
 		}
 
-		/// <summary>Ends the current state and begins the added state of type R; returns it.</summary>
+		/// <summary>Ends the current state and begins the added state of type R; returns it (null if its begin changed state again).</summary>
 		public R changeState<R>() where R : S
 		{
 			if (currentState is R) return (R)currentState;
@@ -67,7 +67,7 @@ namespace Prime31.StateKit
 			currentState.begin();
 			elapsedTimeInState = 0f;
 			onStateChanged?.Invoke();
-			return (R)currentState;
+			return currentState as R;
 		}
 	}
 	#endregion
