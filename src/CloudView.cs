@@ -21,6 +21,11 @@ public class CloudView : MonoBehaviour
         ResetClouds();
     }
 
+    private void OnDestroy()
+    {
+        JourneyController.JourneyUpdated -= JourneyUpdated;
+    }
+
     private void JourneyUpdated(object sender, JourneyUpdatedEventArgs e)
     {
         // Repeated updates for the same world are ignored, so each world change clears only once.

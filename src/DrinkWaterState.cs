@@ -12,9 +12,9 @@ public class DrinkWaterState : BaseState {
 	}
 	
 	public override void Execute() {
-	    // The completion check waits for the dance-reward clip, not the drink clip, so this state
-	    // ends only after a reward state has played it.
-	    if(animator.GetCurrentAnimatorStateInfo(0).IsName("Base.alf_dance_reward_anim")){
+	    // The completion check waits for the RewardState's dance clip, not the drink clip, so this
+	    // state ends only after a reward state has played it.
+	    if(animator.GetCurrentAnimatorStateInfo(0).IsName("Base.alf_happy_dance_reward_anim")){
 	        if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime>1f){
 				stateCompleted=true;
 	        }

@@ -9,6 +9,11 @@ public class ETABalloonView : MonoBehaviour
         JourneyController.JourneyUpdated += JourneyUpdated;
     }
 
+    void OnDestroy()
+    {
+        JourneyController.JourneyUpdated -= JourneyUpdated;
+    }
+
     void JourneyUpdated(object sender, JourneyUpdatedEventArgs e)
     {
         // Exactly one balloon, the one indexed by the current world, is shown; any index past the

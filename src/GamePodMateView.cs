@@ -35,6 +35,10 @@ public class GamePodMateView : MonoBehaviour
             // attached for it.
             if (_playerPublicUserModel != value)
             {
+                if (_playerPublicUserModel != null)
+                {
+                    _playerPublicUserModel.PropertyChanged -= PlayerPublicModelChanged;
+                }
                 _playerPublicUserModel = value;
                 PlayerPublicModelUpdated();
             }
@@ -63,6 +67,14 @@ public class GamePodMateView : MonoBehaviour
         // Redraws every ten seconds as well as on model events, so the daily-goal reset at
         // midnight shows up without a property change.
         GlobalDispatcher.SharedMonoBehavior.RepeatEveryTenSeconds += RedrawGamePodMateView;
+    }
+
+    void OnDestroy()
+    {
+        if (_playerPublicUserModel != null)
+        {
+            _playerPublicUserModel.PropertyChanged -= PlayerPublicModelChanged;
+        }
     }
 
     public void DisablePlayer()
@@ -116,18 +128,19 @@ public class GamePodMateView : MonoBehaviour
         {
             EnablePlayer();
 
-            // The handler is never removed. Assigning another model leaves the old one still able
-            // to trigger a redraw of this view.
-            PlayerPublicUserModel.PropertyChanged += (sender, e) =>
-            {
-                RedrawGamePodMateView();
-            };
+            // Taken off again when another model is assigned or the view is destroyed.
+            PlayerPublicUserModel.PropertyChanged += PlayerPublicModelChanged;
         }
         else
         {
             Debug.Log("Disabling user");
             DisablePlayer();
         }
+    }
+
+    private void PlayerPublicModelChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        RedrawGamePodMateView();
     }
 
     private void PlayerModelUpdated()

@@ -11,8 +11,8 @@ public class IdleState : SKMecanimState<TutorialContext>
 	
 	
 	/// <summary>
-	/// Static, so listeners are added by the first IdleState that begins. Later instances never add
-	/// them, even after end() has removed them.
+	/// Static, so listeners are added by the first IdleState that begins. end() clears it, so the
+	/// next IdleState that begins adds them again.
 	/// </summary>
 	static bool wasInitialized = false;
     public override void begin()
@@ -26,6 +26,7 @@ public class IdleState : SKMecanimState<TutorialContext>
     public override void end()
     {
 		removeListeners();
+		wasInitialized = false;
 		
     } 
     public void addListeners() {

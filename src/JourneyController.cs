@@ -205,7 +205,8 @@ public static class JourneyController
 
     public static void OnRunGateDemo()
     {
-        RunGateDemo();  
+        if (RunGateDemo != null)
+            RunGateDemo();  
     }
 
     public static int GetStepsBetweenLastWorldAndNext(float floobitScale, int currentWorldIndex)

@@ -9,6 +9,11 @@ public class JourneyEventListener : MonoBehaviour {
 		JourneyController.JourneyUpdated += JourneyUpdated;
 	}
 
+	void OnDestroy () {
+		StepCalculator.StepUpdateEventHandler -= StepUpdate;
+		JourneyController.JourneyUpdated -= JourneyUpdated;
+	}
+
     void JourneyUpdated(object sender, JourneyUpdatedEventArgs e)
     {
         Debug.Log(string.Format("JourneyUpdatedEvent received containing the following data:" +

@@ -34,6 +34,9 @@ public class JumpRopeState : BaseState
 
     public override void Enter()
     {
+		// Reset so this instance can be entered again and wait for three new jumps.
+		_jumpCounter = 0;
+		stateCompleted = false;
 		addListeners();
     }
     

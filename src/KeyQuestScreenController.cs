@@ -73,7 +73,7 @@ public class KeyQuestScreenController : MonoBehaviour, IRefreshable
 
     private List<float> GetPlayerProgress()
     {
-        // A goal of 0 gives null. SendPlayerProgressToScreen then calls ToArray on that null.
+        // A goal of 0 gives null. SendPlayerProgressToScreen then leaves the progress as it is.
         int goal = currentQuest.PlayerFloobitGoal;
         if (goal == 0)
         {
@@ -93,6 +93,10 @@ public class KeyQuestScreenController : MonoBehaviour, IRefreshable
 
     private void SendPlayerProgressToScreen(List<float> progress)
     {
+        if (progress == null)
+        {
+            return;
+        }
         float[] array = progress.ToArray();
         Screen.UpdateAllMembersProgress(array);
     }

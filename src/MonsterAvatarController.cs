@@ -94,15 +94,16 @@ public class MonsterAvatarController : MonoBehaviour {
             MonsterAnimator.SetBool("Tutorial", true);	
 		}
 
-        // These lookups search the whole scene by name, so they can return objects that belong to
-        // another avatar.
-        HandheldItem = GameObject.Find("applemodel:pCube3");
+        // The handheld item and the parts are looked up on the new avatar alone, as the old one
+        // stays in the scene until the end of the frame; the shadow is searched in the whole scene.
+        Transform handheld = InstantiatedAvatar.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == "applemodel:pCube3");
+        HandheldItem = handheld != null ? handheld.gameObject : null;
         Shadow = GameObject.Find("Shadow");
 		HideApple ();
 
 		 // get the monster body parts
         MonsterParts = new Dictionary<string, GameObject>();
-		GameObject PartsContainer = GameObject.Find("alf_mesh");
+		Transform PartsContainer = InstantiatedAvatar.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == "alf_mesh");
 		if (PartsContainer == null)
 		{
 			Debug.Log("No parts container found on this avatar!");
@@ -331,16 +332,13 @@ public class MonsterAvatarController : MonoBehaviour {
 			}
 
             // This sits inside the item loop, so the growing list is sent once per wearable item.
-            // Nothing is sent when nothing is worn.
-            if (items.Count > 0)
-            {
-                // sync items to multiplayer
-                string[] array = new string[items.Count];
-                items.CopyTo(array, 0);
+            // An empty list is sent too, so taking off the last item clears it on the other side.
+            // sync items to multiplayer
+            string[] array = new string[items.Count];
+            items.CopyTo(array, 0);
 
-                string csv = string.Join(",", array);
-                WearMessageHelper.SyncItems(csv);
-            }
+            string csv = string.Join(",", array);
+            WearMessageHelper.SyncItems(csv);
 		}
 	}
 		

@@ -87,6 +87,8 @@ public class MultisegmentBarView : MonoBehaviour
             else
             {
                 BarSegments[ii].transform.gameObject.SetActive(false);
+                // The visible segments are laid out again without the hidden one.
+                RedrawGraph();
             }
         }
     }
@@ -132,15 +134,20 @@ public class MultisegmentBarView : MonoBehaviour
         List<BarSegment> sortedSegments = GetSortedSegmentList();
         for (int ii = 0; ii < sortedSegments.Count; ++ii)
         {
-            cumulativeWidth = SetBarSegmentWidth(sortedSegments[ii], cumulativeWidth);
+            // A hidden segment keeps its last value but adds no width.
+            if (sortedSegments[ii].transform.gameObject.activeSelf)
+            {
+                cumulativeWidth = SetBarSegmentWidth(sortedSegments[ii], cumulativeWidth);
+            }
         }
     }
 
     private float SetBarSegmentWidth(BarSegment segment, float cumulativeWidth)
     {
         // Widths add up through the sorted list and are capped at the full bar. For example, with
-        // a width of 200 and max 10, a value of 5 gives 100, plus any earlier width.
-        float sectionWidth = (float)segment.value / MaxBarValue * TotalBarWidth;
+        // a width of 200 and max 10, a value of 5 gives 100, plus any earlier width. A zero maximum
+        // gives the minimum width, as it would divide by zero.
+        float sectionWidth = Math.Abs(MaxBarValue) < Single.Epsilon ? 0 : (float)segment.value / MaxBarValue * TotalBarWidth;
 
         if (sectionWidth < MinimumSegmentWidth)
         {
@@ -174,9 +181,9 @@ public class MultisegmentBarView : MonoBehaviour
             float segmentValueAdjusted = BarSegments[ii].value;
             while (sortedSegmentValues.ContainsKey(segmentValueAdjusted))
             { // There cannot be duplicates in sorted lists, so offset duplicates.
-                // Equal values get bumped by 1 each time, only to make the key unique. The segment
-                // stored keeps its real value.
-                segmentValueAdjusted += 1;
+                // Equal values get bumped to the next larger float each time, only to make the key
+                // unique without passing a larger value. The segment stored keeps its real value.
+                segmentValueAdjusted = MathF.BitIncrement(segmentValueAdjusted);
             }
             sortedSegmentValues.Add(segmentValueAdjusted, BarSegments[ii]);
         }

@@ -17,18 +17,21 @@ public class PodSummaryView : MonoBehaviour
 
     List<GamePodMateView> GamePodMateViews;
 
+    // Kept so that OnDestroy can take them off the pod controller's static events.
+    Action onPodReady, onPodDeactivated, onPodReadyFromStart;
+
     void Awake()
     {
         // Subscribed in Awake so that pod-ready and pod-deactivated events are handled even while
         // this object is inactive.
-        GamePodController.GamePodReady += () =>
+        GamePodController.GamePodReady += onPodReady = () =>
         {
             ShowPodSummaryPanel();
             RedrawGamePodSummary(null, null);
             GamePodController.CurrentGamePod.PropertyChanged += RedrawGamePodSummary;
         };
 
-        GamePodController.GamePodDeactivated += () =>
+        GamePodController.GamePodDeactivated += onPodDeactivated = () =>
         {
             HidePodSummaryPanel();
             if (GamePodController.CurrentGamePod != null)
@@ -53,10 +56,23 @@ public class PodSummaryView : MonoBehaviour
             HidePodSummaryPanel();
             // This adds a second GamePodReady handler next to the one from Awake. Together they
             // subscribe RedrawGamePodSummary twice.
-            GamePodController.GamePodReady += () =>
+            GamePodController.GamePodReady += onPodReadyFromStart = () =>
             {
                 GamePodController.CurrentGamePod.PropertyChanged += RedrawGamePodSummary;
             };
+        }
+    }
+
+    void OnDestroy()
+    {
+        GamePodController.GamePodReady -= onPodReady;
+        GamePodController.GamePodReady -= onPodReadyFromStart;
+        GamePodController.GamePodDeactivated -= onPodDeactivated;
+        if (GamePodController.CurrentGamePod != null)
+        {
+            // Awake's and Start's handlers may both have subscribed it.
+            GamePodController.CurrentGamePod.PropertyChanged -= RedrawGamePodSummary;
+            GamePodController.CurrentGamePod.PropertyChanged -= RedrawGamePodSummary;
         }
     }
 

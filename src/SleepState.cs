@@ -11,9 +11,9 @@ public class SleepState : BaseState {
 	}
 	
 	public override void Execute() {
-	    // Checks the dance-reward clip, not the resting clip, so sleeping ends only after a reward
-	    // has played that clip.
-	    if(animator.GetCurrentAnimatorStateInfo(0).IsName("Base.alf_dance_reward_anim")){
+	    // Checks the dance clip the RewardState plays, not the resting clip, so sleeping ends only
+	    // after a reward has played that clip.
+	    if(animator.GetCurrentAnimatorStateInfo(0).IsName("Base.alf_happy_dance_reward_anim")){
 	        if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime>=1f){
 
 				stateCompleted=true;

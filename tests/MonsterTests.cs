@@ -74,9 +74,31 @@ public class MonsterTests
 	{
 		StartWithMonster();
 		MonsterStateController.monsterStateMachine.AddState(state == "sleep" ? new SleepState(0) : new DrinkWaterState(0));
+		MonsterStateController.monsterStateMachine.AddState(new PokeEyeState(0));
 		Assert.True(Game.RunUntil(() => Playing(clip), 1f));
 		GlobalDispatcher.ui.bubbleSystem.doMonsterReward("Reward!", 5, 0);
 		Assert.True(Game.RunUntil(() => Playing("alf_happy_dance_reward_anim"), 1f));
+		// Once the dance has played, the sleep or drink ends and the next queued state runs.
+		Assert.True(Game.RunUntil(() => Playing("EyePoke"), 3f));
+	}
+
+	[Fact]
+	public void AJumpRopeEnteredAgainWaitsForThreeNewJumps()
+	{
+		StartWithMonster();
+		JumpRopeState rope = new JumpRopeState(0);
+		int ended = 0;
+		GlobalDispatcher.ui.customizer.show += () => ended++;
+		for (int round = 1; round <= 2; round++)
+		{
+			MonsterStateController.monsterStateMachine.AddState(rope);
+			Game.Touch(0.2f, new Vector2(500, 500), new Vector2(500, 900));
+			Game.RunUntil(() => false, 1f);
+			Assert.Equal(round - 1, ended);
+			Game.Touch(0.2f, new Vector2(500, 500), new Vector2(500, 900));
+			Game.Touch(0.2f, new Vector2(500, 500), new Vector2(500, 900));
+			Assert.True(Game.RunUntil(() => ended == round, 2f));
+		}
 	}
 
 	[Theory]
@@ -152,6 +174,10 @@ public class MonsterTests
 		Assert.True(hat.instantiatedAsset.activeSelf);
 		Assert.Same(MonsterAvatarController.InstantiatedAvatar.transform, hat.instantiatedAsset.transform.parent);
 		Assert.False(MonsterAvatarController.InstantiatedAvatar.transform.Find("alf_mesh/ears").gameObject.activeSelf);
+		// Evolved, the new body wears the hat in place of its own ears.
+		Avatar.StartCoroutine(Avatar.TransformAvatar(EvolutionController.MonsterModel.MINI));
+		Assert.True(Game.RunUntil(() => MonsterAvatarController.InstantiatedAvatar.name.StartsWith("mini") && hat.instantiatedAsset != null, 8f));
+		Assert.False(MonsterAvatarController.InstantiatedAvatar.transform.Find("alf_mesh/ears").gameObject.activeSelf);
 		GlobalDispatcher.ui.customizer.onHidden("");
 		Assert.True(Game.RunUntil(() => ParseServer.Rows("Monsters")[0].TryGetValue("equippedAssets", out object worn)
 			&& ((IList<object>)worn).Cast<IDictionary<string, object>>().Any(p => (string)p["objectId"] == hatId), 3f));
@@ -160,6 +186,13 @@ public class MonsterTests
 		Game.Restart();
 		Assert.True(Game.RunUntil(() => GlobalDispatcher.parse.monsterInventory.Count == 1));
 		Assert.True(GlobalDispatcher.parse.monsterInventory[0].isCurrentlyUsed);
+
+		// Taken off, the watch is told that nothing is worn.
+		hat = GlobalDispatcher.parse.monsterInventory[0];
+		Assert.True(Game.RunUntil(() => hat.instantiatedAsset != null, 5f));
+		hat.isCurrentlyUsed = false;
+		GlobalDispatcher.monster.to.doRefreshParts();
+		Assert.True(Game.RunUntil(() => "".Equals(AndroidJavaObject.Calls.LastOrDefault(c => c.method == "SyncItems")?.args[0]), 1f));
 	}
 
 	[Fact]

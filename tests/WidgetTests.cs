@@ -152,6 +152,14 @@ public class WidgetTests
 		Assert.Equal(new[] { "", "3", "1", "5" }, children.Select(c => c.GetComponentInChildren<Text>(true).text));
 		Assert.False(children[0].gameObject.activeSelf);
 		Assert.Equal(new[] { children[0], children[2], children[1], children[3] }, bar.transform.Cast<RectTransform>());
+
+		// A segment hidden by fewer values adds nothing to the widths of the others.
+		view.SetGraphData(10, new List<float> { 5, 1 });
+		Assert.Equal(120f, children[2].sizeDelta.x);
+		// As fractions of the maximum, two equal values stay below a larger one.
+		MainScene.SetField(view, "ShowAsPercentage", true);
+		view.SetGraphData(10, new List<float> { 5, 0, 0, 3 });
+		Assert.Equal(new[] { 160f, 170f, 180f, 100f }, children.Select(c => c.sizeDelta.x));
 	}
 
 	[Fact]
