@@ -4,7 +4,8 @@ using UnityEngine.UI;
 public static partial class MainScene
 {
 	/// <summary>
-	/// The main camera, the bubble system with its spawn box and view area, and the coin counter.
+	/// The main camera, the bubble system with its spawn box and view area, and the coin counter
+	/// with its coin and apple sprites.
 	/// </summary>
 	static void BuildRewards()
 	{
@@ -31,5 +32,7 @@ public static partial class MainScene
 		SetField(coins, "TotalCoinsLabel", label);
 		coins.bigCoinSprite = Resources.Load<GameObject>("BigCoin");
 		coins.tweenEndTarget = (RectTransform)counter.transform;
+		// Awarded apples fly to the main screen's apple button (BuildTutorial makes it their target).
+		coins.appleSprite = Resources.Load<GameObject>("AppleAward");
 	}
 }

@@ -5,8 +5,8 @@ public static partial class MainScene
 {
 	/// <summary>
 	/// What the tutorial finds in the main scene: the monster's evolution, the main screen's buttons
-	/// (the map, monster, step meter and apple buttons tell UIEvents of their clicks), and the tilt
-	/// sensor.
+	/// (the map, monster, step meter and apple buttons tell UIEvents of their clicks; awarded apples
+	/// fly to the apple button), and the tilt sensor.
 	/// </summary>
 	static void BuildTutorial()
 	{
@@ -17,6 +17,7 @@ public static partial class MainScene
 		new GameObject("MainButtonBar");
 		new GameObject("MainMoreButton").AddComponent<MainMoreButton>();
 		new GameObject("AppleButton").AddComponent<Button>().onClick.AddListener(() => UIEvents.instance.OnLaunchAppleMiniGame());
+		Object.FindObjectOfType<CoinAwardController>().appleTweenEndTarget = (RectTransform)GameObject.Find("AppleButton").transform;
 		new GameObject("TiltController").AddComponent<TiltController>();
 	}
 

@@ -175,6 +175,7 @@ public class AppleMiniGame : MiniGame
                 {
                     SA_Singleton<TouchyManager>.instance.gameObject.SetActive(true);
                     if (ZeroAppleCoroutine != null) StopCoroutine(ZeroAppleCoroutine);
+                    ZeroAppleCoroutine = null;
                 }
             }
         };
@@ -190,6 +191,9 @@ public class AppleMiniGame : MiniGame
 
 	public void EndThrow( int scoreDelta )
     {
+        // An apple still in flight when the round was decided scores nothing.
+        if (CurrentState != GameState.Playing) return;
+
 		score += scoreDelta;
 
 		PlayerPrefs.SetInt( HIGH_SCORE, score );
@@ -555,9 +559,8 @@ public class AppleMiniGame : MiniGame
 		{
 		    var seg = r.SwipeSegments[r.SwipeSegments.Count - 1];
 
-            var flags = (int)seg.direction | (int)TKSwipeDirection.Down;
+            var flags = (int)seg.direction & (int)TKSwipeDirection.Down;
             var dir = (TKSwipeDirection)flags;
-            seg.direction = dir;
 
 		    if (dir != TKSwipeDirection.None)
 		    {
@@ -566,9 +569,8 @@ public class AppleMiniGame : MiniGame
 		        for (int i = 0; i < r.SwipeSegments.Count - 1; i++ )
 		        {
                     seg = r.SwipeSegments[i];
-                    flags = (int)seg.direction | (int)TKSwipeDirection.Up;
+                    flags = (int)seg.direction & (int)TKSwipeDirection.Up;
                     dir = (TKSwipeDirection)flags;
-                    seg.direction = dir;
 
                     if (dir != TKSwipeDirection.None)
                     {

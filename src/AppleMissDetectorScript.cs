@@ -16,8 +16,8 @@ public class AppleMissDetectorScript : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Every apple entering this trigger instantiates a MissPrefab. Only apples that have not
-	/// already hit the target get the MISS display and AppleMissedTarget.
+	/// Only apples that have not already hit the target get a MissPrefab with the MISS display and
+	/// AppleMissedTarget.
 	/// </summary>
 	void OnTriggerEnter(Collider collider)
 	{
@@ -26,13 +26,13 @@ public class AppleMissDetectorScript : MonoBehaviour
 		if(colliderObject.tag == "apple")
 		{
 			Debug.Log ("Miss!");
-			GameObject missSprite = GameObject.Instantiate(MissPrefab);
-			FadingScoreScript missSpriteScript = missSprite.GetComponent<FadingScoreScript>();
 			// Assumes every object tagged "apple" carries ApplePhysicsScript.
 			ApplePhysicsScript applePhysics = colliderObject.GetComponent<ApplePhysicsScript>();
 			
 			if(!applePhysics.hitTarget)
 			{
+				GameObject missSprite = GameObject.Instantiate(MissPrefab);
+				FadingScoreScript missSpriteScript = missSprite.GetComponent<FadingScoreScript>();
 				Vector3 missPos = collider.ClosestPointOnBounds(collider.gameObject.transform.position);
 				missSpriteScript.gameObject.transform.position = missPos;
 				missSpriteScript.ScoreDisplay.text = "MISS!";

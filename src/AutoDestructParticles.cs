@@ -8,7 +8,7 @@ public class AutoDestructParticles : MonoBehaviour
 	public bool OnlyDeactivate=false;
 	public GameObject source;
 
-	void Start()
+	void OnEnable()
 	{
 		StartCoroutine("CheckIfAlive");
 	}

@@ -63,7 +63,7 @@ public class BubbleParticle : MonoBehaviour {
 				BubblesSystem.onReportStuckOutOfScreenBubble(gameObject);
 			}
 			// A stopped bubble outside the view area counts as stuck even while visible.
-			if(!bubbleViewArea.GetComponent<Collider>().bounds.Contains(transform.position))
+			else if(!bubbleViewArea.GetComponent<Collider>().bounds.Contains(transform.position))
 			{
 				BubblesSystem.onReportStuckOutOfScreenBubble(gameObject);
 			}

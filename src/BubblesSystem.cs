@@ -70,8 +70,7 @@ public class BubblesSystem : MonoBehaviour
 	void Start()
 	{
 
-		// Subscriptions are never removed, so this component is expected to live for the scene's
-		// lifetime.
+		// These and the two reports' subscriptions below are removed in OnDestroy.
 		GlobalDispatcher.ui.bubbleSystem.onAwardBubbles += doAwardBubbles;
 		GlobalDispatcher.ui.bubbleSystem.onAwardBubblesArray += doAwardBubblesArray;
 		GlobalDispatcher.ui.bubbleSystem.onBubblePopAnimEnd += onBubblePopEndAnim;
@@ -89,6 +88,16 @@ public class BubblesSystem : MonoBehaviour
 
 		InputManager.listenToPoke(InputManager.pokeStartList, new InputReciever(inputPriorityBubbles, onStartPoke));
 		InputManager.listenToPoke(InputManager.pokeDownPosList, new InputReciever(inputPriorityBubbles, onDownPosPoke));
+	}
+
+	void OnDestroy()
+	{
+		GlobalDispatcher.ui.bubbleSystem.onAwardBubbles -= doAwardBubbles;
+		GlobalDispatcher.ui.bubbleSystem.onAwardBubblesArray -= doAwardBubblesArray;
+		GlobalDispatcher.ui.bubbleSystem.onBubblePopAnimEnd -= onBubblePopEndAnim;
+		GlobalDispatcher.ui.bubbleSystem.awardAppleBubbles -= doAwardAppleBubbles;
+		onReportStuckOutOfScreenBubble -= bubbleMightBeStuck;
+		onReportBubbleSelfKill -= bubbleSelfPopped;
 	}
 	void onStartPoke(InputVector2ValueObject inputObj)
 	{
@@ -404,8 +413,8 @@ public class BubblesSystem : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A stuck bubble's coins are requeued and one more bubble is requested, then it is removed
-	/// without awarding, so its value reappears in a fresh bubble.
+	/// A stuck bubble's coins and apple are requeued and one more bubble is requested, then it is
+	/// removed without awarding, so its value reappears in a fresh bubble.
 	/// </summary>
 	void bubbleMightBeStuck(GameObject bubble)
 	{		
@@ -415,6 +424,8 @@ public class BubblesSystem : MonoBehaviour
 			valuesWaitingToGo.Add(value);
 		}
 		bubble.GetComponent<BubbleParticle>().coins = 0;
+		applesWaitingToGo += bubble.GetComponent<BubbleParticle>().apples;
+		bubble.GetComponent<BubbleParticle>().apples = 0;
 
 		bubblesWaitingToGo++;
 		totalStuckBubbles++;

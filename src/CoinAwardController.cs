@@ -42,6 +42,16 @@ public class CoinAwardController : MonoBehaviour
 		previousCheckedTime = Time.time;
 	}
 
+	void OnDestroy()
+	{
+		GlobalDispatcher.ui.bubbleSystem.showAppleAward -= onShowAppleAward;
+		GlobalDispatcher.ui.bubbleSystem.doMonsterReward -= doMonsterReward;
+		GlobalDispatcher.ui.bubbleSystem.showCoinCounter -= onShowCoinCounter;
+		GlobalDispatcher.ui.bubbleSystem.showCoinAward -= onShowCoinAward;
+
+		UserModel.CurrentUser.PropertyChanged -= updateCoinValue;
+	}
+
 	void updateCoinValue(object changedObject, System.ComponentModel.PropertyChangedEventArgs propertyChanged)
 	{
 		UserModel user = changedObject as UserModel;
@@ -69,7 +79,8 @@ public class CoinAwardController : MonoBehaviour
 		apple.transform.localScale = Vector3.one;
 		HOTween.To(apple.transform, coinTimeToTween, 
 					new TweenParms()
-					.Prop("position", appleTweenEndTarget.position));
+					.Prop("position", appleTweenEndTarget.position)
+					.OnComplete(fadeInCompleteApple, new object[]{apple}));
 
 		GlobalDispatcher.ui.mainScreenButtons.leftButton.addLeftButtonCounter(1);
 		

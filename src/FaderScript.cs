@@ -3,10 +3,7 @@ using UnityEngine;
 
 public class FaderScript : MonoBehaviour
 {
-    /// <summary>
-    /// Unity does not call a method named Enable itself, so this runs only when invoked explicitly.
-    /// </summary>
-    private void Enable()
+    private void OnEnable()
     {
         SpriteRenderer sr = gameObject.GetComponent<SpriteRenderer>();
         // Fades to transparent over one second, then destroys the object.

@@ -20,6 +20,7 @@ public class FadingScoreScript : MonoBehaviour {
     private Vector3 originalScale;
     private Vector3 originalPoint;
     private Color originalColor;
+    private Color originalSpriteColor;
 
     public void StartFade()
     {
@@ -28,6 +29,7 @@ public class FadingScoreScript : MonoBehaviour {
         originalPoint = gameObject.transform.position;
         originalScale = gameObject.transform.localScale;
         originalColor = ScoreDisplay != null ? ScoreDisplay.color : Color.white;
+        originalSpriteColor = sprite != null ? sprite.color : Color.white;
 
         // Moving and scaling run for the wait plus the fade, so the pop-up keeps rising and
         // growing until it has fully faded, e.g. 0.5 + 1.0 gives 1.5 s.
@@ -43,7 +45,8 @@ public class FadingScoreScript : MonoBehaviour {
     private IEnumerator WaitThenFade()
     {
         yield return new WaitForSeconds(FadeWaitTime);
-        sprite.DOFade(0f, FadeTime);
+        if (sprite != null)
+            sprite.DOFade(0f, FadeTime);
         if (ScoreDisplay != null)
             DOTween.To(() => ScoreDisplay.color, x => ScoreDisplay.color = x, new Color(originalColor.r, originalColor.g, originalColor.b, 0f), FadeTime);
         StartCoroutine(FadeComplete());
@@ -58,6 +61,8 @@ public class FadingScoreScript : MonoBehaviour {
         gameObject.transform.localScale = originalScale;
         if (ScoreDisplay != null)
             ScoreDisplay.color = originalColor;
+        if (sprite != null)
+            sprite.color = originalSpriteColor;
 
         if (DestroyOnFinish)
             Destroy(gameObject);

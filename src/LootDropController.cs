@@ -55,6 +55,8 @@ public class LootDropController : SA_Singleton<LootDropController>
 
 	public void EnableLootDrops()
 	{
+		// Initialize may have subscribed already: once is enough.
+		StepCalculator.StepUpdateEventHandler -= CalculateLootDrop;
 		StepCalculator.StepUpdateEventHandler += CalculateLootDrop;
 	}
 
@@ -194,6 +196,7 @@ public class LootDropController : SA_Singleton<LootDropController>
 			}
 
 			AppleCallbackThreshold = UserModel.CurrentUser.AppleCount + applesToAdd;
+			UserModel.CurrentUser.PropertyChanged -= AppleAddedHandler;
 			UserModel.CurrentUser.PropertyChanged += AppleAddedHandler;
 
 			NumLootDrops++;

@@ -50,7 +50,11 @@ public class ReadySetGoScript : MonoBehaviour
 		{
 			RSGDone();
 		}
-		gameObject.SetActive(false);
+		// A done call still to come hides the object itself: hiding it now would stop that call.
+		if (DoneTime <= TotalDuration)
+		{
+			gameObject.SetActive(false);
+		}
 	}
 
 
@@ -60,6 +64,10 @@ public class ReadySetGoScript : MonoBehaviour
 		if (RSGDone != null)
 		{
 			RSGDone();
+		}
+		if (DoneTime > TotalDuration)
+		{
+			HideObject();
 		}
 	}
 	void HideObject()

@@ -69,7 +69,9 @@ public class ThrowSwipeHandler : TKAbstractGestureRecognizer
 	}
 
 	/// <summary>
-	/// Extends the last segment, or starts a new one where the finger turned.
+	/// Extends the last segment, or starts a new one where the finger turned. Directions count y
+	/// down the screen, as the apple game reads them: its throw, a Down segment, is the finger
+	/// flicked up toward the monster, and the Up segment before it the pull back.
 	/// </summary>
 	private void Track(TKTouch touch)
 	{
@@ -78,7 +80,7 @@ public class ThrowSwipeHandler : TKAbstractGestureRecognizer
 		{
 			return;
 		}
-		TKSwipeDirection direction = touch.deltaPosition.y >= 0f ? TKSwipeDirection.Up : TKSwipeDirection.Down;
+		TKSwipeDirection direction = touch.deltaPosition.y >= 0f ? TKSwipeDirection.Down : TKSwipeDirection.Up;
 		SwipeSegment segment = SwipeSegments.Count > 0 ? SwipeSegments[SwipeSegments.Count - 1] : null;
 		if (segment == null || segment.direction != direction)
 		{

@@ -66,12 +66,12 @@ public class TiltController : MonoBehaviour
         if (Input.gyro.enabled)
         {
             // With a gyroscope, userAcceleration excludes gravity, so a still device reads near
-            // zero; without one, raw acceleration includes gravity.
+            // zero; without one, raw acceleration includes gravity (1 g), which is taken off.
             magnitude = Input.gyro.userAcceleration.magnitude;
         }
         else
         {
-            magnitude =  Input.acceleration.magnitude;
+            magnitude =  Mathf.Abs(Input.acceleration.magnitude - 1f);
         }
 
 

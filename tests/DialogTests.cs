@@ -38,6 +38,17 @@ public class DialogTests
 	}
 
 	[Fact]
+	public void AnAwardedAppleFliesToTheAppleButtonAndGoes()
+	{
+		Game.ReturningPlayer();
+		GlobalDispatcher.ui.bubbleSystem.doMonsterReward("An apple!", 0, 1);
+		// Its bubble pops by itself when its time is up.
+		static bool Flying() => Object.FindObjectsOfType<UnityEngine.UI.Image>().Any(i => i.name.StartsWith("AppleAward"));
+		Assert.True(Game.RunUntil(Flying, 10));
+		Assert.True(Game.RunUntil(() => !Flying(), 2));
+	}
+
+	[Fact]
 	public void StepGainDropsApplesByItsTierAtMostOnceAnHour()
 	{
 		Game.ReturningPlayer();

@@ -58,6 +58,9 @@ public class MiniGameTests
 		Assert.False(evolution);
 		Game.RunUntil(() => false, 2f);
 		LifeEventManager.QueueLifeEvent(() => lifeEventRan = true, 1f, "test");
+		// A finger drawn down the screen only pulls the apple back: no throw.
+		Game.Touch(0.3f, new Vector2(540, 1100), new Vector2(540, 300));
+		Assert.Equal(10, UserModel.CurrentUser.AppleCount);
 
 		GameObject missed = Throw();
 		Assert.NotEqual(Vector3.zero, missed.GetComponent<Rigidbody>().velocity);
@@ -108,6 +111,11 @@ public class MiniGameTests
 
 		Game.Tap("AppleGameOverButton");
 		Assert.False(Apple.GameOverDialog.IsVisible());
+		// More apples come, and go: the dialog comes again.
+		UserModel.CurrentUser.AppleCount = 1;
+		Throw();
+		Assert.True(Game.RunUntil(() => Apple.GameOverDialog.IsVisible(), 3f));
+		Game.Tap("AppleGameOverButton");
 		Game.Tap("AppleGameQuitButton");
 		Game.Tap("AppleGameQuitYesButton");
 		Game.RunUntil(() => false, 2.5f);
@@ -235,5 +243,30 @@ public class MiniGameTests
 
 		Game.Restart();
 		Assert.Equal(trick, InteractionController.instance.IsInteractionAllowed(InteractionController.Interaction.Tap));
+	}
+
+	[Fact]
+	public void AnOfferMadeToAnAmoebaIsNotResumedForWhatItEvolvedInto()
+	{
+		ThroughTheTutorial();
+		GestureMiniGame gesture = Object.FindObjectOfType<GestureMiniGame>();
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.PreGame, 30f));
+		// It evolves within the offer's five minutes; the tap it was offered is an amoeba's trick.
+		UserModel.CurrentUser.Monster.Model = EvolutionController.MonsterModel.MINI;
+		Game.Restart();
+		gesture = Object.FindObjectOfType<GestureMiniGame>();
+		Game.RunUntil(() => false, 5f);
+		Assert.False(gesture.AltButton.gameObject.activeSelf);
+		Assert.Equal(MiniGame.GameState.NotPlaying, gesture.CurrentState);
+	}
+
+	[Fact]
+	public void TheGestureGameStartsWhenItsCountdownIsDoneAfterItsMessages()
+	{
+		StartGame();
+		GestureMiniGame gesture = Object.FindObjectOfType<GestureMiniGame>();
+		gesture.RSG.DoneTime = 4f;
+		Games.StartMiniGame(gesture);
+		Assert.True(Game.RunUntil(() => gesture.CurrentState == MiniGame.GameState.Playing, 15f));
 	}
 }

@@ -119,7 +119,8 @@ public class TutorialTests
 		// A shake (the device's acceleration) sets "Shake" only when it lasts past three seconds.
 		Input.acceleration = new Vector3(0f, 0.5f, 0f);
 		Game.RunUntil(() => false, 2.5f);
-		Input.acceleration = Vector3.zero;
+		// Back at rest (gravity alone, as a phone without a gyroscope reads it).
+		Input.acceleration = Vector3.down;
 		Game.RunUntil(() => false, 4f);
 		Assert.False(Monster().GetBool("Shake"));
 		Input.acceleration = new Vector3(0f, 0.5f, 0f);

@@ -111,6 +111,10 @@ namespace AssemblyCSharp
 				case GameState.PreGame:
 				// A saved PreGame is resumed only while inside the five-minute window and while
 				// some interaction is still locked.
+				if (UserModel.CurrentUser.Monster.Model != EvolutionController.MonsterModel.AMOEBA)
+				{
+					CurrentLevel = System.Math.Max(CurrentLevel, AmoebaLevelCutoff + 1);
+				}
 				if (totalMinutes < GameEnabledMinutes && FindTargetInteraction(CurrentLevel))
 				{
 					StartCoroutine(WaitThenResume(3f));
@@ -264,8 +268,8 @@ namespace AssemblyCSharp
 
 		/// <summary>
 		/// Picks a random interaction for the level from those the InteractionController does not
-		/// yet allow. With none left it tries the next level, except that amoeba pets stop at
-		/// AmoebaLevelCutoff. Returns false once the levels in MiniGameData are exhausted.
+		/// yet allow. With none left it tries the next level, except that amoeba pets search no
+		/// level from AmoebaLevelCutoff on. Returns false once the levels in MiniGameData are exhausted.
 		/// </summary>
 		bool FindTargetInteraction(int level)
 		{
@@ -298,7 +302,7 @@ namespace AssemblyCSharp
 					TargetInteraction = available[0];
 					return true;
 				}
-				else if (UserModel.CurrentUser.Monster.Model == EvolutionController.MonsterModel.AMOEBA && level >= AmoebaLevelCutoff)
+				else if (UserModel.CurrentUser.Monster.Model == EvolutionController.MonsterModel.AMOEBA && level + 1 >= AmoebaLevelCutoff)
 				{
 					return false;
 				}

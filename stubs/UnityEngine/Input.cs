@@ -13,7 +13,8 @@ namespace UnityEngine
 		static int touchFrame = -1;
 
 		public static Vector3 mousePosition { get; set; }
-		public static Vector3 acceleration { get; set; }
+		/// <summary>At rest a phone held upright reads gravity, 1 g down its y axis.</summary>
+		public static Vector3 acceleration { get; set; } = Vector3.down;
 		public static Gyroscope gyro { get; private set; } = new Gyroscope();
 
 		#region Simulation (stand-in only)
@@ -26,7 +27,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			mouseDown.Clear(); mouseUp.Clear(); keyDown.Clear(); mouseHeld.Clear();
-			touchFrame = -1; mousePosition = acceleration = Vector3.zero; gyro = new Gyroscope();
+			touchFrame = -1; mousePosition = Vector3.zero; acceleration = Vector3.down; gyro = new Gyroscope();
 		}
 		#endregion
 
