@@ -10,8 +10,8 @@ using UnityEngine;
 public abstract class BaseDataController
 {
 	/// <summary>
-	/// Date and time form of the services' query ranges; local time with a literal Z, as the
-	/// subclasses write their end times.
+	/// Date and time form of the services' query ranges: UTC with its Z, as the subclasses write
+	/// their end times.
 	/// </summary>
 	const string TimeFormat = "yyyy-MM-ddTHH:mm:ss.fffZ";
 
@@ -122,11 +122,11 @@ public abstract class BaseDataController
 
 	#region Helpers
 	/// <summary>
-	/// Local midnight dayOffset days from today; -1 is the start of yesterday.
+	/// Local midnight dayOffset days from today, in UTC; -1 is the start of yesterday.
 	/// </summary>
 	protected string GetBeginningOfDay(int dayOffset = 0)
 	{
-		return DateTime.Today.AddDays(dayOffset).ToString(TimeFormat);
+		return DateTime.Today.AddDays(dayOffset).ToUniversalTime().ToString(TimeFormat);
 	}
 
 	/// <summary>
@@ -134,7 +134,7 @@ public abstract class BaseDataController
 	/// </summary>
 	protected string GetEndOfDay(int dayOffset = 0)
 	{
-		return DateTime.Today.AddDays(dayOffset + 1).AddMilliseconds(-1).ToString(TimeFormat);
+		return DateTime.Today.AddDays(dayOffset + 1).AddMilliseconds(-1).ToUniversalTime().ToString(TimeFormat);
 	}
 
 	/// <summary>

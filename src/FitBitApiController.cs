@@ -168,13 +168,14 @@ public class FitBitApiController: BaseDataController {
 
     public void StartAuthProcess() {
 
-        // A valid stored token reports completion but does not return, so a stored refresh token
-        // still starts a refresh after that.
+        // A valid stored token completes the login; only without one is a stored refresh token
+        // tried, and then the browser sign-in.
         string token = GetTokenIfValid ();
 
         if (token != string.Empty) {
 
             this.OnLoginComplete ();
+            return;
         }
 
         if (TryRefreshToken ()) {
@@ -266,8 +267,8 @@ public class FitBitApiController: BaseDataController {
                 //Check for errors.
                 if (Params.ContainsKey ("error")) {
                     Debug.LogWarning ("Authentication Error: " + Params ["error"]);
-                    // Returns before unsubscribing, so this handler stays attached after an error
-                    // redirect.
+                    // Unsubscribed here too, so the next login adds the handler only once.
+                    SharedMonoBehavior.OnOpenURL -= CheckForAuthCode;
                     this.FailLogin (400);
                     return;
                 }
@@ -327,10 +328,11 @@ public class FitBitApiController: BaseDataController {
 
     void TokenRequestHandler(HTTPRequest request, HTTPResponse response) {
 
-        // Any body containing "error", even as part of another word, counts as a failed exchange.
-        if (response.DataAsText.Contains ("error")) {
+        // No response (the request failed, e.g. offline), or any body containing "error", even as
+        // part of another word, counts as a failed exchange.
+        if (response == null || response.DataAsText.Contains ("error")) {
 
-            Debug.LogWarning (response.DataAsText);
+            Debug.LogWarning (response?.DataAsText);
 
             accessToken = string.Empty;
             PlayerPrefs.DeleteKey (TOKEN_KEY);
@@ -349,9 +351,9 @@ public class FitBitApiController: BaseDataController {
 
     void RefreshTokenRequestHandler(HTTPRequest request, HTTPResponse response) {
 
-        if (response.DataAsText.Contains ("error")) {
+        if (response == null || response.DataAsText.Contains ("error")) {
 
-            Debug.LogWarning (response.DataAsText);
+            Debug.LogWarning (response?.DataAsText);
             FailLogin (400);
             return;
         }
@@ -476,10 +478,11 @@ public class FitBitApiController: BaseDataController {
 
     private void OnRequestActivityCallback(HTTPRequest request, HTTPResponse response) {
 
-        if (response.DataAsText.Contains ("error")) {
+        // A request that got no answer (a timeout, a dropped connection) is handled as an error.
+        if (response == null || response.DataAsText.Contains ("error")) {
 
-            Debug.LogWarning ("Error in Request Activity Callback: " + response.DataAsText);
-            ErrorHandler (response.DataAsText);
+            Debug.LogWarning ("Error in Request Activity Callback: " + response?.DataAsText);
+            ErrorHandler (response?.DataAsText);
             return;
         }
         var dataDict = Json.Deserialize (response.DataAsText) as Dictionary<string, object>;
@@ -529,10 +532,10 @@ public class FitBitApiController: BaseDataController {
     // This should update the HistoricalDataSet which has the data in 15 minsute chunks
     private void OnHourlyHistoricalActivityCallback(HTTPRequest request, HTTPResponse response) {
 
-        if (response.DataAsText.Contains ("error")) {
+        if (response == null || response.DataAsText.Contains ("error")) {
 
-            Debug.LogWarning ("Error is Hourly History Request: " + response.DataAsText);
-            ErrorHandler (response.DataAsText);
+            Debug.LogWarning ("Error is Hourly History Request: " + response?.DataAsText);
+            ErrorHandler (response?.DataAsText);
             return;
         }
 
@@ -596,10 +599,10 @@ public class FitBitApiController: BaseDataController {
 
     private void OnHistoricalActivityCallback(HTTPRequest request, HTTPResponse response) {
 
-        if (response.DataAsText.Contains ("error")) {
+        if (response == null || response.DataAsText.Contains ("error")) {
 
-            Debug.LogWarning ("Error in Historical Request: " + response.DataAsText);
-            ErrorHandler (response.DataAsText);
+            Debug.LogWarning ("Error in Historical Request: " + response?.DataAsText);
+            ErrorHandler (response?.DataAsText);
             return;
         }
 
@@ -628,10 +631,10 @@ public class FitBitApiController: BaseDataController {
 
     private void OnAllActivityCallback(HTTPRequest request, HTTPResponse response) {
 
-        if (response.DataAsText.Contains ("error")) {
+        if (response == null || response.DataAsText.Contains ("error")) {
 
-            Debug.LogWarning ("Error in Activity Request: " + response.DataAsText);
-            ErrorHandler (response.DataAsText);
+            Debug.LogWarning ("Error in Activity Request: " + response?.DataAsText);
+            ErrorHandler (response?.DataAsText);
             return;
         }
 

@@ -48,10 +48,8 @@ public class GoogleFitApiController : BaseDataController
 			ParseProcessQueue.QueueOnMainThread(() => {
 				AndroidJavaClass jc       = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 				AndroidJavaObject jo      = jc.GetStatic<AndroidJavaObject>("currentActivity");
+				// The native login reports its result to the listener: LoginComplete or LoginFailed.
 				jo.Call("RequestGoogleFit", new object[]{"TrackingPluginListener"});
-				// Login is reported complete right after the native request is sent, without
-				// waiting for the native login result.
-				OnLoginComplete();
 			});
 		}
 		else
@@ -69,9 +67,8 @@ public class GoogleFitApiController : BaseDataController
 	//Query Google Fit for the current day's steps.
 	public override void QueryForTrackingData(TrackingTypeEnum type)
 	{
-		// DateTime.Now is local time, yet the format appends a literal Z, so the string is
-		// labelled UTC while holding local clock values.
-		string endTime = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+		// UTC, as the trailing Z says.
+		string endTime = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
 		string startTime = GetBeginningOfDay(0);
 
 		RequestHourlyActivityData(startTime, endTime, "StepsTodayCallback");
@@ -212,7 +209,7 @@ public class GoogleFitApiController : BaseDataController
 		{
     		IsPolling = true;
 
-			DateTime currentTime = DateTime.Now;
+			DateTime currentTime = DateTime.UtcNow;
 			string endTime       = currentTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
 			string startTime     = GetBeginningOfDay(0);
 

@@ -12,8 +12,10 @@ public class HealthKitPromptScript : MenuVisibility
 		{
 			ShowMenu();
 
-			// The handle is kept so OnClick can stop the timer; firing the event again replaces
-			// the handle and leaves the earlier timer running.
+			// The handle is kept so OnClick can stop the timer; firing the event again stops the
+			// earlier timer before its handle is replaced.
+			if (DismissTimerCouroutine != null)
+				StopCoroutine(DismissTimerCouroutine);
 			DismissTimerCouroutine = WaitThenClickAnyway();
 			StartCoroutine(DismissTimerCouroutine);			
 		};

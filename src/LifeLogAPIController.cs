@@ -52,6 +52,11 @@ public class LifeLogAPIController : BaseDataController
 
     private HashSet<string> processedActivities = new HashSet<string>();
 
+    /// <summary>
+    /// The days back the last history query asked for; older activities are not counted.
+    /// </summary>
+    private int numDaysHistory;
+
     // Use this for initialization
     public LifeLogAPIController()
         : base()
@@ -98,15 +103,16 @@ public class LifeLogAPIController : BaseDataController
     /// </summary>
     public override void Login()
     {
-        // The web view always opens first; when a refresh token exists the refresh runs at the
-        // same time, and a failed refresh reopens the sign-in page because
-        // shouldCallLoginAfterFail is set.
-        StartLifeLogAuthProcess();
-
+        // A stored refresh token is tried first, and a failed refresh opens the sign-in page
+        // because shouldCallLoginAfterFail is set; without one the sign-in page opens at once.
         if( PlayerPrefs.HasKey(REFRESH_TOKEN_KEY))
         {
             shouldCallLoginAfterFail = true;
             TryRefreshToken();
+        }
+        else
+        {
+            StartLifeLogAuthProcess();
         }
     }
 
@@ -121,9 +127,20 @@ public class LifeLogAPIController : BaseDataController
         string startTime = GetBeginningOfDay();
         ActivityFetchCallback callback = null;
         callback = PhysicalActivityFetchCallback;
-        // Today's query always goes out without a type filter and always sums steps, whatever type
-        // is passed.
-        GlobalDispatcher.SharedMonoBehavior.StartCoroutine(RequestActivityData(startTime, endTime, string.Empty, true, callback));
+        string activityType = string.Empty;
+        // Reading and photos are asked for and totalled as a poll of that type does; any other
+        // type sums steps.
+        if (type == TrackingTypeEnum.reading)
+        {
+            callback = ReadingActivityFetchCallback;
+            activityType = "application";
+        }
+        else if (type == TrackingTypeEnum.photo)
+        {
+            callback = PhotoActivityFetchCallback;
+            activityType = "camera";
+        }
+        GlobalDispatcher.SharedMonoBehavior.StartCoroutine(RequestActivityData(startTime, endTime, activityType, true, callback));
     }
 
      public override void QueryForHistoricalTrackingData(TrackingTypeEnum type, int numDays)
@@ -444,15 +461,18 @@ public class LifeLogAPIController : BaseDataController
         if (LifeLogAuthData.ContainsKey("access_token"))
         {
             AccessToken = LifeLogAuthData["access_token"] as string;
-            // The refresh token is stored as returned; if the response omits it, null is saved
-            // over the old one.
-            RefreshToken = LifeLogAuthData["refresh_token"] as string;
+            // The refresh token is stored as returned; if the response omits it, the one held is
+            // kept.
+            RefreshToken = LifeLogAuthData.ContainsKey("refresh_token") ? LifeLogAuthData["refresh_token"] as string : RefreshToken;
 
             int expiresIn = int.Parse(LifeLogAuthData["expires_in"].ToString());
 
             //***************************
-            // Close webview that was used to authenticate user.
-            WebView.Hide();
+            // Close webview that was used to authenticate user (none when a refresh signed in).
+            if (WebView != null)
+            {
+                WebView.Hide();
+            }
 
             PlayerPrefs.SetString(TOKEN_KEY, AccessToken);
             PlayerPrefs.SetString(REFRESH_TOKEN_KEY, RefreshToken);
@@ -714,6 +734,7 @@ public class LifeLogAPIController : BaseDataController
         string startTime  = GetBeginningOfDay(-numDaysBack);
 
         HistoricalActivityData = new SortedDictionary<DateTime, int>();
+        numDaysHistory = numDaysBack;
 
         // The buckets are seeded at midnight for each earlier day, with today left out; for
         // example, 4 gives four days before today through yesterday.
@@ -812,9 +833,9 @@ public class LifeLogAPIController : BaseDataController
 
                         timeSoFar += (int)Math.Round(intervalMinutes);
 
-                        // The comparison uses day of the month only, so it fails across a month
-                        // boundary; an unmatched date creates a new key.
-                        if( DateTime.Now.Day - startTime.Day <= 4 )
+                        // Days within the range asked for are kept; an unmatched date creates a
+                        // new key.
+                        if( (DateTime.Today - tmpDate).Days <= numDaysHistory )
                         {
                             HistoricalActivityData[tmpDate] = timeSoFar;
                         }
@@ -824,6 +845,8 @@ public class LifeLogAPIController : BaseDataController
                 }
             }
         }
+
+        OnHistoryDataFetchComplete(new TrackerHistoryEventArgs(GetHistoricalDataList(), TrackingTypeEnum.reading));
     }
 
     public void PhotoActivityHistoryCallback(List<object> activities)
@@ -866,12 +889,28 @@ public class LifeLogAPIController : BaseDataController
 
                     timeSoFar = timeSoFar + photos;
 
-                    if (DateTime.Now.Day - startDateTime.Day <= 4)
+                    if ((DateTime.Today - tmpDate).Days <= numDaysHistory)
                     {
                         HistoricalActivityData[tmpDate] = timeSoFar;
                     }
                 }
             }
         }
+
+        OnHistoryDataFetchComplete(new TrackerHistoryEventArgs(GetHistoricalDataList(), TrackingTypeEnum.photo));
+    }
+
+    /// <summary>
+    /// The per-day buckets as history records, { "dateTime" (the day), "value" } as the other
+    /// trackers report them.
+    /// </summary>
+    private List<object> GetHistoricalDataList()
+    {
+        List<object> HistoricalDataList = new List<object>();
+        foreach (KeyValuePair<DateTime, int> day in HistoricalActivityData)
+        {
+            HistoricalDataList.Add(new Dictionary<string, object>() { { "dateTime", day.Key.ToString("yyyy-MM-dd") }, { "value", day.Value } });
+        }
+        return HistoricalDataList;
     }
 }

@@ -157,10 +157,10 @@ public class StepAnalytics {
             cumulativeGoal += avg;
             float remaining = cumulativeGoal - goalNum;
             if(remaining >= 0){
-                // Minute is how far into the hour the goal falls, counted back from the hour's
-                // end. With avg 600 and 150 steps over, it is 15; capped at 59 to stay a valid
-                // minute.
-                goalMinute = avg > 0 ? Math.Min(Mathf.RoundToInt((remaining / avg) * 60f), 59) : 0;
+                // Minute is how far into the hour the goal falls: the steps over at the hour's end,
+                // counted back from it. With avg 600 and 150 steps over, it is 45; kept within 0 to
+                // 59 to stay a valid minute.
+                goalMinute = avg > 0 ? Mathf.Clamp(60 - Mathf.RoundToInt((remaining / avg) * 60f), 0, 59) : 0;
                 goalTime = i;
                 break;
             }
@@ -214,7 +214,7 @@ public class StepAnalytics {
                             time);
                     return notification;
                 }   
-            } else if(goalDelta < 1000) {                                       //that is bad 
+            } else if(goalDelta < -1000) {                                      //that is bad 
                 DateTime best = CalculateNextBestWalkTime(DateTime.Now.Hour);
                 HMLocalNotification notification = new HMLocalNotification(
                     string.Format(BadMessage,UserModel.CurrentUser.Monster.Name),

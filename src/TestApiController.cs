@@ -17,6 +17,7 @@ public class TestApiController : BaseDataController {
     static int TestSteps = 0;                                         // Steps for today
     // Load level enmu for generating random steps between different values
     StepLoad Load = StepLoad.MediumLoad;
+    IEnumerator pollingRoutine;
 
     private enum StepLoad : int {
         SmallLoad = 100,
@@ -57,10 +58,14 @@ public class TestApiController : BaseDataController {
         ParseProcessQueue.QueueOnMainThread(() => {
         
             // Set on the main thread before starting the coroutine, so it reads the new type on
-            // its first pass.
+            // its first pass. A poll still running (started again, or within its wait after
+            // StopPolling) is stopped first, so only one adds steps.
             KeepPolling = true;
             TrackingType = type;
-            GlobalDispatcher.SharedMonoBehavior.StartCoroutine(PollForActivityData(updateTime));
+            if (pollingRoutine != null)
+                GlobalDispatcher.SharedMonoBehavior.StopCoroutine(pollingRoutine);
+            pollingRoutine = PollForActivityData(updateTime);
+            GlobalDispatcher.SharedMonoBehavior.StartCoroutine(pollingRoutine);
 
         }); 
 

@@ -140,8 +140,9 @@ public class StepsTests
 	}
 
 	[Theory]
-	[InlineData(10, 3000, "Great job so far! Keep up the good work and check in to see what {0} has been up to", 0, "22:00")]
+	[InlineData(10, 3000, "Great job so far! Keep up the good work and check in to see what {0} has been up to", 0, "22:59")]
 	[InlineData(10, 1000, "See how many apples you can find if you and {0} take a slightly longer route", 0, "10:00")]
+	[InlineData(10, 2000, "take an extra walk around the block to be sure to hit your daily goal", 0, "07:00")]
 	[InlineData(10, 10200, "take an extra walk around the block to be sure to hit your daily goal", 1, "07:00")]
 	[InlineData(22, 10150, null, 0, null)]
 	public void ReminderIsChosenFromTheHourlyAverages(int hour, int todaysSteps, string message, int days, string time)
@@ -159,8 +160,8 @@ public class StepsTests
 		if (hour == 10 && todaysSteps == 3000)
 		{
 			Assert.Equal("You wake up around 07:00 AM and normally go to bed around 12:00 AM.\n" +
-				"You are on target to exceed your step goal by 600 steps at around 10:00 PM\n" +
-				"msg: " + reminder.AlertBody + " sent at 10:00 PM.\nYou'll be within one floobit at 09:42 PM", StepAnalytics.GenerateDataReport());
+				"You are on target to exceed your step goal by 600 steps at around 10:59 PM\n" +
+				"msg: " + reminder.AlertBody + " sent at 10:59 PM.\nYou'll be within one floobit at 09:18 PM", StepAnalytics.GenerateDataReport());
 		}
 	}
 
@@ -182,7 +183,7 @@ public class StepsTests
 		StepAnalytics.SetStepNotifications();
 		Assert.Equal(2, ELANManager.Scheduled.Count);
 		Assert.Equal(new[] { ELANManager.Scheduled[0].ID }, ELANManager.Cancelled);
-		double seconds = (DateTime.Today.AddHours(22) - DateTime.Now).TotalSeconds;
+		double seconds = (DateTime.Today.AddHours(22).AddMinutes(59) - DateTime.Now).TotalSeconds;
 		Assert.InRange(ELANManager.Scheduled[1].delay, seconds - 2, seconds + 1);
 
 		HMLocalNotification reminder = new HMLocalNotification("Walk", DateTime.Now.AddHours(1));

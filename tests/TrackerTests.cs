@@ -104,6 +104,7 @@ public class TrackerTests
 	{
 		StartLoggedIn(RuntimePlatform.Android);
 		Choose("Google Fit");
+		Device("LoginComplete", null);
 		Assert.True(Game.RunUntil(() => Calls("QueryFitnessDataHourly", "HourlyStepHistoryCallback").Any()));
 		Device("HourlyStepHistoryCallback", Buckets((Hour(-1, 9), 300), (Hour(-1, 14), 600), (Hour(-2, 9), 600), (Hour(-3, 10), 900), (Hour(0, 0), 50)));
 		Assert.True(Game.RunUntil(() => Calls("QueryFitnessDataDaily", "DailyStepHistoryCallback").Any()));
@@ -126,6 +127,7 @@ public class TrackerTests
 		TrackerFailureArgs failure = null;
 		TrackingServiceController.OnTrackerLoginFailed += args => failure = args;
 		Choose("Google Fit");
+		Device("LoginComplete", null);
 		Assert.True(Game.RunUntil(() => Calls("QueryFitnessDataHourly", "StepsTodayCallback").Any()));
 		Assert.Single(Calls("RequestGoogleFit", "TrackingPluginListener"));
 		Device("StepsTodayCallback", Buckets((Hour(0, 0), 200), (Hour(0, 1), 300)));
@@ -138,6 +140,28 @@ public class TrackerTests
 		Assert.Equal(polls, Calls("QueryFitnessDataHourly", "StepsTodayCallback").Length);
 		Device("StepsTodayCallback", Buckets((Hour(0, 0), 900)));
 		Assert.Equal(500, UserModel.CurrentUser.TodaysStepTotal);
+	}
+
+	[Fact]
+	public void GoogleFitAsksForTodaysStepsInUtcOnlyOnceTheDeviceSignsIn()
+	{
+		using IDisposable clock = Tracker.LocalHour((DateTime.UtcNow.Hour + 3) % 24);
+		StartLoggedIn(RuntimePlatform.Android);
+		Choose("Google Fit");
+		Assert.True(Game.RunUntil(() => Calls("RequestGoogleFit", "TrackingPluginListener").Any()));
+		// The player cancels the device's sign-in: nothing is asked of it.
+		Device("LoginFailed", "Cancelled");
+		Game.RunUntil(() => false, 6);
+		Assert.DoesNotContain(AndroidJavaObject.Calls.ToArray(), c => c.method.StartsWith("QueryFitnessData"));
+
+		// Connect asks again and the device signs in; today runs from the local midnight, in UTC.
+		Game.Tap(Object.FindObjectOfType<LifeLogButtonScript>().ConnectButton);
+		Device("LoginComplete", null);
+		Assert.True(Game.RunUntil(() => Calls("QueryFitnessDataHourly", "StepsTodayCallback").Any()));
+		DateTime[] range = Calls("QueryFitnessDataHourly", "StepsTodayCallback")[0].args.Take(2)
+			.Select(t => DateTime.Parse((string)t, null, System.Globalization.DateTimeStyles.AdjustToUniversal)).ToArray();
+		Assert.Equal(DateTime.Today.ToUniversalTime(), range[0]);
+		Assert.InRange(range[1], DateTime.UtcNow.AddSeconds(-10), DateTime.UtcNow);
 	}
 
 	[Fact]

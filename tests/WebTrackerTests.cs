@@ -52,9 +52,13 @@ public class WebTrackerTests : IDisposable
 
 		UserModel.CurrentUser.TutorialCheckpoint = 4;
 		Game.Restart();
+		int logins = 0;
+		TrackingServiceController.OnTrackerLoginSuccess += () => logins++;
 		server.AddSteps(DateTime.Today.AddMinutes(30), 50);
 		Assert.True(Game.RunUntil(() => Arrived(250)));
 		Assert.Empty(Application.OpenedURLs);
+		// The valid stored token logs in once, with no refresh besides.
+		Assert.Equal(1, logins);
 
 		// The tokens revoked, the tracker fails; one tap on the step meter opens the menu.
 		TrackingServiceController.OnTrackerLoginFailed += args => failure = args;
@@ -77,6 +81,42 @@ public class WebTrackerTests : IDisposable
 		server.ExpireTokens(refresh: true);
 		Assert.True(Game.RunUntil(() => failure != null));
 		Assert.False(TrackingServiceController.TrackingService.IsLoggedIn());
+	}
+
+	[Fact]
+	public void FitbitFailsTheLoginWhenItsApiCannotBeReached()
+	{
+		Start();
+		TrackerTests.Choose("Fitbit");
+		Stubs.HostMap.Set("api.fitbit.com", "127.0.0.1:1");
+		Redirect("hm://fitbit?code=" + server.SignIn());
+		Assert.True(Game.RunUntil(() => failure != null, 5));
+
+		// Reachable again, Connect signs in; then a poll that gets no answer fails the login too.
+		server.MapHosts();
+		failure = null;
+		Game.Tap(Object.FindObjectOfType<LifeLogButtonScript>().ConnectButton);
+		Redirect("hm://fitbit?code=" + server.SignIn());
+		Assert.True(Game.RunUntil(() => Arrived(0)));
+		Stubs.HostMap.Set("api.fitbit.com", "127.0.0.1:1");
+		Assert.True(Game.RunUntil(() => failure != null, 10));
+	}
+
+	[Fact]
+	public void AFitbitSignInRefusedInTheBrowserAndTriedAgainExchangesItsCodeOnce()
+	{
+		Start();
+		TrackerTests.Choose("Fitbit");
+		Redirect("hm://fitbit?error=access_denied");
+		Assert.True(Game.RunUntil(() => failure != null));
+		failure = null;
+		int logins = 0;
+		TrackingServiceController.OnTrackerLoginSuccess += () => logins++;
+		Game.Tap(Object.FindObjectOfType<LifeLogButtonScript>().ConnectButton);
+		Redirect("hm://fitbit?code=" + server.SignIn());
+		Assert.True(Game.RunUntil(() => Arrived(0)));
+		Game.RunUntil(() => false, 1);
+		Assert.Equal((1, null), (logins, failure));
 	}
 
 	[Theory]
@@ -129,9 +169,11 @@ public class WebTrackerTests : IDisposable
 		Assert.True(button.BorderImage.enabled);
 		Assert.True(button.ConnectButton.gameObject.activeSelf);
 
-		// Connect opens the sign-in page again (once more when the revoked refresh token fails).
+		// Connect tries the stored refresh token; it is revoked, so one sign-in page opens.
+		int pages = Object.FindObjectsOfType<UniWebView>().Length;
 		Game.Tap(button.ConnectButton);
 		Game.RunUntil(() => false, 1);
+		Assert.Equal(pages + 1, Object.FindObjectsOfType<UniWebView>().Length);
 		Object.FindObjectsOfType<UniWebView>().Last().SimulateNavigation("https://oauth-redirect.example/?state=hm&code=" + server.SignIn());
 		Assert.True(Game.RunUntil(() => button.BadgeImage.enabled && !button.ConnectButton.gameObject.activeSelf));
 	}
