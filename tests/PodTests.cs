@@ -130,7 +130,6 @@ public class PodTests
 		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>() != null));
 		GenericExpandingYesNoModal ask = UnityEngine.Object.FindObjectOfType<GenericExpandingYesNoModal>();
 		Assert.Equal("Alf invited you to their team. Join?", ask.DisplayText.text);
-		System.IO.File.AppendAllText("/tmp/dbg.txt", "pod at ask: " + (GamePodController.CurrentGamePod == null ? "none" : GamePodController.CurrentGamePod.ParseObjectId ?? "unsaved") + "\n");
 		// The team has walked 25 floobits so far.
 		ParseServer.PutRow("GamePod", new Dictionary<string, object> { { "objectId", podId }, { "podTotalFloobits", 25 } });
 		Game.Tap("GenericYesNoPrefab(Clone)/YesButton");
