@@ -144,163 +144,153 @@ public class DialogController : SA_Singleton<DialogController>
 
         if (this.JSONText.ContainsKey(ID))
         {
-            object obj = this.JSONText[ID];
+            object entryValue = this.JSONText[ID];
 
-            if (obj == null)
+            if (entryValue == null)
             {
                 Debug.LogError("No contents!");
                 return null;
             }
 
-            Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
-            string s = string.Empty;
-            string s2 = string.Empty;
-            string text = string.Empty;
-            string text2 = string.Empty;
-            string text3 = string.Empty;
+            Dictionary<string, object> entry = entryValue as Dictionary<string, object>;
+            string message = string.Empty;
+            string type = string.Empty;
+            string header = string.Empty;
+            string prerequisite = string.Empty;
+            string nextID = string.Empty;
             CoachmarkPosition coachmark = CoachmarkPosition.None;
             float timeout = 0f;
             float minShowTime = 0f;
             float delay = 0f;
-            int num = 0;
-            int num2 = 0;
+            int limit = 0;
+            int showCount = 0;
             bool clickToDismiss = false;
             bool waitForOpening = false;
-            bool flag = true;
+            bool enabled = true;
             bool force = false;
 
             // PlayerPrefs under the dialog ID holds how many times it has been shown; ShowDialog
             // increments it.
             if (PlayerPrefs.HasKey(ID))
             {
-                num2 = PlayerPrefs.GetInt(ID);
+                showCount = PlayerPrefs.GetInt(ID);
             }
 
-            if (dictionary.ContainsKey("message"))
+            if (entry.ContainsKey("message"))
             {
-                s = string.Format(dictionary["message"].ToString(), UserModel.CurrentUser.Monster.Name, optionalReplace);
+                message = string.Format(entry["message"].ToString(), UserModel.CurrentUser.Monster.Name, optionalReplace);
             }
 
-            if (dictionary.ContainsKey("coachmark"))
+            if (entry.ContainsKey("coachmark"))
             {
                 // Enum.Parse throws when the value is not one of the CoachmarkPosition names.
-                coachmark = (CoachmarkPosition)Enum.Parse(typeof(CoachmarkPosition), dictionary["coachmark"] as string);
+                coachmark = (CoachmarkPosition)Enum.Parse(typeof(CoachmarkPosition), entry["coachmark"] as string);
             }
 
             // MiniJSON gives whole numbers as long, so the unboxing cast throws if the value is
             // written with a fraction (a double).
-            if (dictionary.ContainsKey("timeout"))
+            if (entry.ContainsKey("timeout"))
             {
-                object obj3 = dictionary["timeout"];
-                long num3 = (long)obj3;
-                timeout = (float)num3;
+                timeout = (long)entry["timeout"];
             }
 
-            if (dictionary.ContainsKey("delay"))
+            if (entry.ContainsKey("delay"))
             {
-                object obj4 = dictionary["delay"];
-                long num4 = (long)obj4;
-                delay = (float)num4;
+                delay = (long)entry["delay"];
             }
 
-            if (dictionary.ContainsKey("min-show-time"))
+            if (entry.ContainsKey("min-show-time"))
             {
-                object obj5 = dictionary["min-show-time"];
-                long num5 = (long)obj5;
-                minShowTime = (float)num5;
+                minShowTime = (long)entry["min-show-time"];
             }
 
-            if (dictionary.ContainsKey("header"))
+            if (entry.ContainsKey("header"))
             {
-                text = (dictionary["header"] as string);
+                header = (entry["header"] as string);
             }
 
-            if (dictionary.ContainsKey("prerequisite"))
+            if (entry.ContainsKey("prerequisite"))
             {
-                text2 = (dictionary["prerequisite"] as string);
+                prerequisite = (entry["prerequisite"] as string);
             }
 
-            if (dictionary.ContainsKey("next"))
+            if (entry.ContainsKey("next"))
             {
-                text3 = (dictionary["next"] as string);
+                nextID = (entry["next"] as string);
             }
 
-            if (dictionary.ContainsKey("click-to-dismiss"))
+            if (entry.ContainsKey("click-to-dismiss"))
             {
                 // These flags are JSON strings such as "true", not JSON booleans. A non-string
                 // value becomes null and Convert.ToBoolean(null) gives false.
-                clickToDismiss = Convert.ToBoolean(dictionary["click-to-dismiss"] as string);
+                clickToDismiss = Convert.ToBoolean(entry["click-to-dismiss"] as string);
             }
 
-            if (dictionary.ContainsKey("enabled"))
+            if (entry.ContainsKey("enabled"))
             {
-                flag = Convert.ToBoolean(dictionary["enabled"] as string);
+                enabled = Convert.ToBoolean(entry["enabled"] as string);
 
-                if (!flag)
+                if (!enabled)
                 {
                     return null;
                 }
             }
 
-            if (dictionary.ContainsKey("force"))
+            if (entry.ContainsKey("force"))
             {
-                force = Convert.ToBoolean(dictionary["force"] as string);
+                force = Convert.ToBoolean(entry["force"] as string);
             }
 
-            if (dictionary.ContainsKey("wait-for-opening"))
+            if (entry.ContainsKey("wait-for-opening"))
             {
-                waitForOpening = Convert.ToBoolean(dictionary["wait-for-opening"] as string);
+                waitForOpening = Convert.ToBoolean(entry["wait-for-opening"] as string);
             }
 
             // With "limit": 3 and a stored count of 3, the dialog is skipped; with a count of 2 it
             // still shows.
-            if (dictionary.ContainsKey("limit"))
+            if (entry.ContainsKey("limit"))
             {
-                object obj6 = dictionary["limit"];
-                long num6 = (long)obj6;
-                num = (int)num6;
+                limit = (int)(long)entry["limit"];
 
-                if (num2 >= num)
+                if (showCount >= limit)
                 {
                     return null;
                 }
             }
 
-            if (dictionary.ContainsKey("type"))
+            if (entry.ContainsKey("type"))
             {
-                s2 = dictionary["type"].ToString();
+                type = entry["type"].ToString();
 
-                if (s2 == "SpeechBubble")
+                if (type == "SpeechBubble")
                 {
-                    dialogBase = GenericSpeechBubbleScript.CreateDialogInstance(this.SpeechBubbleLeftPrefab, s, timeout, true, clickToDismiss, true, true);
+                    dialogBase = GenericSpeechBubbleScript.CreateDialogInstance(this.SpeechBubbleLeftPrefab, message, timeout, true, clickToDismiss, true, true);
                 }
-                else if (s2 == "SpeechBubbleRight")
+                else if (type == "SpeechBubbleRight")
                 {
-                    dialogBase = GenericSpeechBubbleScript.CreateDialogInstance(this.SpeechBubbleRightPrefab, s, timeout, true, clickToDismiss, true, true);
+                    dialogBase = GenericSpeechBubbleScript.CreateDialogInstance(this.SpeechBubbleRightPrefab, message, timeout, true, clickToDismiss, true, true);
                 }
-                else if (s2 == "Modal")
+                else if (type == "Modal")
                 {
-                    dialogBase = GenericExpandingDialogScript.CreateDialogInstance(s, text, timeout, true, clickToDismiss, true);
+                    dialogBase = GenericExpandingDialogScript.CreateDialogInstance(message, header, timeout, true, clickToDismiss, true);
                 }
-                else if (s2 == "Narrator")
+                else if (type == "Narrator")
                 {
-                    dialogBase = GenericNarratorScript.CreateDialogInstance(this.NarratorPrefab, s, timeout, true, clickToDismiss, true);
+                    dialogBase = GenericNarratorScript.CreateDialogInstance(this.NarratorPrefab, message, timeout, true, clickToDismiss, true);
                 }
-                else if (s2 == "YesNo")
+                else if (type == "YesNo")
                 {
-                    dialogBase = GenericExpandingYesNoModal.CreateDialogInstance(text, s, "Yes", "No", null);
+                    dialogBase = GenericExpandingYesNoModal.CreateDialogInstance(header, message, "Yes", "No", null);
                 }
                 else
                 {
                     // Any other type is matched against the Position name of a scene Dialog. If
                     // several match, the last one wins.
-                    Dialog[] dialogs = this.Dialogs;
-
-                    foreach (Dialog dialog in dialogs)
+                    foreach (Dialog dialog in this.Dialogs)
                     {
-                        if (dialog.Position.ToString() == s2)
+                        if (dialog.Position.ToString() == type)
                         {
-                            dialog.SetMessage(s);
+                            dialog.SetMessage(message);
                             dialogBase = dialog;
                         }
                     }
@@ -310,13 +300,13 @@ public class DialogController : SA_Singleton<DialogController>
             // An unknown or missing type falls back to a plain modal.
             if (dialogBase == null)
             {
-                dialogBase = GenericExpandingDialogScript.CreateDialogInstance(s, text, timeout, true, clickToDismiss, true);
+                dialogBase = GenericExpandingDialogScript.CreateDialogInstance(message, header, timeout, true, clickToDismiss, true);
                 dialogBase.DialogID = ID;
             }
 
             dialogBase.DialogID = ID;
-            dialogBase.Prerequisite = text2;
-            dialogBase.NextID = text3;
+            dialogBase.Prerequisite = prerequisite;
+            dialogBase.NextID = nextID;
             dialogBase.MinShowTime = minShowTime;
             dialogBase.FireTime = Time.time + delay;
             dialogBase.coachmark = coachmark;
@@ -364,9 +354,7 @@ public class DialogController : SA_Singleton<DialogController>
 
     public void ShowLegacyMessage(string messageToDisplay)
     {
-        Dialog[] dialogs = this.Dialogs;
-
-        foreach (Dialog dialog in dialogs)
+        foreach (Dialog dialog in this.Dialogs)
         {
             if (dialog.Position == DialogPosition.NarratorUpperRight)
             {
@@ -383,9 +371,7 @@ public class DialogController : SA_Singleton<DialogController>
             return;
         }
 
-        CoachmarkView[] coachmarks = this.Coachmarks;
-
-        foreach (CoachmarkView coachmarkView in coachmarks)
+        foreach (CoachmarkView coachmarkView in this.Coachmarks)
         {
             if (coachmarkView.Position == position)
             {
@@ -401,9 +387,7 @@ public class DialogController : SA_Singleton<DialogController>
             return;
         }
 
-        CoachmarkView[] coachmarks = this.Coachmarks;
-
-        foreach (CoachmarkView coachmarkView in coachmarks)
+        foreach (CoachmarkView coachmarkView in this.Coachmarks)
         {
             if (coachmarkView.Position == position)
             {
@@ -414,9 +398,7 @@ public class DialogController : SA_Singleton<DialogController>
 
     public void HideAllDialog(bool hideCoachmarksToo = false)
     {
-        Dialog[] dialogs = this.Dialogs;
-
-        foreach (Dialog dialog in dialogs)
+        foreach (Dialog dialog in this.Dialogs)
         {
             if (dialog.Visible)
             {
@@ -426,9 +408,7 @@ public class DialogController : SA_Singleton<DialogController>
 
         if (hideCoachmarksToo)
         {
-            CoachmarkView[] coachmarks = this.Coachmarks;
-
-            foreach (CoachmarkView coachmarkView in coachmarks)
+            foreach (CoachmarkView coachmarkView in this.Coachmarks)
             {
                 coachmarkView.Hide();
             }
@@ -437,9 +417,7 @@ public class DialogController : SA_Singleton<DialogController>
 
     public void HideDialog(DialogPosition position)
     {
-        Dialog[] dialogs = this.Dialogs;
-
-        foreach (Dialog dialog in dialogs)
+        foreach (Dialog dialog in this.Dialogs)
         {
             if (dialog.Position == position)
             {
@@ -454,9 +432,8 @@ public class DialogController : SA_Singleton<DialogController>
     public bool CanShowDialog()
     {
         bool result = true;
-        Dialog[] dialogs = this.Dialogs;
 
-        foreach (Dialog dialog in dialogs)
+        foreach (Dialog dialog in this.Dialogs)
         {
             if (dialog.Visible)
             {
@@ -488,8 +465,8 @@ public class DialogController : SA_Singleton<DialogController>
             ShowCoachMark(dialog.coachmark);
         }
 
-        int num = PlayerPrefs.HasKey(dialog.DialogID) ? PlayerPrefs.GetInt(dialog.DialogID) : 0;
-        PlayerPrefs.SetInt(dialog.DialogID, num + 1);
+        int showCount = PlayerPrefs.HasKey(dialog.DialogID) ? PlayerPrefs.GetInt(dialog.DialogID) : 0;
+        PlayerPrefs.SetInt(dialog.DialogID, showCount + 1);
         this.DisplayingDialogs.Add(dialog);
     }
 
