@@ -40,8 +40,8 @@ public class GenericExpandingDialogScript : DialogBase
 
     public static GenericExpandingDialogScript CreateDialogInstance(string text, string header = "", float timeOut = 0f, bool destroy = true, bool closeOnClick = true, bool crossFade = true)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate(DialogController.instance.ModalPrefab);
-        GenericExpandingDialogScript._instance = gameObject.GetComponentInChildren<GenericExpandingDialogScript>();
+        GameObject dialogObject = UnityEngine.Object.Instantiate(DialogController.instance.ModalPrefab);
+        GenericExpandingDialogScript._instance = dialogObject.GetComponentInChildren<GenericExpandingDialogScript>();
         GenericExpandingDialogScript._instance.SetDisplayText(text);
         GenericExpandingDialogScript._instance.HeaderText.text = header;
         GenericExpandingDialogScript._instance.DestroyOnClose = destroy;

@@ -34,8 +34,8 @@ public class GenericExpandingEditorDialog : DialogBase
 
     public static GenericExpandingEditorDialog CreateDialogInstance(string header, string text, Action<string> callBack)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate(DialogController.instance.GenericEditorPrefab);
-        GenericExpandingEditorDialog._instance = gameObject.GetComponentInChildren<GenericExpandingEditorDialog>();
+        GameObject dialogObject = UnityEngine.Object.Instantiate(DialogController.instance.GenericEditorPrefab);
+        GenericExpandingEditorDialog._instance = dialogObject.GetComponentInChildren<GenericExpandingEditorDialog>();
         GenericExpandingEditorDialog._instance.HeaderText.text = header;
         GenericExpandingEditorDialog._instance.ClickToDismiss = true;
         GenericExpandingEditorDialog._instance.SubmitInput = callBack;

@@ -37,8 +37,8 @@ public class GenericExpandingInputDialog : DialogBase
 
     public static GenericExpandingInputDialog CreateDialogInstance(string header, string text, string defaultText, Action<string> callBack)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate(DialogController.instance.GenericInputPrefab);
-        GenericExpandingInputDialog._instance = gameObject.GetComponentInChildren<GenericExpandingInputDialog>();
+        GameObject dialogObject = UnityEngine.Object.Instantiate(DialogController.instance.GenericInputPrefab);
+        GenericExpandingInputDialog._instance = dialogObject.GetComponentInChildren<GenericExpandingInputDialog>();
         GenericExpandingInputDialog._instance.HeaderText.text = header;
         GenericExpandingInputDialog._instance.ClickToDismiss = true;
         GenericExpandingInputDialog._instance.SubmitInput = callBack;

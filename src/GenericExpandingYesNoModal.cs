@@ -32,8 +32,8 @@ public class GenericExpandingYesNoModal : DialogBase
 
     public static GenericExpandingYesNoModal CreateDialogInstance(string header, string text, string yesButton, string noButton, Action<bool> callBack)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate(DialogController.instance.GenericYesNoPrefab);
-        GenericExpandingYesNoModal._instance = gameObject.GetComponentInChildren<GenericExpandingYesNoModal>();
+        GameObject dialogObject = UnityEngine.Object.Instantiate(DialogController.instance.GenericYesNoPrefab);
+        GenericExpandingYesNoModal._instance = dialogObject.GetComponentInChildren<GenericExpandingYesNoModal>();
         GenericExpandingYesNoModal._instance.SetDisplayText(text);
         GenericExpandingYesNoModal._instance.HeaderText.text = header;
         // Taps elsewhere must not dismiss a question that needs an answer.

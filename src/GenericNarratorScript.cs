@@ -24,9 +24,9 @@ public class GenericNarratorScript : DialogBase
 
     public static GenericNarratorScript CreateDialogInstance(GameObject prefab, string text, float timeOut = 0f, bool destroy = true, bool closeOnClick = true, bool crossFade = true)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate(prefab);
+        GameObject dialogObject = UnityEngine.Object.Instantiate(prefab);
         // Unlike the modal, the script must sit on the prefab root, not a child.
-        GenericNarratorScript._instance = gameObject.GetComponent<GenericNarratorScript>();
+        GenericNarratorScript._instance = dialogObject.GetComponent<GenericNarratorScript>();
         GenericNarratorScript._instance.SetDisplayText(text);
         GenericNarratorScript._instance.DestroyOnClose = destroy;
         GenericNarratorScript._instance.ClickToDismiss = closeOnClick;

@@ -37,8 +37,8 @@ public class GenericSpeechBubbleScript : DialogBase
 
     public static GenericSpeechBubbleScript CreateDialogInstance(GameObject prefab, string text, float timeOut = 0f, bool destroy = true, bool closeOnClick = true, bool crossFade = true, bool leftSide = true)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate(prefab);
-        GenericSpeechBubbleScript._instance = gameObject.GetComponent<GenericSpeechBubbleScript>();
+        GameObject dialogObject = UnityEngine.Object.Instantiate(prefab);
+        GenericSpeechBubbleScript._instance = dialogObject.GetComponent<GenericSpeechBubbleScript>();
         GenericSpeechBubbleScript._instance.SetDisplayText(text);
         GenericSpeechBubbleScript._instance.DestroyOnClose = destroy;
         GenericSpeechBubbleScript._instance.ClickToDismiss = closeOnClick;
@@ -56,8 +56,8 @@ public class GenericSpeechBubbleScript : DialogBase
         // instance twice moves it 200 units.
         if (UserModel.CurrentUser.Monster.Model == EvolutionController.MonsterModel.MINI)
         {
-            RectTransform component = this.MainDialog.GetComponent<RectTransform>();
-            component.anchoredPosition = new Vector2(component.anchoredPosition.x, component.anchoredPosition.y - 100f);
+            RectTransform bubbleRect = this.MainDialog.GetComponent<RectTransform>();
+            bubbleRect.anchoredPosition = new Vector2(bubbleRect.anchoredPosition.x, bubbleRect.anchoredPosition.y - 100f);
         }
 
         this.ShowTime = Time.time;
