@@ -25,7 +25,7 @@ public class TutorialMap : SKMecanimState<TutorialContext>
 		_machine.addState(new IdleState());
 		// Checkpoint 4 means the tutorial is already done, so every prompt is skipped and the
 		// finish runs at once.
-		if(UserModel.CurrentUser.TutorialCheckpoint >= 4)
+		if(UserModel.CurrentUser.TutorialCheckpoint >= TutorialController.Checkpoint.DONE)
 		{
 			OkToShowMorebutton();
 			ShowFinishDialog(null, null);
@@ -120,7 +120,7 @@ public class TutorialMap : SKMecanimState<TutorialContext>
 
 		// The finish dialog sets checkpoint 4; this keeps a late map click from reopening map
 		// prompts after the tutorial ended.
-		if(UserModel.CurrentUser.TutorialCheckpoint != 4)
+		if(UserModel.CurrentUser.TutorialCheckpoint != TutorialController.Checkpoint.DONE)
 		{
 			ShowMapMonsterDialog();
 		}
@@ -244,7 +244,7 @@ public class TutorialMap : SKMecanimState<TutorialContext>
 
 		// Saved before changing state so a restart after this point goes straight to the finished
 		// path.
-		UserModel.CurrentUser.TutorialCheckpoint = 4;
+		UserModel.CurrentUser.TutorialCheckpoint = TutorialController.Checkpoint.DONE;
 		UserModel.CurrentUser.Save();
 		_context.CurrentCheckpoint = TutorialContext.TutorialCheckpoint.TutorialComplete;
 		_context.MonsterEvolutionController.okayToEvolve = true;
