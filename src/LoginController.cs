@@ -498,17 +498,17 @@ public static class LoginController {
 	/// Splits "a=1&amp;b" into a→"1" and b→""; only text after the first '?' is used, and pieces
 	/// with more than one '=' keep only their key.
 	/// </summary>
-	public static NameValueCollection ParseQueryString(string s)
+	public static NameValueCollection ParseQueryString(string url)
 	{
 		NameValueCollection nvc = new NameValueCollection();
 		
 		// remove anything other than query string from url
-		if (s.Contains("?"))
+		if (url.Contains("?"))
 		{
-			s = s.Substring(s.IndexOf('?') + 1);
+			url = url.Substring(url.IndexOf('?') + 1);
 		}
 
-		foreach (string vp in Regex.Split(s, "&"))
+		foreach (string vp in Regex.Split(url, "&"))
 		{
 			string[] singlePair = Regex.Split(vp, "=");
 			if (singlePair.Length == 2)
