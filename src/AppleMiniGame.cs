@@ -141,7 +141,7 @@ public class AppleMiniGame : MiniGame
 		TouchKit.addGestureRecognizer( swipeRecognizer );
 		Physics.gravity = new Vector3(0, -8.8f, 0);
 
-        Target = Instantiate( TargetPrefab ) as GameObject;
+        Target = Instantiate( TargetPrefab );
         Target.gameObject.SetActive( false );
 
 	    MinVelocity = 1f;
@@ -516,7 +516,7 @@ public class AppleMiniGame : MiniGame
 
         if (AppleInstance == null)
         {
-            AppleInstance = Instantiate(Apple, pos1, transform.rotation) as GameObject;
+            AppleInstance = Instantiate(Apple, pos1, transform.rotation);
             AppleInstance.name = "apple";
             var pBody = AppleInstance.GetComponent<Rigidbody>();
             pBody.velocity = Vector3.zero;

@@ -171,7 +171,7 @@ public class BubbleParticle : MonoBehaviour {
 
 	public void doExplode()
 	{
-		GameObject particlesPopped = Instantiate(ed_explodeParticlePrefab,transform.position,transform.rotation) as GameObject;
+		GameObject particlesPopped = Instantiate(ed_explodeParticlePrefab,transform.position,transform.rotation);
 		var auto=particlesPopped.GetComponent<AutoDestructParticles>();
 		auto.source = gameObject;
 	}

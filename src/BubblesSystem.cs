@@ -46,7 +46,7 @@ public class BubblesSystem : MonoBehaviour
 						/// Array size must match maxBubbles, since every loop indexes
 						/// 0..maxBubbles-1.
 						/// </summary>
-						private GameObject[] bubblePool = new GameObject[15];
+						private GameObject[] bubblePool = new GameObject[maxBubbles];
 						private int inputPriorityBubbles = 1;
 						public static System.Action<GameObject> onReportStuckOutOfScreenBubble;
 						public static System.Action<GameObject> onReportBubbleSelfKill;
@@ -308,7 +308,7 @@ public class BubblesSystem : MonoBehaviour
 			}
 			else if (bubblePool[i] == null)
 			{
-				bubblePool[i] = (GameObject)Instantiate(ed_bubblePrefab);
+				bubblePool[i] = Instantiate(ed_bubblePrefab);
 				return bubblePool[i];
 			}
 		}

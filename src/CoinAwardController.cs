@@ -73,7 +73,7 @@ public class CoinAwardController : MonoBehaviour
 	
 	void onShowAppleAward(int apples, Vector3 pos)
 	{
-		GameObject apple = (GameObject)Instantiate(appleSprite);
+		GameObject apple = Instantiate(appleSprite);
 		apple.transform.SetParent(tweenEndTarget.transform);
 		apple.transform.position = pos;
 		apple.transform.localScale = Vector3.one;
@@ -112,7 +112,7 @@ public class CoinAwardController : MonoBehaviour
 	{
 		GameObject bigCoin = Instantiate(bigCoinSprite,
 			Camera.main.WorldToViewportPoint(poppedBubblePos),
-			Quaternion.identity) as GameObject;
+			Quaternion.identity);
 				
 		bigCoin.transform.SetParent(tweenEndTarget);
 		bigCoin.transform.localScale = Vector3.one;

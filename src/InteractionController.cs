@@ -122,7 +122,7 @@ public class InteractionController : SA_Singleton<InteractionController>
         GlobalDispatcher.monster.to.disableInteraction += onDisableInteraction;
         GlobalDispatcher.monster.to.enableInteraction += onEnableInteraction;
         monsterAvatarController.NewMonsterSpawned += MonsterSpawned;
-        UIEvents tutorialFinishedDispatcher = SA_Singleton<UIEvents>.instance as UIEvents;
+        UIEvents tutorialFinishedDispatcher = SA_Singleton<UIEvents>.instance;
         // Finishing the tutorial adds eye and belly pokes to the mask and saves it through
         // SetInteractionAllowable.
         tutorialFinishedDispatcher.TutorialFinished += (object sender, EventArgs e) => {
