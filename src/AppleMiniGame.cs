@@ -384,9 +384,9 @@ public class AppleMiniGame : MiniGame
         Camera.main.transform.DOMoveY(Camera.main.transform.position.y - CameraY * scale, 2);
         Camera.main.transform.DORotate(new Vector3(0, 0, 0), 2f);
 
-        foreach (GameObject i in Apples)
+        foreach (GameObject apple in Apples)
         {
-            Destroy(i);
+            Destroy(apple);
         }
 
         Apples.Clear();
@@ -663,9 +663,9 @@ public class AppleMiniGame : MiniGame
 		apple.AddForce( throwVel, ForceMode.Impulse );
 		apple.AddTorque( throwSpeed, throwTorque, 0 );
 
-		var fs = AppleInstance.GetComponent<ApplePhysicsScript>();
-        fs.GameController = this;
-		fs.thrown = true;
+		var applePhysics = AppleInstance.GetComponent<ApplePhysicsScript>();
+        applePhysics.GameController = this;
+		applePhysics.thrown = true;
         AppleInstance = null;
     }
 

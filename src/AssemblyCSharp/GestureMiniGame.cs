@@ -282,10 +282,10 @@ namespace AssemblyCSharp
 				foreach(string interactionName in interactions)
 				{
 
-					InteractionController.Interaction gInteractions = (InteractionController.Interaction)Enum.Parse (typeof(InteractionController.Interaction), interactionName);
-					if (!InteractionController.instance.IsInteractionAllowed(gInteractions))
+					InteractionController.Interaction interaction = (InteractionController.Interaction)Enum.Parse (typeof(InteractionController.Interaction), interactionName);
+					if (!InteractionController.instance.IsInteractionAllowed(interaction))
 					{
-						available.Add(gInteractions);
+						available.Add(interaction);
 					}
 				}
 				if (available.Count > 1)
@@ -331,9 +331,9 @@ namespace AssemblyCSharp
 			}
 			else if (CurrentState == GameState.PreGame)
 			{
-				TimeSpan s = DateTime.Now - GameEnabledTime;
+				TimeSpan elapsed = DateTime.Now - GameEnabledTime;
 
-				double remainingMinutes = GameEnabledMinutes - s.TotalMinutes;
+				double remainingMinutes = GameEnabledMinutes - elapsed.TotalMinutes;
 				if (remainingMinutes > 0f)
 				{
 
