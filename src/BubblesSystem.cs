@@ -331,12 +331,12 @@ public class BubblesSystem : MonoBehaviour
 	{
 		// Every entry adds one bubble, and entries with coins add a second, so a coin array of n
 		// values requests more than n bubbles.
-		for (int bubb = 0; bubb < bubblesWithCoins.Length; bubb++) {
+		for (int i = 0; i < bubblesWithCoins.Length; i++) {
 			bubblesWaitingToGo ++;
 			totalRequestedBubbles++;
-			if (bubblesWithCoins[bubb] > 0){
+			if (bubblesWithCoins[i] > 0){
 				bubblesWaitingToGo ++;
-				valuesWaitingToGo.Add(bubblesWithCoins[bubb]);
+				valuesWaitingToGo.Add(bubblesWithCoins[i]);
 			}
 		}
 		checkSpawnBubbles();
@@ -356,16 +356,16 @@ public class BubblesSystem : MonoBehaviour
 	}
 	public void explodeAddSomeVelocityToNeighbors(Vector3 point)
 	{
-		for (int bubble = 0; bubble < maxBubbles; bubble++)
+		for (int i = 0; i < maxBubbles; i++)
 		{
-			if (bubblePool[bubble] != null && bubblePool[bubble].activeInHierarchy)
+			if (bubblePool[i] != null && bubblePool[i].activeInHierarchy)
 			{
 				// Only bubbles whose centre is within their own x scale plus 0.05 of the pop point
 				// get pushed away.
-				if (Vector3.Distance(bubblePool[bubble].transform.position, point) < bubblePool[bubble].transform.localScale.x + explosionRadiusEffect)
+				if (Vector3.Distance(bubblePool[i].transform.position, point) < bubblePool[i].transform.localScale.x + explosionRadiusEffect)
 				{
-					bubblePool[bubble].GetComponent<Rigidbody>().velocity +=
-						(bubblePool[bubble].transform.position - point).normalized * explodePower;
+					bubblePool[i].GetComponent<Rigidbody>().velocity +=
+						(bubblePool[i].transform.position - point).normalized * explodePower;
 				}
 			}
 		}
@@ -429,9 +429,9 @@ public class BubblesSystem : MonoBehaviour
 
 		bubblesWaitingToGo++;
 		totalStuckBubbles++;
-		Transform bubbleSlot = bubble.transform.FindChild("hm_bubbble_mesh");
+		Transform bubbleMesh = bubble.transform.FindChild("hm_bubbble_mesh");
 		
-		bubbleSlot.gameObject.SetActive(false);
+		bubbleMesh.gameObject.SetActive(false);
 
 		popBubble(bubble);
 	}

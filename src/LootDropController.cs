@@ -34,8 +34,8 @@ public class LootDropController : SA_Singleton<LootDropController>
 			// A malformed saved time leaves LastLootDrop at its default, so the first step update
 			// can drop at once.
 			try {
-				long temp = Convert.ToInt64(PlayerPrefs.GetString(LAST_LOOT_DROP));
-				LastLootDrop = DateTime.FromBinary(temp);
+				long lastLootDropBin = Convert.ToInt64(PlayerPrefs.GetString(LAST_LOOT_DROP));
+				LastLootDrop = DateTime.FromBinary(lastLootDropBin);
 			} catch(FormatException e) {
 				Console.WriteLine(e.Message);
 			}			

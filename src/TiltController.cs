@@ -31,26 +31,26 @@ public class TiltController : MonoBehaviour
 
     private static void OnTilted(TiltControllerEventArgs e)
     {
-        EventHandler<TiltControllerEventArgs> local = TiltedEvent;
-        if (local != null)
+        EventHandler<TiltControllerEventArgs> handler = TiltedEvent;
+        if (handler != null)
         {
-            local(null, e);
+            handler(null, e);
         }
     }
     private static void OnShakingStarted()
     {
-        Action local = TiltController.ShakingStartedEvent;
-        if (local != null)
+        Action handler = TiltController.ShakingStartedEvent;
+        if (handler != null)
         {
-            local();
+            handler();
         }
     }
     private static void OnShakingEnded()
     {
-        Action local = TiltController.ShakingEndedEvent;
-        if (local != null)
+        Action handler = TiltController.ShakingEndedEvent;
+        if (handler != null)
         {
-            local();
+            handler();
         }
     }
     void Start()
