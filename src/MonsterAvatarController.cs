@@ -69,7 +69,7 @@ public class MonsterAvatarController : MonoBehaviour {
 		// here; the next refresh then builds them again on the new body.
 		DestroyAvatarAndAttachments ();
 
-		InstantiatedAvatar = (GameObject)Instantiate (AvatarPrefab);
+		InstantiatedAvatar = Instantiate (AvatarPrefab);
 
 		InstantiatedAvatar.transform.SetParent (transform);
 		InstantiatedAvatar.transform.localPosition = Vector3.zero;
@@ -103,18 +103,18 @@ public class MonsterAvatarController : MonoBehaviour {
 
 		 // get the monster body parts
         MonsterParts = new Dictionary<string, GameObject>();
-		Transform PartsContainer = InstantiatedAvatar.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == "alf_mesh");
-		if (PartsContainer == null)
+		Transform partsContainer = InstantiatedAvatar.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == "alf_mesh");
+		if (partsContainer == null)
 		{
 			Debug.Log("No parts container found on this avatar!");
 		}
 		else
 		{
-			for (int i = 0; i < PartsContainer.transform.childCount; i++)
+			for (int i = 0; i < partsContainer.transform.childCount; i++)
 			{
 				// Child names become keys, and Add throws on a duplicate, so the child names under
 				// "alf_mesh" must be unique.
-				MonsterParts.Add (PartsContainer.transform.GetChild (i).name, PartsContainer.transform.GetChild (i).gameObject);
+				MonsterParts.Add (partsContainer.transform.GetChild (i).name, partsContainer.transform.GetChild (i).gameObject);
 			}
 		}
 
@@ -293,7 +293,7 @@ public class MonsterAvatarController : MonoBehaviour {
                 if (item.instantiatedAsset == null)
                 {
                     if (Closet.ItemNameToGameObjectMap.ContainsKey(item.itemModel.modelName)){
-                        GameObject newHat = (GameObject)Instantiate(Closet.ItemNameToGameObjectMap[item.itemModel.modelName]);
+                        GameObject newHat = Instantiate(Closet.ItemNameToGameObjectMap[item.itemModel.modelName]);
     			        newHat.transform.parent = InstantiatedAvatar.transform;
     			        item.instantiatedAsset = newHat;
                     }
@@ -334,10 +334,10 @@ public class MonsterAvatarController : MonoBehaviour {
             // This sits inside the item loop, so the growing list is sent once per wearable item.
             // An empty list is sent too, so taking off the last item clears it on the other side.
             // sync items to multiplayer
-            string[] array = new string[items.Count];
-            items.CopyTo(array, 0);
+            string[] itemNames = new string[items.Count];
+            items.CopyTo(itemNames, 0);
 
-            string csv = string.Join(",", array);
+            string csv = string.Join(",", itemNames);
             WearMessageHelper.SyncItems(csv);
 		}
 	}

@@ -89,10 +89,10 @@ public class MonsterController
 
 		Dictionary<string, object> parameters = new Dictionary<string, object> ();
 		parameters.Add ("monsterAssetIds", assetIds);
-		ParseCloudController.CloudCallback<ParseObject> task = new ParseCloudController.CloudCallback<ParseObject>(UpdateItemsCallback);
+		ParseCloudController.CloudCallback<ParseObject> callback = UpdateItemsCallback;
 		// The server replaces the whole equipped set. An empty list is still sent when nothing is
 		// worn.
-		ParseCloudController.CallParseWriteController<ParseObject> ("replaceEquippedAssets", parameters, task, false);
+		ParseCloudController.CallParseWriteController<ParseObject> ("replaceEquippedAssets", parameters, callback, false);
 	}
 
 	private static void RefreshOwnedAssets ()
@@ -127,8 +127,8 @@ public class MonsterController
 			assetNames.CopyTo(names, 0);
 			// Joins the worn names into one string, e.g. ["hat","scarf"] becomes "hat,scarf".
 			// Nothing is synced when no item is worn.
-			string csStr = string.Join(",",names);
-			WearMessageHelper.SyncItems(csStr);
+			string csv = string.Join(",",names);
+			WearMessageHelper.SyncItems(csv);
 		}
 
 		// Sync to Closet View
