@@ -13,19 +13,17 @@ public class FriendInvitePanel : MonoBehaviour
     /// </summary>
     public void LoadTable(Friend[] friends)
     {
-        Friend[] array = friends;
-
-        foreach (Friend friend in array)
+        foreach (Friend friend in friends)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate(FriendCellPrefab);
+            GameObject cellObject = UnityEngine.Object.Instantiate(FriendCellPrefab);
             // Passing false keeps the prefab's local layout instead of its world position under
             // the table.
-            gameObject.transform.SetParent(Table, false);
-            FriendCell component = gameObject.GetComponent<FriendCell>();
-            component.PlayerImage.sprite = friend.PlayerSprite;
+            cellObject.transform.SetParent(Table, false);
+            FriendCell cell = cellObject.GetComponent<FriendCell>();
+            cell.PlayerImage.sprite = friend.PlayerSprite;
             // The in-pod marker shows only for friends already in the pod.
-            component.InPodImage.enabled = friend.InPod;
-            component.PlayerNameText.text = friend.Name;
+            cell.InPodImage.enabled = friend.InPod;
+            cell.PlayerNameText.text = friend.Name;
         }
     }
 }

@@ -325,13 +325,13 @@ public class GamePodMateView : MonoBehaviour
         if (PlayerPublicUserModel.IsCurrentUsersData)
         {
             float floobitsEarnedToday = PlayerPublicUserModel.Floobits;
-            float magicNumberScale = SA_Singleton<StepCalculator>.instance.GetFloobitScale();
+            float floobitScale = SA_Singleton<StepCalculator>.instance.GetFloobitScale();
 
             int currentWorld = PlayerPublicUserModel.CurrentWorld;
             int floobitsRemainingInCurrentWorld = (int)JourneyController.GetFloobitsRemainingToNextWorld(floobitsEarnedToday, currentWorld);
             int floobitsInAll = (int)JourneyController.GetFloobitsBetweenLastWorldAndNext(currentWorld);
-            float floobitsForDisplay = floobitsInAll * magicNumberScale;
-            float earnedTodayForDisplay = (floobitsInAll - floobitsRemainingInCurrentWorld) * magicNumberScale;
+            float floobitsForDisplay = floobitsInAll * floobitScale;
+            float earnedTodayForDisplay = (floobitsInAll - floobitsRemainingInCurrentWorld) * floobitScale;
             maxGraphValue = floobitsForDisplay;
             graphSegmentValues.Insert(0, earnedTodayForDisplay);
 

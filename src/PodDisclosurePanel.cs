@@ -24,14 +24,14 @@ public class PodDisclosurePanel : MenuVisibility
 		gameObject.SetActive(false);
 	}
 
-    public void ShowPodMateDetail(PublicUserModel userData, Color baseColor, Color hightlightColor)
+    public void ShowPodMateDetail(PublicUserModel userData, Color baseColor, Color highlightColor)
 	{
         // A current game pod must exist before details are shown.
         new Assert(GamePodController.CurrentGamePod).IsNotNull();
 		CurrentPublicUser = userData;
 		gameObject.SetActive(true);
-		DisplayInner.SetDisplayValue(userData.PercentageOfDailyGoal, baseColor, hightlightColor);
-		DisplayOuter.SetDisplayValue(userData.PercentageToNextWorld, baseColor, hightlightColor);
+		DisplayInner.SetDisplayValue(userData.PercentageOfDailyGoal, baseColor, highlightColor);
+		DisplayOuter.SetDisplayValue(userData.PercentageToNextWorld, baseColor, highlightColor);
 		Name.text = userData.MonsterName;
 		Thumbnail.color = baseColor;
 
@@ -67,7 +67,7 @@ public class PodDisclosurePanel : MenuVisibility
 	        MessageLock = true;
 	        var dialog = GenericExpandingEditorDialog.CreateDialogInstance("Message", string.Empty, (message) =>
 	        {
-                var text = string.Format("Your friend {0} says: {1}", UserModel.CurrentUser.Monster.Name, message);
+                var pushMessage = string.Format("Your friend {0} says: {1}", UserModel.CurrentUser.Monster.Name, message);
 
                 // Only installations whose user links to this pod mate's public model and has
                 // notifications enabled receive the push; a mate with notifications off gets
@@ -78,7 +78,7 @@ public class PodDisclosurePanel : MenuVisibility
                 push.Data = new Dictionary<string, object> {
                     {"title", "Friend Message"},
                     {"alert", "A friend has sent you a message"},
-                    {"message", text}
+                    {"message", pushMessage}
                 };
 
                 push.SendAsync();
