@@ -61,8 +61,7 @@ public class KeyQuestScreenController : MonoBehaviour, IRefreshable
         {
             playerNames.Add(player.MonsterName);
         }
-        string[] playerArray = playerNames.ToArray();
-        Screen.SetPlayerNames(playerArray);
+        Screen.SetPlayerNames(playerNames.ToArray());
     }
 
     private void UpdatePlayerProgress()
@@ -97,8 +96,7 @@ public class KeyQuestScreenController : MonoBehaviour, IRefreshable
         {
             return;
         }
-        float[] array = progress.ToArray();
-        Screen.UpdateAllMembersProgress(array);
+        Screen.UpdateAllMembersProgress(progress.ToArray());
     }
 
     private void SwitchToPodDetailPanel()

@@ -70,10 +70,10 @@ public class MainScreenQuestButton : MonoBehaviour
     public void StartQuestClicked()
     {
         new Assert(JourneyController.CurrentJourney, "CurrentJourney was null, can't start Quest.").IsNotNull();
-        QuestKey QuestKeyNeeded = JourneyController.CurrentJourney.NextKeyNeeded();
-        ParseCloudController.CloudCallback<ParseQuestObject> responselParseCallback = StartQuestCallback;
+        QuestKey questKeyNeeded = JourneyController.CurrentJourney.NextKeyNeeded();
+        ParseCloudController.CloudCallback<ParseQuestObject> parseCloudCallback = StartQuestCallback;
 
-        QuestController.InitiateQuest( GamePodController.CurrentGamePod.Players, QuestKeyNeeded, responselParseCallback );
+        QuestController.InitiateQuest( GamePodController.CurrentGamePod.Players, questKeyNeeded, parseCloudCallback );
 
         // Stays disabled until StartQuestCallback, so a second InitiateQuest cannot start while
         // one is pending.

@@ -41,7 +41,7 @@ public class QuestButton : MonoBehaviour
         new Assert(JourneyController.CurrentJourney, "CurrentJourney was null, can't start Quest.").IsNotNull();
         QuestKey nextQuestKey = JourneyController.CurrentJourney.NextKeyNeeded();
 
-        ParseCloudController.CloudCallback<ParseQuestObject> parseCloudCallback = new ParseCloudController.CloudCallback<ParseQuestObject>(StartQuestCallback);
+        ParseCloudController.CloudCallback<ParseQuestObject> parseCloudCallback = StartQuestCallback;
         QuestController.InitiateQuest(GamePodController.CurrentGamePod.Players, nextQuestKey, parseCloudCallback);
         // The button stays disabled until the callback clears the flag. Until then
         // UpdateButtonState leaves it untouched.
