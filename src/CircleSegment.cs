@@ -30,12 +30,10 @@ public class CircleSegment : MonoBehaviour
     public void Initialize(float rotation, float max)
     {
         maxValue = max;
-        float valToFill = maxValue * 360f;
+        float degreesToFill = maxValue * 360f;
 
-        border.transform.localRotation = Quaternion.Euler(0f, 0f, -valToFill);
-        Quaternion localRotation = Quaternion.Euler(0f, 0f, -rotation);
-
-        transform.rotation = localRotation;
+        border.transform.localRotation = Quaternion.Euler(0f, 0f, -degreesToFill);
+        transform.rotation = Quaternion.Euler(0f, 0f, -rotation);
 
         Reset();
     }

@@ -77,7 +77,7 @@ public class MultisegmentBarView : MonoBehaviour
                     }
                     else
                     {
-                        value = (float)graphSegmentValues[ii] / maxGraphValue;
+                        value = graphSegmentValues[ii] / maxGraphValue;
                     }
                 }
 
@@ -147,7 +147,7 @@ public class MultisegmentBarView : MonoBehaviour
         // Widths add up through the sorted list and are capped at the full bar. For example, with
         // a width of 200 and max 10, a value of 5 gives 100, plus any earlier width. A zero maximum
         // gives the minimum width, as it would divide by zero.
-        float sectionWidth = Math.Abs(MaxBarValue) < Single.Epsilon ? 0 : (float)segment.value / MaxBarValue * TotalBarWidth;
+        float sectionWidth = Math.Abs(MaxBarValue) < Single.Epsilon ? 0 : segment.value / MaxBarValue * TotalBarWidth;
 
         if (sectionWidth < MinimumSegmentWidth)
         {
@@ -189,7 +189,7 @@ public class MultisegmentBarView : MonoBehaviour
         }
         for (int ii = sortedSegmentValues.Count - 1; ii >= 0; --ii)
         {
-            BarSegment segmentInQuestion = ((BarSegment)sortedSegmentValues.GetByIndex(ii));
+            BarSegment segmentInQuestion = (BarSegment)sortedSegmentValues.GetByIndex(ii);
             sortedSegments.Add(segmentInQuestion);
         }
 
@@ -206,7 +206,7 @@ public class MultisegmentBarView : MonoBehaviour
 
         if (ShowAsPercentage == true)
         {
-            float percentageToNext = (float)barSegment.value / MaxBarValue;
+            float percentageToNext = barSegment.value / MaxBarValue;
             segmentText.text = string.Format("{0:P0}", percentageToNext);
         }
         else
@@ -249,8 +249,8 @@ public class MultisegmentBarView : MonoBehaviour
             Transform childTransform = transform.GetChild(ii);
             float initialValue = 0;
 
-            int segmentCount = transform.childCount - 1 - ii;
-            BarSegments.Add(segmentCount, new BarSegment(childTransform, initialValue));
+            int segmentIndex = transform.childCount - 1 - ii;
+            BarSegments.Add(segmentIndex, new BarSegment(childTransform, initialValue));
             MaxBarValue += (initialValue + 10);
         }
     }
