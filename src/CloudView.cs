@@ -36,13 +36,13 @@ public class CloudView : MonoBehaviour
         }
     }
 
-    private void WorldRevealed(int _currentWorld)
+    private void WorldRevealed(int revealedWorld)
     {
         if(currentWorld > 0)
         {
             // World n clears sets 0 to n-1; world 0 clears none, and a world past the array length
             // throws.
-            for(int i = 0; i <= _currentWorld - 1; i++)
+            for(int i = 0; i <= revealedWorld - 1; i++)
             {
                 cloudSets[i].SetBool(cloudIdleBoolName, false);
             }

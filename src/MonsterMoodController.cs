@@ -69,7 +69,7 @@ public class MonsterMoodController : MonoBehaviour {
 	}
 
 	void ReportMood(float mood) {
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
+		Dictionary<string, object> properties = new Dictionary<string, object>();
 
 		string type = string.Empty;
 
@@ -96,9 +96,9 @@ public class MonsterMoodController : MonoBehaviour {
 			type = "unhappy";
 		}
 
-        dictionary.Add ("mood", type);
+        properties.Add ("mood", type);
 
-		Mixpanel.SendEvent("monster_mood_changed", dictionary );
+		Mixpanel.SendEvent("monster_mood_changed", properties );
 
 		if (MoodUpdateEventHandler != null) {
 			MoodUpdateEventHandler(this, new MoodControllerEventArgs(type));
