@@ -14,13 +14,13 @@ public static class LifeEventManager
 	private static readonly HashSet<string> pending = new HashSet<string>();
 
 	/// <summary>
-	/// value is the delay in seconds. An event whose id is already waiting is not queued again.
+	/// The delay is in seconds. An event whose id is already waiting is not queued again.
 	/// </summary>
-	public static void QueueLifeEvent(Action action, float value, string eventId)
+	public static void QueueLifeEvent(Action action, float delay, string eventId)
 	{
 		if (pending.Add(eventId))
 		{
-			GlobalDispatcher.SharedMonoBehavior.StartCoroutine(RunLifeEvent(action, value, eventId));
+			GlobalDispatcher.SharedMonoBehavior.StartCoroutine(RunLifeEvent(action, delay, eventId));
 		}
 	}
 
