@@ -120,9 +120,7 @@ public class DataControllerRegistry {
 
 			if (_details.ContainsKey ("platform")) {
 				
-                // The stored value is a boxed RuntimePlatform, so it is read back through int
-                // before comparing.
-                RuntimePlatform trackerPlatform = ( RuntimePlatform)((int)_details["platform"]);
+                RuntimePlatform trackerPlatform = (RuntimePlatform)_details["platform"];
 
 				if (trackerPlatform == Application.platform) {
 					tracking_services.Add (entry.Key);

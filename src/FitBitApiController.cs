@@ -411,9 +411,7 @@ public class FitBitApiController: BaseDataController {
 
         var request = new HTTPRequest (new Uri (url), verb, callback);
 
-        string authorization = string.Empty;
-
-        authorization = "Bearer " + accessToken;
+        string authorization = "Bearer " + accessToken;
 
         request.SetHeader ("Authorization", authorization);
 

@@ -250,9 +250,7 @@ public class GoogleFitApiController : BaseDataController
 			//If steps are present in this hour's record, add them
             if(props.ContainsKey("Steps"))
 			{
-				object val = props["Steps"];
-
-                accumSteps += Int32.Parse(val.ToString());
+                accumSteps += Int32.Parse(props["Steps"].ToString());
 			}
         }
 
@@ -347,16 +345,14 @@ public class GoogleFitApiController : BaseDataController
 				// Every record must carry a Start key, or the indexer throws.
 				string dateTime = props["Start"] as string;
 
-				if((props).ContainsKey("Steps"))
+				if(props.ContainsKey("Steps"))
 				{
-					object val = props["Steps"];
-
 					// Each record becomes a dateTime string and integer value pair; a Steps value
 					// of "1200" gives value 1200.
 					var transformedActivity = new Dictionary<string, object> 
 					{
 						{ "dateTime", dateTime},
-						{ "value", Int32.Parse(val.ToString()) }	
+						{ "value", Int32.Parse(props["Steps"].ToString()) }	
 					};
 
 					activitiesTransform.Add(transformedActivity);

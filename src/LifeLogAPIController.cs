@@ -81,8 +81,8 @@ public class LifeLogAPIController : BaseDataController
         if (PlayerPrefs.HasKey(PROCESSED_ACTIVITIES_KEY))
         {
             string serializedString = PlayerPrefs.GetString(PROCESSED_ACTIVITIES_KEY);
-            var tmpList = new List<string>(serializedString.Split(','));
-            foreach (var key in tmpList)
+            var storedKeys = new List<string>(serializedString.Split(','));
+            foreach (var key in storedKeys)
             {
                 processedActivities.Add(key);
             }
@@ -125,8 +125,7 @@ public class LifeLogAPIController : BaseDataController
     {
         string endTime = string.Empty;
         string startTime = GetBeginningOfDay();
-        ActivityFetchCallback callback = null;
-        callback = PhysicalActivityFetchCallback;
+        ActivityFetchCallback callback = PhysicalActivityFetchCallback;
         string activityType = string.Empty;
         // Reading and photos are asked for and totalled as a poll of that type does; any other
         // type sums steps.
@@ -244,11 +243,11 @@ public class LifeLogAPIController : BaseDataController
 
     private void HandleError(WWW request)
     {
-        string tmpStatus  = request.error;
-        Debug.LogWarning("request to url: "+request.url + " generated error: " + tmpStatus);
+        string error  = request.error;
+        Debug.LogWarning("request to url: "+request.url + " generated error: " + error);
         // The status is matched by substring, so any error text that contains 401 or 404 drops the
         // stored token; every error still signs the user out.
-        if (tmpStatus.Contains("401") || tmpStatus.Contains("404"))
+        if (error.Contains("401") || error.Contains("404"))
         {
             InvalidateToken(401, request.error);
         }
@@ -574,10 +573,10 @@ public class LifeLogAPIController : BaseDataController
             yield break;
         }
 
-        Dictionary<string, object> tmpData = Json.Deserialize(ActivityRequest.text) as Dictionary<string, object>;
-        if (tmpData.ContainsKey("result"))
+        Dictionary<string, object> body = Json.Deserialize(ActivityRequest.text) as Dictionary<string, object>;
+        if (body.ContainsKey("result"))
         {
-            List<object> activities = tmpData["result"] as List<object>;
+            List<object> activities = body["result"] as List<object>;
             if( activities != null)
             {
                 if(callback != null)
@@ -740,9 +739,9 @@ public class LifeLogAPIController : BaseDataController
         // example, 4 gives four days before today through yesterday.
         for (int i = numDaysBack; i > 0; --i)
         {
-            DateTime df = DateTime.Now.AddDays(-i);
+            DateTime day = DateTime.Now.AddDays(-i);
 
-            HistoricalActivityData.Add(new DateTime(df.Year, df.Month, df.Day, 0, 0, 0, 0), 0);
+            HistoricalActivityData.Add(new DateTime(day.Year, day.Month, day.Day, 0, 0, 0, 0), 0);
         }
 
         ActivityFetchCallback callback = null;
@@ -815,16 +814,16 @@ public class LifeLogAPIController : BaseDataController
                         var endTimeString = ActivityObj["endTime"] as string;
                         var startTime = Convert.ToDateTime(startTimeString);
                         var endTime = Convert.ToDateTime(endTimeString);
-                        var tmpDate = new DateTime(startTime.Year, startTime.Month, startTime.Day, 0, 0, 0, 0);
+                        var day = new DateTime(startTime.Year, startTime.Month, startTime.Day, 0, 0, 0, 0);
                         int timeSoFar = 0; 
-                        foreach( DateTime tmp in HistoricalActivityData.Keys)
+                        foreach( DateTime key in HistoricalActivityData.Keys)
                         {
                             // Buckets are matched by day of the month only, so dates a month apart
                             // with the same day land in the same bucket.
-                            if( tmp.Day == startTime.Day )
+                            if( key.Day == startTime.Day )
                             {
-                                tmpDate = tmp;
-                                timeSoFar = HistoricalActivityData[tmpDate]; 
+                                day = key;
+                                timeSoFar = HistoricalActivityData[day]; 
                             }
                         }
 
@@ -835,9 +834,9 @@ public class LifeLogAPIController : BaseDataController
 
                         // Days within the range asked for are kept; an unmatched date creates a
                         // new key.
-                        if( (DateTime.Today - tmpDate).Days <= numDaysHistory )
+                        if( (DateTime.Today - day).Days <= numDaysHistory )
                         {
-                            HistoricalActivityData[tmpDate] = timeSoFar;
+                            HistoricalActivityData[day] = timeSoFar;
                         }
 
 
@@ -863,17 +862,17 @@ public class LifeLogAPIController : BaseDataController
                     var localDateTime  = (ActivityObj["startTime"] as string);
 
                     var startDateTime  = Convert.ToDateTime(localDateTime).ToLocalTime(); 
-                    var tmpDate        = new DateTime(startDateTime.Year, startDateTime.Month, startDateTime.Day, 0, 0, 0, 0);
+                    var day            = new DateTime(startDateTime.Year, startDateTime.Month, startDateTime.Day, 0, 0, 0, 0);
 
-                    int timeSoFar      = 0;
+                    int photosSoFar    = 0;
 
-                    foreach (DateTime tmp in HistoricalActivityData.Keys)
+                    foreach (DateTime key in HistoricalActivityData.Keys)
                     {
-                        if ( tmp.Day == startDateTime.Day )
+                        if ( key.Day == startDateTime.Day )
                         {
-                            tmpDate = tmp;
+                            day = key;
                             // Clamped at zero so a negative seed never reduces the count.
-                            timeSoFar = Mathf.Max(0, HistoricalActivityData[tmpDate]);
+                            photosSoFar = Mathf.Max(0, HistoricalActivityData[day]);
                         }
                     }
 
@@ -887,11 +886,11 @@ public class LifeLogAPIController : BaseDataController
                         }
                     }
 
-                    timeSoFar = timeSoFar + photos;
+                    photosSoFar = photosSoFar + photos;
 
-                    if ((DateTime.Today - tmpDate).Days <= numDaysHistory)
+                    if ((DateTime.Today - day).Days <= numDaysHistory)
                     {
-                        HistoricalActivityData[tmpDate] = timeSoFar;
+                        HistoricalActivityData[day] = photosSoFar;
                     }
                 }
             }
