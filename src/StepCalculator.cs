@@ -154,18 +154,18 @@ public class StepCalculator : SA_Singleton<StepCalculator>
 
 
         // #2 - STEPS WITHIN THE LAST HOUR PLUS
-        float stepsLastTwentyMinutes = GetStepsWithinLastHourPlus();
+        float stepsLastNumberOfMinutes = GetStepsWithinLastHourPlus();
 
-        // Despite the names, the expected value covers the previous full hour plus the elapsed
-        // fraction of the current one. At 10:30 it is half the 10:00 average plus the 9:00
+        // The expected value covers the previous full hour plus the elapsed fraction of the
+        // current one. At 10:30 it is half the 10:00 average plus the 9:00
         // average.
-        float avgStepsLastTwentyMinutes = GetAverageHourlySteps(DateTime.Now.Hour); 
+        float avgStepsLastNumberOfMinutes = GetAverageHourlySteps(DateTime.Now.Hour); 
 
-        float remainingMinute = ((float)DateTime.Now.Minute/60)*avgStepsLastTwentyMinutes;
+        float remainingMinute = ((float)DateTime.Now.Minute/60)*avgStepsLastNumberOfMinutes;
 
-        avgStepsLastTwentyMinutes =  remainingMinute + GetAverageHourlySteps(DateTime.Now.AddHours(-1).Hour);
+        avgStepsLastNumberOfMinutes =  remainingMinute + GetAverageHourlySteps(DateTime.Now.AddHours(-1).Hour);
 
-        float lastTwentyMinutesPercentage = 0;
+        float lastNumberOfMinutesPercentage = 0;
 
 
 
@@ -173,11 +173,11 @@ public class StepCalculator : SA_Singleton<StepCalculator>
         // one.
         NumberOfMinutes = 60 + DateTime.Now.Minute;
 
-        if(avgStepsLastTwentyMinutes > 0) {
-            lastTwentyMinutesPercentage = (stepsLastTwentyMinutes / avgStepsLastTwentyMinutes);
+        if(avgStepsLastNumberOfMinutes > 0) {
+            lastNumberOfMinutesPercentage = (stepsLastNumberOfMinutes / avgStepsLastNumberOfMinutes);
         }
 
-        StepsPerformancePercentage = lastTwentyMinutesPercentage;
+        StepsPerformancePercentage = lastNumberOfMinutesPercentage;
 
 
         if (!TrackingServiceController.instance.HasFetchedHistory) {
@@ -187,7 +187,7 @@ public class StepCalculator : SA_Singleton<StepCalculator>
  
   
             //Note: If goal was reached AND percentage of steps within the last time frame is low, THEN set steps within the last time frame to match today's percentage. This way monster never becomes worse once finished with the day!
-            if (stepsToday >= goalStepsToday && lastTwentyMinutesPercentage < todayPercentage) {
+            if (stepsToday >= goalStepsToday && lastNumberOfMinutesPercentage < todayPercentage) {
                 // Once the goal is met, performance never drops below the share of the goal
                 // reached.
                 StepsPerformancePercentage = todayPercentage;
@@ -198,7 +198,7 @@ public class StepCalculator : SA_Singleton<StepCalculator>
 
         UserModel.CurrentUser.CurrentFloobits = GetFloobits();
 
-        StepCalculatorEventArgs arg = new StepCalculatorEventArgs(stepsToday, goalStepsToday, todayPercentage, NumberOfMinutes, stepsLastTwentyMinutes, avgStepsLastTwentyMinutes, lastTwentyMinutesPercentage, StepsPerformancePercentage);
+        StepCalculatorEventArgs arg = new StepCalculatorEventArgs(stepsToday, goalStepsToday, todayPercentage, NumberOfMinutes, stepsLastNumberOfMinutes, avgStepsLastNumberOfMinutes, lastNumberOfMinutesPercentage, StepsPerformancePercentage);
         if (StepUpdateEventHandler != null)
             StepUpdateEventHandler(this, arg);
     }
