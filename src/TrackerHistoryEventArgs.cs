@@ -7,9 +7,9 @@ using System.Collections.Generic;
 public class TrackerHistoryEventArgs : EventArgs {
     List<object> trackedData;
     TrackingTypeEnum type;
-    public TrackerHistoryEventArgs(List<object> i, TrackingTypeEnum t) {
-        trackedData = i;
-        type = t;
+    public TrackerHistoryEventArgs(List<object> trackedDataArg, TrackingTypeEnum typeArg) {
+        trackedData = trackedDataArg;
+        type = typeArg;
     }
     public List<object> TrackedData {
         get {
