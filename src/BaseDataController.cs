@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Base of the step tracker connectors (BaseTrackingServiceController in older region markers).
+/// Base of the step tracker connectors.
 /// Subclasses log in, fetch and poll their service and report through the protected On* methods,
 /// which raise the matching events for TrackingServiceController and JourneyController.
 /// </summary>

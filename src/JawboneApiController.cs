@@ -38,7 +38,7 @@ public class JawboneApiController : BaseDataController
 		get { return TrackingTypeEnum.step | TrackingTypeEnum.calorie | TrackingTypeEnum.sleep; }
 	}
 
-	#region BaseTrackingServiceController
+	#region BaseDataController
 	public override void Login()
 	{
 		if (IsLoggedIn())

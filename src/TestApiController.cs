@@ -33,7 +33,7 @@ public class TestApiController : BaseDataController {
 
 
 
-    #region BaseTrackingServiceController
+    #region BaseDataController
     // Live data
     public override void Login() {
 
@@ -84,7 +84,7 @@ public class TestApiController : BaseDataController {
         return Resources.Load<Sprite>("TestIcon");
     }
 
-    #endregion BaseTrackingServiceController
+    #endregion BaseDataController
 
     #region Real API queries
 
