@@ -502,9 +502,9 @@ public abstract class BaseModel : SavableModel, INotifyPropertyChanged
 	{
 		// One entry is added for each Savable attribute found on a public property, inherited
 		// properties included.
-		List<PropertyAttributePair> SavableProperties = new List<PropertyAttributePair>();
-		var typeInfo = GetType().GetProperties();
-		foreach (var p in typeInfo)
+		List<PropertyAttributePair> savableProperties = new List<PropertyAttributePair>();
+		var properties = GetType().GetProperties();
+		foreach (var p in properties)
 		{
 			object[] attributes = p.GetCustomAttributes(true);
 			foreach (var attribute in attributes)
@@ -512,11 +512,11 @@ public abstract class BaseModel : SavableModel, INotifyPropertyChanged
 				var a = attribute as Savable;
 				if (a != null)
 				{
-					SavableProperties.Add(new PropertyAttributePair(p,a));
+					savableProperties.Add(new PropertyAttributePair(p,a));
 				}
 			}
 		}
 
-		return SavableProperties;
+		return savableProperties;
 	}
 }

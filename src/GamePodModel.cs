@@ -241,7 +241,7 @@ public sealed class GamePodModel : BaseModel
 					}
 					else
 					{
-						ParseObject parseResult = (ParseObject)searchResult.Result;
+						ParseObject parseResult = searchResult.Result;
 						
 						// A throw below is handed to the returned task, or its callers would wait
 						// forever.

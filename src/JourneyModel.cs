@@ -281,22 +281,21 @@ public class JourneyModel : BaseModel
 
 	private void EnsurePlayerHasKeysForAllPastWorlds()
 	{
-		// The world indices here are literal numbers. Each key is earned and also used, so a past
-		// world shows as unlocked.
-		if (CurrentWorld >= 4 && !HasKeysFor(World.DinoBeach)) {
+		// Each key is earned and also used, so a past world shows as unlocked.
+		if (CurrentWorld >= (int)World.AlienCity && !HasKeysFor(World.DinoBeach)) {
 			Debug.LogWarning("Awarding previously un-earned key for Dino Beach.");
 			JourneyController.EarnKey(QuestKey.DinoBeach);
 			JourneyController.UseKey(QuestKey.DinoBeach);
 		}
 
-		if (CurrentWorld >= 3 && !HasKeysFor(World.FruitForest))
+		if (CurrentWorld >= (int)World.DinoBeach && !HasKeysFor(World.FruitForest))
 		{
 			Debug.LogWarning("Awarding previously un-earned key for Fruit Forest.");
 			JourneyController.EarnKey(QuestKey.FruitForest);
 			JourneyController.UseKey(QuestKey.FruitForest);
 		}
 		
-		if (CurrentWorld >= 2 && !HasKeysFor(World.IceWorld))
+		if (CurrentWorld >= (int)World.FruitForest && !HasKeysFor(World.IceWorld))
 		{
 			Debug.LogWarning("Awarding previously un-earned key for IceWorld.");
 			JourneyController.EarnKey(QuestKey.IceWorld);

@@ -431,9 +431,9 @@ public sealed class QuestModel : BaseModel
                 bool found = false;
                 // This reads the raw "players" field; it is the same list that was null-checked
                 // above.
-                foreach (ParseObject obj in (parseQuest["players"] as IEnumerable))
+                foreach (ParseObject parsePlayer in (parseQuest["players"] as IEnumerable))
                 {
-                    if (obj.ObjectId==questUser.ParseObjectId)
+                    if (parsePlayer.ObjectId==questUser.ParseObjectId)
                     {
                         found = true;
                     }
