@@ -79,7 +79,7 @@ public class ParseAssetBundleExtractor {
             }
             if (www.error != null)
             {
-                Debug.LogWarning("Failed to Download  Parse URL - " + assetObj.ParseURL.ToString());
+                Debug.LogWarning("Failed to Download  Parse URL - " + assetObj.ParseURL);
                 assetObj.DownloadAttempts++;
                 // The failed bundle is re-queued at the back with a higher attempt count before
                 // the exception ends this coroutine.

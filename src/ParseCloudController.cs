@@ -11,9 +11,9 @@ public class ParseCloudController : MonoBehaviour {
 	/// Callbacks get the finished task itself, so callers must check IsFaulted or IsCanceled before
 	/// reading Result.
 	/// </summary>
-	public delegate void CloudCallback<T>(Task<T> reponse = null);
+	public delegate void CloudCallback<T>(Task<T> response = null);
 	public delegate void GetCallback<T>(Task<T> response = null);
-	public delegate void QueryCallback<T>(Task<IEnumerable<T>> reponse = null);
+	public delegate void QueryCallback<T>(Task<IEnumerable<T>> response = null);
 
 	/// <summary>
 	/// The main-thread queue must exist before any helper below queues a callback on it.

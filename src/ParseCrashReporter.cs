@@ -8,12 +8,12 @@ public class ParseCrashReporter : MonoBehaviour {
 		if (CrashReport.lastReport != null) {
 			var report = CrashReport.lastReport;
 
-			ParseObject crashReporter = new ParseObject("CrashReports");
-			crashReporter["text"] = report.text;
-			crashReporter["time"] = report.time;
-			crashReporter["user"] = ParseUser.CurrentUser;
+			ParseObject parseReport = new ParseObject("CrashReports");
+			parseReport["text"] = report.text;
+			parseReport["time"] = report.time;
+			parseReport["user"] = ParseUser.CurrentUser;
 			// The report is removed once it is saved, so a failed upload is sent at the next start.
-			crashReporter.SaveAsync ().ContinueWith(t => {
+			parseReport.SaveAsync ().ContinueWith(t => {
 				if (!t.IsFaulted && !t.IsCanceled) {
 					ParseProcessQueue.QueueOnMainThread(report.Remove);
 				}

@@ -138,8 +138,6 @@ public class ParseProxyObject : ParseObject {
 		dataToDictionary["CreatedAt"] = CreatedAt;	// We already have a serialzed version of these 
 		dataToDictionary["UpdatedAt"] = UpdatedAt;
 
-		ParseProxyObject thisParseObject = (ParseProxyObject)this;
-			
 		// Copy any Parse properties that are not serialized into a dictionary with __type SerializedParseFile
 		// So for instance, SerializedcreatedAt to a "createdAt"
 		PropertyInfo[] properties = this.GetType().GetProperties();
@@ -150,7 +148,7 @@ public class ParseProxyObject : ParseObject {
 			// Null property values are skipped, so a missing value never overwrites a cached one.
 			if (propName.StartsWith(serializedPropertyPrefix)) {
 
-				object propValue = thisParseObject.GetProperty(propName);
+				object propValue = GetProperty(propName);
 
 				if (propValue == null)
 					continue;
@@ -163,7 +161,7 @@ public class ParseProxyObject : ParseObject {
 					dataToDictionary[propName] = new Dictionary<string, object>() { 
 						{ "name", file.Name },
 						{ "url", file.Url },
-						{ "__type", "SerializedParseFile" } };
+						{ "__type", SerializedParseFile.TypeIdentifier } };
 				} else if (propType == typeof(DateTime)) { // Serialize DateTimes
 
 					dataToDictionary[propName] = propValue as DateTime?;
@@ -259,7 +257,7 @@ public class ParseProxyObject : ParseObject {
 				dataToDictionary[fileKey] = new Dictionary<string, object>() { 
 					{ "name", file.Name },
 					{ "url", file.Url },
-					{ "__type", "SerializedParseFile" } };
+					{ "__type", SerializedParseFile.TypeIdentifier } };
 			}
 		}
 			
@@ -321,7 +319,7 @@ public class ParseProxyObject : ParseObject {
 							Debug.LogWarning("'File' types should not be found in cached data!");
 							break;
 
-						case "SerializedParseFile":
+						case SerializedParseFile.TypeIdentifier:
 							// Needs a public property named exactly as the key, e.g.
 							// "SerializedIcon".
 							SerializedParseFile file = new SerializedParseFile(kvpValueDictionary["name"] as string, kvpValueDictionary["url"] as string);
@@ -361,7 +359,7 @@ public class ParseProxyObject : ParseObject {
 				if (newList.Count > 0) {
 					this[kvp.Key] = newList;
 				} else {
-					this[kvp.Key] = kvp.Value as List<object>;
+					this[kvp.Key] = kvpValueList;
 				}
 
 			} else { 

@@ -32,10 +32,10 @@ public class ParsePushController : SA_Singleton<ParsePushController> {
 		// On resume, this picks up a push that the Android helper stashed while the app was in the
 		// background. It uses Android-only classes, so it runs on Android alone.
 		if (!pauseStatus && Application.platform == RuntimePlatform.Android) {
-			AndroidJavaClass jc = new AndroidJavaClass("com.parse.ParsePushUnityHelper");
-			AndroidJavaClass jcPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-			AndroidJavaObject currentActivity = jcPlayer.GetStatic<AndroidJavaObject>("currentActivity"); 
-			string pushString = jc.CallStatic<string>("getStashedPushMessage");
+			AndroidJavaClass pushHelper = new AndroidJavaClass("com.parse.ParsePushUnityHelper");
+			AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+			AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"); 
+			string pushString = pushHelper.CallStatic<string>("getStashedPushMessage");
 
 			Debug.Log(pushString);
 

@@ -55,11 +55,10 @@ public static class ParseSerializeObject {
 		List<string> jsonData = new List<string>();
 		List<ParseProxyObject> parseObjects = new List<ParseProxyObject>(ParseObjectCache.Values);
 		foreach(ParseProxyObject parseObject in parseObjects){
-			ParseProxyObject castedProxy = parseObject as ParseProxyObject;
-			if(castedProxy != null){
-				jsonData.Add(castedProxy.SerializeToJson());
+			if(parseObject != null){
+				jsonData.Add(parseObject.SerializeToJson());
 			}else{
-				Debug.LogWarning("Not saving parse object "+castedProxy.ObjectId+" because it isn't a proxy object");
+				Debug.LogWarning("Not saving parse object "+parseObject.ObjectId+" because it isn't a proxy object");
 			}
 		}
 		return jsonData;
@@ -86,10 +85,9 @@ public static class ParseSerializeObject {
 		// Entries missing either key are skipped without notice.
 		if(dict.ContainsKey("ObjectId") && dict.ContainsKey("ClassName")){
 			ParseProxyObject newProxyObject = ParseProxyObject.CreateDerivedParseClass(dict["ClassName"] as string, dict["ObjectId"] as string);
-			ParseProxyObject castedProxy = newProxyObject as ParseProxyObject;
-			if(castedProxy != null){
-				castedProxy.PopulateDataFromDictionary(dict);
-				AddUniqueObject(castedProxy);
+			if(newProxyObject != null){
+				newProxyObject.PopulateDataFromDictionary(dict);
+				AddUniqueObject(newProxyObject);
 			}
 		}
 	}
