@@ -26,13 +26,13 @@ public static class NetworkMonitor
         set { networkTestEnabled = value; }
     }
 
-    private static float networkTestDelay = 1f;
+    private static float networkTestDelay = minNetworkTestDelay;
 
 	/// <summary>
 	/// Resets the polling interval to one second so a fresh start detects the state quickly.
 	/// </summary>
 	public static void Initialize() {
-		networkTestDelay = 1f;
+		networkTestDelay = minNetworkTestDelay;
 
         // jump start the Unity connection monitor
 		UnityEngine.Network.TestConnection();
@@ -46,7 +46,7 @@ public static class NetworkMonitor
 	/// </summary>
 	public static void SuggestNetworkIsOffline() {
 		// this helps us pick up on offline states sooner.
-		networkTestDelay = 1;
+		networkTestDelay = minNetworkTestDelay;
         
         ParseProcessQueue.QueueOnMainThread(TestNetwork);
 	} // func

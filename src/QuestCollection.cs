@@ -111,7 +111,7 @@ public class QuestCollection : SavableModel
                     // If the user has no quests on Parse, the query will fail. That's normal.
                     foreach (var e in questsTask.Exception.Flatten().InnerExceptions)
                     {
-                        if (e.Message.Contains("No results matched the query."))
+                        if (e.Message.Contains(ParseExtraInitialization.QueryHadNoResults))
                         {
                         }
                         else

@@ -67,14 +67,14 @@ public class SharedMonoBehavior : MonoBehaviour {
     }
 
     // Hooked up functions from events from the GlobalDispatcher
-    void StartCoroutineWithVoidReturn(IEnumerator coroutineName)
+    void StartCoroutineWithVoidReturn(IEnumerator coroutine)
     {
-        StartCoroutine(coroutineName);
+        StartCoroutine(coroutine);
     }
 
-    void StopCoroutineWithVoidReturn(IEnumerator coroutineName)
+    void StopCoroutineWithVoidReturn(IEnumerator coroutine)
     {
-        StopCoroutine(coroutineName);
+        StopCoroutine(coroutine);
     }
 
     void RepeatEveryMinute()

@@ -52,9 +52,9 @@ public static class UserDataUtils
 	
 	public static void DeleteGameSaveFiles()
 	{
-		string tosFilePath = Application.persistentDataPath + Path.DirectorySeparatorChar;
+		string saveFolderPath = Application.persistentDataPath + Path.DirectorySeparatorChar;
 		// Deletes only top-level files; subdirectories and their contents are left alone.
-		string[] fileNames = Directory.GetFiles(tosFilePath, "*");
+		string[] fileNames = Directory.GetFiles(saveFolderPath, "*");
 		
 		foreach (string currentPath in fileNames)
 		{
