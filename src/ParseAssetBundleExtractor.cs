@@ -91,13 +91,13 @@ public class ParseAssetBundleExtractor {
             AssetBundle assetBundle = www.assetBundle;
             if (assetBundle != null)
             {
-                GameObject returnObject = assetBundle.mainAsset as GameObject;
+                GameObject mainAsset = assetBundle.mainAsset as GameObject;
 
 				// The first bundle loaded under a name wins; later ones with the same AssetName
 				// are not registered.
 				if (!Closet.ItemNameToGameObjectMap.ContainsKey(assetObj.AssetName))
                 {
-					Closet.ItemNameToGameObjectMap.Add(assetObj.AssetName, returnObject);
+					Closet.ItemNameToGameObjectMap.Add(assetObj.AssetName, mainAsset);
                 }
 
                 // Unload(false) frees the bundle data but keeps the loaded main asset that was
