@@ -42,10 +42,6 @@ public class BubblesSystem : MonoBehaviour
 						private int applesWaitingToGo = 0;					
 
 						private List<int> valuesWaitingToGo = new List<int>();
-						/// <summary>
-						/// Array size must match maxBubbles, since every loop indexes
-						/// 0..maxBubbles-1.
-						/// </summary>
 						private GameObject[] bubblePool = new GameObject[maxBubbles];
 						private int inputPriorityBubbles = 1;
 						public static System.Action<GameObject> onReportStuckOutOfScreenBubble;
